@@ -10,7 +10,7 @@ using Obdalia.Pub.Utils;
 
 namespace Obdalia.Int.Platform.BSPSAPB1
 {
-    public class BSPSAPB1 : BSPBasePlugin
+    public partial class BSPSAPB1 : BSPBasePlugin
     {
         /// <summary>
         /// Writes the element and recurses into its children. A child with no elements, or with

@@ -4,7 +4,7 @@ using System.Data;
 using System.Linq;
 using System.Xml;
 using Obdalia.Pub.Utils;
-using Obdalia.Int.Platform.BSPPlugin.Config;
+using Obdalia.Int.Platform.BSPPlugin;
 
 namespace Obdalia.Int.Platform.BSPSAPB1
 {
@@ -292,7 +292,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 else if (sTransType.ToUpper().StartsWith(DOCUMENTTYPE_ADVANCE_SHIP_NOTICE))
                 {
                     int iPODocEntry = CreateASN(xmlRequest, sTransType);
-                    this._ResponseStatusList.Add(new ResponseStatus(StatusSeverity.Info, STATUS_MESSAGE_OK, Obdalia.Pub.Utils.TransactionMode.Export, "Goods Receipt PO", iPODocEntry.ToString(), iPODocEntry.ToString()));
+                    this._ResponseStatusList.Add(new ResponseStatus(StatusSeverity.Info, STATUS_MESSAGE_OK, TransactionMode.Export, "Goods Receipt PO", iPODocEntry.ToString(), iPODocEntry.ToString()));
                 }
                 else if (sTransType.ToUpper() == DOCUMENTTYPE_AR_INVOICE.ToUpper())
                 {
@@ -406,7 +406,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                             LogTrace(string.Format("Cancel Order : {0}", sDocEntry));
                             _WarningMessageList.Add(string.Format(MESSAGE_CANCEL_ORDER_IN_860, sPO_Num));
                             WriteDocWarningMessage(_WarningMessageList, "Purchase Order Change", oOrder.DocNum.ToString(), oOrder.DocNum.ToString());
-                            this._ResponseStatusList.Add(new ResponseStatus(StatusSeverity.Info, STATUS_MESSAGE_OK, Obdalia.Pub.Utils.TransactionMode.Export, "Purchase Order Change", oOrder.DocNum.ToString(), oOrder.DocNum.ToString()));
+                            this._ResponseStatusList.Add(new ResponseStatus(StatusSeverity.Info, STATUS_MESSAGE_OK, TransactionMode.Export, "Purchase Order Change", oOrder.DocNum.ToString(), oOrder.DocNum.ToString()));
                             return;
                         }
                         else
@@ -583,7 +583,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                         }
 
                         WriteDocWarningMessage(_WarningMessageList, "Purchase Order Change", oOrder.DocNum.ToString(), oOrder.DocNum.ToString());
-                        this._ResponseStatusList.Add(new ResponseStatus(StatusSeverity.Info, STATUS_MESSAGE_OK, Obdalia.Pub.Utils.TransactionMode.Export, "Purchase Order Change", oOrder.DocNum.ToString(), oOrder.DocNum.ToString()));
+                        this._ResponseStatusList.Add(new ResponseStatus(StatusSeverity.Info, STATUS_MESSAGE_OK, TransactionMode.Export, "Purchase Order Change", oOrder.DocNum.ToString(), oOrder.DocNum.ToString()));
                         oOrder = null;
                     }
                     else
@@ -627,9 +627,9 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 else
                 {
                     if (exc.InnerException != null)
-                        this._ResponseStatusList.Add(new ResponseStatus(StatusSeverity.Error, exc.InnerException.Message, Obdalia.Pub.Utils.TransactionMode.Export));
+                        this._ResponseStatusList.Add(new ResponseStatus(StatusSeverity.Error, exc.InnerException.Message, TransactionMode.Export));
                     else
-                        this._ResponseStatusList.Add(new ResponseStatus(StatusSeverity.Error, exc.Message, Obdalia.Pub.Utils.TransactionMode.Export));
+                        this._ResponseStatusList.Add(new ResponseStatus(StatusSeverity.Error, exc.Message, TransactionMode.Export));
                     throw exc;
                 }
             }

@@ -1,14 +1,10 @@
-using Obdalia.Int.BusinessTasks;
 using System;
 using System.Linq;
 using System.Xml;
 
 using Obdalia.Int.Platform.BSPPlugin;
-using Obdalia.Man.Int.Processor;
 
 using SAPbobsCOM;
-using Obdalia.Int.Business.Customer;
-using Obdalia.Int.Util.TASerializer;
 
 namespace Obdalia.Int.Platform.BSPSAPB1
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Xml;
 using SAPbobsCOM;
 using Obdalia.Int.Platform.BSPPlugin;
-using Obdalia.Int.Platform.BSPPlugin.Util;
 
 namespace Obdalia.Int.Platform.BSPSAPB1
 {
@@ -29,7 +28,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             bool bHasRows = false;
 
             Recordset oRs = null;
-            oRs = _oCompany.GetBusinessObject(BoObjectTypes.oRecordset) as Recordset;
+            oRs = _oCompany.GetBusinessObject(BoObjectTypes.BoRecordset) as Recordset;
 
             // Names and passwords pass through CheckNameforSQL before being put into the quoted
             // text. The password filter is added only when one is given.

@@ -5,7 +5,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Xml;
 using Obdalia.Int.Platform.BSPPlugin;
-using Obdalia.Pub.Utils.UBLTransUtils;
 using SAPbobsCOM;
 using System.Xml.Linq;
 
@@ -298,7 +297,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
 
             LogMethodEnded(_sCLASS_NAME, METHOD_NAME);
         }
-        private void CheckUnSupportKit(XmlNode xmlRequest, bool isASN)
+        private void CheckUnSupportKit(XmlNode xmlRequest, bool isASN = false)
         {
             string METHOD_NAME = "CheckUnSupportKit()";
             LogMethodStarted(_sCLASS_NAME, METHOD_NAME);

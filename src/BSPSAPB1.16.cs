@@ -4,12 +4,7 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 using SAPbobsCOM;
-using Obdalia.App.Structures.BSP;
 using Obdalia.Int.Platform.BSPPlugin;
-using Obdalia.Int.Platform.BSPSAPB1.ConnectionManager;
-using Obdalia.Int.Platform.Integration;
-using Obdalia.Int.Platform.Integration.Contracts;
-using Obdalia.Int.Platform.Integration.EDI;
 using Obdalia.Pub.Utils;
 
 namespace Obdalia.Int.Platform.BSPSAPB1 {

@@ -33,12 +33,6 @@ namespace Obdalia.Int.Platform.BSPSAPB1
         private string[] _sCriteriaArr = new string[] { "First Name", "Last Name", "Email", "Phone" };
         #endregion
 
-        public BSPSAPB1()
-        {
-            this._oConfigSettings = new ConfigSettings();
-            this.InitializeLocalVariables();
-        }
-
         public override bool BatchImportProcessing
         {
             get

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Xml;
 using SAPbobsCOM;
-using Utils;
 using Obdalia.Int.Platform.BSPPlugin;
 using System.Xml.Linq;
 using System.Linq;
@@ -13,23 +12,6 @@ namespace Obdalia.Int.Platform.BSPSAPB1
     public partial class BSPSAPB1 : BSPBasePlugin
     {
         #region Private Members
-        private const string DOCUMENTTYPE_AR_INVOICE = "AR Invoice";
-        private const string DOCUMENTTYPE_WAREHOUSE_SHIPPING_ADVICE = "WAREHOUSE SHIPPING ADVICE";
-        private const string DOCUMENTTYPE_ADVANCE_SHIP_NOTICE = "ADVANCE SHIP NOTICE";
-        private const string _sCLASS_NAME = "Obdalia.Int.Platform.BSPSAPB1.BSPSAPB1";
-        private const string BSP_FIELD_ITEM_CODE = "ItemCode";
-        private const string BSP_FIELD_LINE_NUM = "LineNum";
-        private const string BSP_FIELD_DOC_ENTRY = "DocEntry";
-        private const string BSP_FIELD_LOT_NUMBER = "LotNumber";
-        private const string BSP_FIELD_SN_NUMBER = "SerialNumber";
-        private const string BSP_FIELD_BATCH_NUMBER = "BatchNumber";
-        private const string BSP_FIELD_BASE_ENTRY = "BaseEntry";
-        private const string BSP_FIELD_BASE_LINE = "BaseLine";
-        private const string CONST_XMLATTR_KITPATH = "kitPath";
-        private const string MESSAGE_LOT_MORE_LESS = "Quantity mismatch for Item {0} between item quantity and serial/lot quantity. Please ensure item quantity is equal to the lot/serial quantity.";
-        private const string MESSAGE_BATCH_MORE_LESS = "Quantity mismatch for Item {0} between item quantity and batch quantity. Please ensure item quantity is equal to the lot/serial quantity.";
-        private const string MESSAGE_LOTSN_EXISTED = "Lot/Serial number {0} already exists for item {1}.";
-        private SAPbobsCOM.Company _oCompany;
 
         /// <summary>
         /// Assigns serial, lot or batch numbers to every line of oDocument, either from the XML

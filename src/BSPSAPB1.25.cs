@@ -11,37 +11,14 @@ namespace Obdalia.Int.Platform.BSPSAPB1
     public partial class BSPSAPB1 : BSPBasePlugin
     {
         #region Local variables
-        private ConfigSettings _oConfigSettings;
-        const string FRAMEWORK_PARAM_DUPLICATE_PO = "DuplicatePO";
-        const string FRAMEWORK_PARAM_DUPLICATE_INV = "DuplicateInvoice";
 
-        const string DOCUMENTTYPE_SALES_ORDER = "SALESORDER";
-        const string DOCUMENTTYPE_DRAFT_SALES_ORDER = "DRAFTSALESORDER";
-        const string DOCUMENTTYPE_QUOTATION = "QUOTATION";
-        const string DOCUMENTTYPE_AR_INVOICE = "AR Invoice";
-        const string DOCUMENTTYPE_PO_ACKNOWLEDGMENT = "PURCHASEORDERACKNOWLEDGEMENT";
-        const string DOCUMENTTYPE_PO_CHANGE = "PURCHASEORDERCHANGE";
-        const string DOCUMENTTYPE_WAREHOUSE_SHIPPING_ADVICE = "WAREHOUSE SHIPPING ADVICE";
-        const string DOCUMENTTYPE_ADVANCE_SHIP_NOTICE = "ADVANCE SHIP NOTICE";
-        const int OBJECT_TYPE_SALESORDER = 17;
-        const string SAP_TABLE_DRAFT = "ODRF";
-        const string SAP_TABLE_CUSTOMER_FIELD = "CUFD";
-        const string _sCLASS_NAME = "Obdalia.Int.Platform.BSPSAPB1.BSPSAPB1";
 
-        const string BSP_FIELD_CARD_CODE = "CardCode";
-        const string BSP_FIELD_SHIP_TO_CODE = "ShipToCode";
-        const string BSP_FIELD_PAY_TO_CODE = "PayToCode";
         const string BSP_FIELD_U_TRC_PONM = "U_TRC_PONm";
-        const string BSP_FIELD_DOC_DUE_DATE = "DocDueDate";
-        const string BSP_FIELD_SERIES = "Series";
-        const string BSP_FIELD_NUM_AT_CARD = "NumAtCard";
-        const string BSP_FIELD_DOC_ENTRY = "DocEntry";
         const string BSP_FIELD_U_TRC_ConsSt = "U_TRC_ConsSt";
         const string BSP_FIELD_U_TRC_StAb = "U_TRC_StAb";
         const string BSP_FIELD_U_TRC_GUID = "U_TRC_DocLookupID";
         #endregion
 
-        private Dictionary<string, string> _ManuallyUpadateFields;
 
         /// <summary>
         /// Throws when an uncanceled document in sQueryTable already has this CardCode with the

@@ -13,16 +13,13 @@ namespace Obdalia.Int.Platform.BSPSAPB1
     /// <summary>
     /// Business Support Plugin for SAP Business One
     /// </summary>
-    public class BSPSAPB1 : BSPBasePlugin
+    public partial class BSPSAPB1 : BSPBasePlugin
     {
-        private const string DOCUMENTTYPE_AR_INVOICE = "AR Invoice";
         #region Constant
 
-        private const string _sCLASS_NAME = "Obdalia.Int.Platform.BSPSAPB1.BSPSAPB1";
         #endregion
 
         #region Variables
-        private SAPbobsCOM.Company _oCompany;
         #endregion
 
         #region Public Method

@@ -604,7 +604,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
 
         private void releaseCOMObj(object obj)
         {
-            if (obj != null)
+            if (obj != null && Marshal.IsComObject(obj))
             {
                 Marshal.ReleaseComObject(obj);
             }

@@ -73,7 +73,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             string result = string.Empty;
             // The filter applies only when the user-defined field exists on OITM and the option is
             // enabled; otherwise an empty string means no restriction.
-            if (this.CheckColumnExistingInDB("OITM", "U_TRC_ItemMasterUDF", false) && _bAvailableForTrc)
+            if (this.CheckColumnExistingInDB("OITM", "U_TRC_ItemMasterUDF", false) && _bAvailableForPrivara)
             {
                 if (IsHanaDB())
                 {

@@ -360,8 +360,8 @@ INNER JOIN [OIBQ] ON [OIBQ].[ItemCode] = [PKL2].[ItemCode] AND [OIBQ].[BinAbs] =
                     {
                         // SingleOrDefault throws if the warehouse query returns more than one row.
                         xHeaderElement.Add(new XElement(XML_SHIP_FROM_ADDRESS,
-                            from address in xAddress3.Elements() select address
-                            ).SingleOrDefault().Elements()); // (SAP Warehouse/whsCode for item)
+                            (from address in xAddress3.Elements() select address
+                            ).SingleOrDefault().Elements())); // (SAP Warehouse/whsCode for item)
                     }
                     else
                     {
@@ -369,9 +369,9 @@ INNER JOIN [OIBQ] ON [OIBQ].[ItemCode] = [PKL2].[ItemCode] AND [OIBQ].[BinAbs] =
                         // Here the ship-from address is taken from the customer's own OCRD row,
                         // matched by CardCode.
                         xHeaderElement.Add(new XElement(XML_SHIP_FROM_ADDRESS,
-                            from address in xAddress2.Elements()
+                            (from address in xAddress2.Elements()
                             where address.Element(BSP_FIELD_CARD_CODE).Value == sCardCode
-                            select address).SingleOrDefault().Elements());
+                            select address).SingleOrDefault().Elements()));
                     }
 
                     // The same company element is added to every header. LinqToXml copies an

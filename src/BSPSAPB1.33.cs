@@ -5,6 +5,7 @@ using System.Reflection;
 using sapbobs = global::SAPbobsCOM;
 using managed = global::SAPbobsCOM;
 using System.Xml.Linq;
+using Obdalia.Int.Platform.BSPPlugin;
 
 namespace Obdalia.Int.Platform.BSPSAPB1
 {

@@ -103,7 +103,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1 {
             }
             xmlWriter.WriteEndElement();
          }
-         Marshal.ReleaseComObject(oRecordSet);
+         releaseCOMObj(oRecordSet);
          _ResponseStatusList.Add(new ResponseStatus(StatusSeverity.Successful, STATUS_MESSAGE_ADDRESS_SUCCESSFUL, TransactionMode.List));
          LogMethodEnded(_sCLASS_NAME, sMETHOD);
       }
@@ -156,7 +156,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1 {
             }
             xmlWriter.WriteEndElement();
          }
-         Marshal.ReleaseComObject(oRecordSet);
+         releaseCOMObj(oRecordSet);
          _ResponseStatusList.Add(new ResponseStatus(StatusSeverity.Successful, STATUS_MESSAGE_PARTNER_SUCCESSFUL, TransactionMode.List));
          LogMethodEnded(_sCLASS_NAME, sMETHOD);
       }
@@ -234,7 +234,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1 {
             }
             xmlWriter.WriteEndElement();
          }
-         Marshal.ReleaseComObject(oRecordSet);
+         releaseCOMObj(oRecordSet);
          _ResponseStatusList.Add(new ResponseStatus(StatusSeverity.Successful, "Item Successful", TransactionMode.List));
          LogMethodEnded(_sCLASS_NAME, sMETHOD);
       }
@@ -492,7 +492,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1 {
             _ResponseStatusList.Add(new ResponseStatus(StatusSeverity.Successful, STATUS_MESSAGE_TRANSACTION_SUCCESSFUL, TransactionMode.List));
             xmlWriter.WriteEndElement();
          }
-         Marshal.ReleaseComObject(oRecordSet);
+         releaseCOMObj(oRecordSet);
          LogMethodEnded(_sCLASS_NAME, sMETHOD);
       }
       #endregion

@@ -146,6 +146,8 @@ namespace Obdalia.Int.Platform.BSPSAPB1
 
             public string U_TRC_ASNT { get; set; }
 
+            public string DocEntry { get; set; }
+
             public bool isInvoice { get; set; }
 
             public List<ASNOrder> lstAsnOrder { get; set; }

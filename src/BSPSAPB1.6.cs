@@ -3,18 +3,11 @@ using System.Data;
 using System.Collections.Generic;
 using System.Linq;
 using SAPbobsCOM;
-using Obdalia.Plugins.BSP.BSPCommon;
-using Obdalia.Int.Platform.BSPInterfaces;
 using Obdalia.Int.Platform.BSPPlugin;
 
 // Create
-using BSPSAPB1.CrossCutting;
-using BSPSAPB1.Entity.Request;
-using BSPSAPB1.Entity.Response;
-using BSPSAPB1.Domain.Processor;
 
 // Logging
-using BSPSAPB1.Data.MSSQL;
 
 using System.Xml;
 using System.Xml.Linq;
@@ -23,7 +16,7 @@ using Obdalia.Pub.Utils;
 
 namespace Obdalia.Int.Platform.BSPSAPB1
 {
-    public class BSPSAPB1 : BSPBasePlugin
+    public partial class BSPSAPB1 : BSPBasePlugin
     {
         /// <summary>
         /// Builds the item import document from the stock rows in result. When result is null, the

@@ -9,6 +9,7 @@ using Obdalia.Int.Platform.BSPSAPB1;
 using System.Threading.Tasks;
 using System.Collections.Concurrent;
 using SAPbobsCOM;
+using Obdalia.Int.Platform.BSPPlugin;
 
 namespace Obdalia.Int.Platform.BSPSAPB1
 {

@@ -355,7 +355,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             catch (Exception ex)
             {
                 LogException(ex);
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(recordSet2);
+                releaseCOMObj(recordSet2);
                 throw ex;
             }
             recordSet2 = null;
@@ -442,7 +442,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(recordSet);
+                releaseCOMObj(recordSet);
             }
         }
 
@@ -468,7 +468,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(recordSet);
+                releaseCOMObj(recordSet);
             }
         }
         private string ExcuteGetXmlString(string sSql, string sMethodName, out int iRecordCount)
@@ -499,7 +499,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(recordSet);
+                releaseCOMObj(recordSet);
             }
         }
         #endregion

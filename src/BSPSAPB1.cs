@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Obdalia.CloudConnect.Common.Run.Entities;
+using System.Xml.Linq;
 using Obdalia.Int.Platform.BSPPlugin;
 using SAPbobsCOM;
 using BspAddon;
@@ -589,18 +589,25 @@ namespace Obdalia.Int.Platform.BSPSAPB1
         private const string BSP_FIELD_LOT_QUANTITY                         = "LotQuantity";
         private const string BSP_FIELD_U_PRIVARA_ConsSt                         = "U_PRIVARA_ConsSt";
         private const string BSP_FIELD_U_PRIVARA_StAb                           = "U_PRIVARA_StAb";
-        private const string BSP_FIELD_U_PRIVARA_ASNT                           = "U_PRIVARA_ASNT";
-        private const string BSP_FIELD_U_PRIVARA_3PL                            = "U_PRIVARA_3PL";
+        private const string BSP_FIELD_U_TRC_ASNT                               = "U_TRC_ASNT";
+        private const string BSP_FIELD_U_TRC_3PL                                = "U_TRC_3PL";
         private const string BSP_FIELD_ALLOW_OVERSHIP                       = "AllowOvership";
-        private const string BSP_FIELD_U_PRIVARA_UCC                            = "U_PRIVARA_UCC";
-        private const string BSP_FIELD_U_PRIVARA_TRACK                          = "U_PRIVARA_TRACK";
-        private const string BSP_FIELD_U_PRIVARA_TRACK_SOI                      = "U_PRIVARA_TRACK_SOI";
-        private const string BSP_FIELD_U_PRIVARA_CARTONCT                       = "U_PRIVARA_CARTONCT";
+        private const string BSP_FIELD_U_TRC_UCC                                = "U_TRC_UCC";
+        private const string BSP_FIELD_U_TRC_TRACK                              = "U_TRC_TRACK";
+        private const string BSP_FIELD_U_TRC_TRACK_SOI                          = "U_TRC_TRACK_SOI";
+        private const string BSP_FIELD_U_TRC_CARTONCT                           = "U_TRC_CARTONCT";
         /// <summary>
         /// TreeType column of document lines. The single-letter values are in the TREE_TYPE_
         /// constants below.
         /// </summary>
         private const string BSP_FIELD_TREE_TYPE                            = "TreeType";
+        private const string BSP_FIELD_INVENTORY_ITEM                       = "InvntItem";
+        private const string BSP_FIELD_FREEZE_FLAG                          = "frozenFor";
+        private const string BSP_FIELD_ITEM_BRCD_CODE                       = "ItemCode";
+        private const string BSP_FIELD_ITEM_PICKING_BIN                     = "Location";
+        private const string SAP_TREETYPE_PARENT                            = "S";
+        private const string SAP_TREETYPE_SALESCHILD                        = "I";
+        private const string SAP_TREETYPE_ONLYCHILD                         = "N";
         private const string BSP_FIELD_PACKAGE_NUM                          = "PackageNum";
 
         private const string BSP_FIELD_SN_NUMBER                            = "SerialNumber";
@@ -622,7 +629,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
         private const string BSP_FIELD_WHSCODE                              = "WarehouseCode";
         private const string BSP_FIELD_PICK_ID_NO                           = "PickIdNo";
         private const string BSP_FIELD_U_PRIVARA_GUID                           = "U_PRIVARA_DocLookupID";
-        private const string BSP_FIELD_U_PRIVARA_LNUM                           = "U_PRIVARA_LNum";
+        private const string BSP_FIELD_U_TRC_LNUM                               = "U_TRC_LNum";
         #endregion
 
         /// <summary>
@@ -977,6 +984,8 @@ namespace Obdalia.Int.Platform.BSPSAPB1
         private bool _bPullSpecialPrice;
         private string _sSpecialPriceBP;
         private string _sPriceLists;
+        private List<string> lstItemFields;
+        private List<XElement> xPriceLists;
 
         #endregion
 
@@ -1076,6 +1085,8 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             // Writes both versions to the trace at info level when the plugin is created, before
             // any settings are read.
             BSPTrace.TextTrace( string.Format( INTEGRATION_VERSION, Resources.BSPSAPB1_VERSION, Resources.SAPIntegration_Version ), ( int )MsgLvl.MSG_INFORM );
+            this._oConfigSettings = new ConfigSettings();
+            this.InitializeLocalVariables();
         }
 
         #endregion

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.OleDb;
 
 using SAPbobsCOM;
+using Obdalia.Int.Platform.BSPPlugin;
 using Obdalia.Pub.Utils;
 
 
@@ -175,7 +176,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
         /// <param name="sHeaderTable"></param>
         /// <param name="sLinesTable"></param>
         /// <param name="iObjectType"></param>
-        public ImportTxnInfo(string sHeaderTable, string sLinesTable, int iObjectType, string sTransactionType, bool bDraft)
+        public ImportTxnInfo(string sHeaderTable, string sLinesTable, int iObjectType, string sTransactionType, bool bDraft = false)
         {
             // Drafts of every document type share one set of tables, so the caller's header and
             // lines tables are ignored and all related tables are fixed to the draft family.

@@ -1,0 +1,47 @@
+using System;
+using Xunit;
+
+namespace BSPSAPB1.Tests
+{
+    public class ConnectTests
+    {
+        [Fact]
+        public void ConnectOpensTheConfiguredCompanyAndDisconnectClosesIt()
+        {
+            using var company = new TestCompany();
+            var request = company.ConnectRequest();
+
+            var response = company.Plugin.Connect(request);
+
+            Assert.Same(request, response);
+            Assert.True(company.Company.Connected);
+            Assert.Equal(company.Folder, company.Company.Server);
+            Assert.Equal(TestCompany.Name, company.Company.CompanyDB);
+            Assert.Equal("manager", company.Company.UserName);
+            Assert.Equal("Test Company", company.Company.CompanyName);
+            company.Plugin.Disconnect();
+            Assert.False(company.Company.Connected);
+        }
+
+        [Fact]
+        public void MissingSapDatabaseSettingGivesItsError()
+        {
+            using var company = new TestCompany();
+
+            var error = Assert.Throws<Exception>(() => company.Plugin.Connect(company.ConnectRequest(("SAPDATABASE", ""))));
+
+            Assert.Equal("SAP integration setting SAP Database is empty.", error.Message);
+        }
+
+        [Fact]
+        public void ACompanyThatDoesNotExistFailsWithTheDiApiError()
+        {
+            using var company = new TestCompany();
+
+            var error = Assert.Throws<Exception>(() => company.Plugin.Connect(company.ConnectRequest(("SAPDATABASE", "NOSUCHCO"))));
+
+            Assert.Contains("NOSUCHCO", error.Message);
+            Assert.False(company.Company.Connected);
+        }
+    }
+}

@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Xml;
+using Obdalia.Int.Platform.BSPSAPB1;
+
+namespace BSPSAPB1.Tests
+{
+    /// <summary>
+    /// A company database made for one test: a folder holding the company's SQL script, which the
+    /// SAP stand-in restores on the first Connect, and the plug-in connected to it as host/ does.
+    /// </summary>
+    internal sealed class TestCompany : IDisposable
+    {
+        public const string Name = "TESTCO";
+        public string Folder { get; } = Path.Combine(Path.GetTempPath(), "bspsapb1-" + Guid.NewGuid().ToString("N"));
+        public Obdalia.Int.Platform.BSPSAPB1.BSPSAPB1 Plugin { get; } = new Obdalia.Int.Platform.BSPSAPB1.BSPSAPB1();
+
+        public TestCompany(string sql = "", string sqlType = "MSSQL2016")
+        {
+            Directory.CreateDirectory(Folder);
+            File.WriteAllText(Path.Combine(Folder, Name + ".sql"),
+                "INSERT INTO OADM (CompnyName) VALUES ('Test Company');\n" + sql);
+            SqlType = sqlType;
+        }
+
+        public string SqlType { get; }
+
+        public XmlNode ConnectRequest(params (string Name, string Value)[] overrides)
+        {
+            var settings = new System.Collections.Generic.Dictionary<string, string>
+            {
+                { "SQLSERVER.SERVERNAME", Folder }, { "SQLSERVER.USERNAME", "sa" }, { "SQLServer.Password", "pw" },
+                { "SQLTYPE", SqlType }, { "SAPDATABASE", Name.ToLowerInvariant() }, { "SAPUSERNAME", "manager" }, { "SAPPassword", "pw" },
+            };
+            foreach (var (name, value) in overrides)
+                settings[name] = value;
+            var xml = "<Request><Parameters>";
+            foreach (var setting in settings)
+                xml += $"<Parameter Type=\"Configuration\" Name=\"{setting.Key}\">{setting.Value}</Parameter>";
+            return Request(xml + "</Parameters></Request>");
+        }
+
+        public Obdalia.Int.Platform.BSPSAPB1.BSPSAPB1 Connect()
+        {
+            Plugin.Connect(ConnectRequest());
+            return Plugin;
+        }
+
+        public SAPbobsCOM.Company Company =>
+            (SAPbobsCOM.Company)typeof(Obdalia.Int.Platform.BSPSAPB1.BSPSAPB1).GetField("_oCompany", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Plugin);
+
+        public static XmlNode Request(string xml)
+        {
+            var document = new XmlDocument();
+            document.LoadXml(xml);
+            return document.DocumentElement;
+        }
+
+        public void Dispose()
+        {
+            if (Company != null && Company.Connected)
+                Plugin.Disconnect();
+            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+            Directory.Delete(Folder, true);
+        }
+    }
+}
