@@ -337,7 +337,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                         XmlNode baseEntry = e.SelectSingleNode(BSP_FIELD_BASE_ENTRY);
                         if (baseEntry == null || string.IsNullOrEmpty(baseEntry.InnerText))
                         {
-                            throw new Exception("BaseRef is required for every line.");
+                            throw new Exception("BaseEntry is required for every line.");
                         }
                     });
 

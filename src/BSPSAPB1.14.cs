@@ -20,7 +20,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1 {
             try {
                 XmlNode xmlShipment = xmlRequest.SelectSingleNode(string.Format("//{0}", XML_SHIPMENT));
                 XmlNode xmlOrder = xmlRequest.SelectSingleNode(string.Format("//{0}", XML_ORDER));
-                List<XmlNode> itemList = xmlOrder.SelectNodes("descendant::Item").Cast<XmlNode>().ToList();
+                List<XmlNode> itemList = xmlOrder == null ? null : xmlOrder.SelectNodes("descendant::Item").Cast<XmlNode>().ToList();
                 string sPickTicketNumber = xmlShipment.SelectSingleNode(BSP_FIELD_PICK_ID_NO) == null ? string.Empty :
                          xmlShipment.SelectSingleNode(BSP_FIELD_PICK_ID_NO).InnerText;
                 // remove invalid U_TRC_ASNT
@@ -310,6 +310,8 @@ namespace Obdalia.Int.Platform.BSPSAPB1 {
                                 oDelNote.Remove();
                                 oDelNote = (Documents)_oCompany.GetBusinessObject(BoObjectTypes.oDeliveryNotes);
                                 oDelNote.GetByKey(oldDocEntry);
+                                // The status and the address copy name the delivery, not the removed draft.
+                                newDocEntry = oldDocEntry;
                             }
                         }
                         catch (Exception) {

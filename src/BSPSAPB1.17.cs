@@ -111,7 +111,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
 
                     // Only open requests ("O") can be turned into a transfer.
                     if (sIntransitStatus != "O")
-                    { throw new Exception(string.Format(MESSAGE_ITR_NOT_OPEN_ERROR, sDocNum)); }
+                    { throw new Exception(string.Format(MESSAGE_ITR_NOT_OPEN_ERROR, ITDocument.DocNum)); }
                     // Partner-level settings are read per request, keyed by the target warehouse.
                     GetPartnerLevelConfigSettings(xToWhs.InnerText, DOCUMENTTYPE_WAREHOUSE_STOCK_TRANSFER_RECEIPT_ADVICE);
                     bPartnerLevelConfig = _oConfigSettings.GetBoolValue(FRAMEWORK_PARAM_PARTNER_LEVEL, false);

@@ -40,11 +40,9 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             // line per match instead of its duplicates.
             xLines = MergeDuplicateLines(oITRDocument, xLines, bBaseOnPT, bFromBin, bToBin);
 
-            if (bOverrideLotSerial)
-            {
-                // Only created in the override scenario, where ProcessUpdatedLots fills it.
-                _dicITRLotsUpdate = new Dictionary<string, List<ITRSerialBatch>>();
-            }
+            // Reset on every call like the rollback data; only the override scenario fills it
+            // (ProcessUpdatedLots).
+            _dicITRLotsUpdate = new Dictionary<string, List<ITRSerialBatch>>();
 
           //Get Lots
 
@@ -271,9 +269,6 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 XmlNode xBaseLine = xn.SelectSingleNode(BSP_FIELD_BASE_LINE);
                 XmlNode xItemCode = xn.SelectSingleNode(BSP_FIELD_ITEM_CODE);
                 XmlNode xQuantity = xn.SelectSingleNode("Quantity");
-                // A line is merged into an earlier one only when base line, item code and quantity
-                // text all match exactly. Otherwise it is kept as its own line.
-                XmlNode xbci = retLine.Where(x => x.SelectSingleNode(BSP_FIELD_BASE_LINE).InnerText == xBaseLine.InnerText && x.SelectSingleNode(BSP_FIELD_ITEM_CODE).InnerText == xItemCode.InnerText && x.SelectSingleNode("Quantity").InnerText == xQuantity.InnerText).FirstOrDefault();
 
                 List<XmlNode> Lots = xn.SelectNodes(XML_LOT).Cast<XmlNode>().ToList();
                 List<XmlNode> Bins = xn.SelectNodes(XML_BIN_ALLOCATION).Cast<XmlNode>().ToList();
@@ -294,6 +289,10 @@ namespace Obdalia.Int.Platform.BSPSAPB1
 
                 if (xQuantity == null || string.IsNullOrEmpty(xQuantity.InnerText))
                     throw new Exception(string.Format(MESSAGE_IT_QTY_MISSING_ERROR, sItCode));
+
+                // A line is merged into an earlier one only when base line, item code and quantity
+                // text all match exactly. Otherwise it is kept as its own line.
+                XmlNode xbci = retLine.Where(x => x.SelectSingleNode(BSP_FIELD_BASE_LINE).InnerText == xBaseLine.InnerText && x.SelectSingleNode(BSP_FIELD_ITEM_CODE).InnerText == xItemCode.InnerText && x.SelectSingleNode("Quantity").InnerText == xQuantity.InnerText).FirstOrDefault();
 
                 var iBaseline = int.Parse(xBaseLine.InnerText);
 

@@ -133,7 +133,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
 
                         if (bHaveAutoItem)
                         {//19041.If auto item, then remove proportion.
-                            if (sTransactionType.EndsWith(ASN_ADDON_SOPI) || sTransactionType.EndsWith(ASN_ADDON_SOTPI) || sTransactionType.EndsWith(ASN_ADDON_SOI))
+                            if (sTransactionType.EndsWith(ASN_ADDON_SOPI))
                             {
                                 AdjustAutoComponent(oDocument, dicLineItemASN.Values.ToList(), bIncludeComponent, SAP_TABLE_DRAFT_DETAIL);
                             }
@@ -152,16 +152,15 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                             throw new Exception(sError);
 			            }
                         int iRetVal = oDocument.SaveDraftToDocument();
-           			    // The same GUID is looked up in the goods receipt table to find the
-           			    // document that SaveDraftToDocument posted. The lookup runs before iRetVal
-           			    // is checked.
-           			    int iRealDocEntry = int.Parse(GetDocEntryByGUID(doc_guid, SAP_TABLE_GOODRECEIPTSPO));
                         if (iRetVal != 0)
                         {
                             int iError = 0; string sError = string.Empty;
 					        _oCompany.GetLastError(out iError, out sError);
                             throw new Exception(sError);
 				        }
+           			    // The same GUID is looked up in the goods receipt table to find the
+           			    // document that SaveDraftToDocument posted.
+           			    int iRealDocEntry = int.Parse(GetDocEntryByGUID(doc_guid, SAP_TABLE_GOODRECEIPTSPO));
 
                         //Remove draft document
                         oDocument.GetByKey(iDocEntry);
@@ -481,7 +480,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                     oPODocument.GetByKey(iPoKey);
 
                     // 24419, Update the information. 
-                    UpdateBOMInfo(iSoKey, SAP_TABLE_PURCHASEORDER_DETAIL, "22", bPOPrtnSetting, (BoObjectTypes)OBJECT_TYPE_PURCHASEORDER);
+                    UpdateBOMInfo(iPoKey, SAP_TABLE_PURCHASEORDER_DETAIL, "22", bPOPrtnSetting, (BoObjectTypes)OBJECT_TYPE_PURCHASEORDER);
 
                     _ResponseStatusList.Add(new ResponseStatus(StatusSeverity.Warning, string.Format(MESSAGE_DROPSHIP_SUCCESS, iSoID),
                                 TransactionMode.Export, "Purchase Order", iPoKey.ToString(), oPODocument.DocNum.ToString()));

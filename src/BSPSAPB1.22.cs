@@ -208,9 +208,11 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                                         // Each batch row covers at most what is still required.
                                         // For example, with 10 required and a row of 6, the row
                                         // assigns 6 and 4 remain for the next row.
+                                        // The row keeps what it has left for later lines.
                                         if (dDocLineQuantity <= double.Parse(lot["Quantity"].InnerText))
                                         {
                                             sQty = dDocLineQuantity.ToString();
+                                            lot["Quantity"].InnerText = (double.Parse(lot["Quantity"].InnerText) - dDocLineQuantity).ToString();
                                             dDocLineQuantity = 0;
                                         }
                                         else
@@ -218,7 +220,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                                             sQty = lot["Quantity"].InnerText;
                                             dDocLineQuantity = dDocLineQuantity - double.Parse(sQty);
 
-                                            lot["Quantity"].InnerText = (double.Parse(lot["Quantity"].InnerText) - dDocLineQuantity).ToString();
+                                            lot["Quantity"].InnerText = "0";
                                         }
                                         // The per-UoM factor is passed to SetBatchNumber together
                                         // with the quantity taken from the row.

@@ -31,7 +31,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             LogMethodStarted(_sCLASS_NAME, sMethodName);
             if (_oConfigSettings.GetBoolValue(FRAMEWORK_PARAM_DUPLICATE_PO, false, bDuplicatePOParterSetting))
             {
-                string sDuplicatePOCheck = _oConfigSettings.GetValue("DuplicatePOCheck");
+                string sDuplicatePOCheck = _oConfigSettings.GetValue("DuplicatePOCheck") ?? string.Empty;
                 // Values are spliced into the SQL text, so every XML value goes through
                 // EscapeCharacter first; sQueryTable is inserted as given.
                 string sDuplicatePOSql = "SELECT 1 FROM {0} WHERE [CardCode] = '{1}' AND [CANCELED] = 'N' ";
@@ -581,10 +581,8 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                         }
                     }
                     else {
-                        // The query selects no BaseLine or BaseEntry columns, so
-                        // Element("BaseLine") returns null on every row and .Value would throw
-                        // when this branch runs.
-                        foreach (var gEle in sExpensesInfo.Elements().Where(g => g.Element("BaseLine").Value.Equals(baseLine) && g.Element("BaseEntry").Value.Equals(baseEntry)).ToArray())
+                        // The order's line freight rows of the line's base line are copied in.
+                        foreach (var gEle in sExpensesInfo.Elements().Where(g => g.Element("BaseDocLine").Value.Equals(baseLine) && g.Element("BaseDocEntry").Value.Equals(baseEntry)).ToArray())
                         {
                             foreach (var eEle in gEle.Elements())
                             {

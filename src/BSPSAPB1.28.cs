@@ -233,6 +233,13 @@ namespace Obdalia.Int.Platform.BSPSAPB1
 
 
 
+            // A side (S ship-to, B bill-to) that the request gives no address field for keeps its
+            // address.
+            foreach (string side in new[] { "S", "B" }.Where(side => !_ManuallyUpadateFields.Any(f => f.Key.EndsWith(side) && f.Value.Length > 0)).ToList())
+            {
+                addressFileds.Where(f => f.EndsWith(side)).ToList().ForEach(f => _ManuallyUpadateFields.Remove(f));
+            }
+
             if (needManuallyUpdateShipTo || needManuallyUpdateBillTo)
             {
                 int Entry = oDocument.DocEntry;

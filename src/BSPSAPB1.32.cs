@@ -407,6 +407,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                         xmlWriter.WriteAttributeString(STATUSSEVERITY_ATTRIBUTE, response.Severity.ToString());
                         xmlWriter.WriteAttributeString(STATUSMESSAGE_ATTRIBUTE, response.Message);
                         break;
+                    case TransactionMode.Export:
                     case TransactionMode.Import:
                     case TransactionMode.Reject:
                         // Inbound
@@ -417,7 +418,6 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                         xmlWriter.WriteAttributeString(XML_TRANSACTION_KEY, response.TransactionKey);
                         xmlWriter.WriteAttributeString(XML_TRANSACTION_ID, response.TransactionID);
                         break;
-                    // Any other mode writes an empty status element with no attributes.
                     default:
                         break;
                 }
@@ -443,6 +443,12 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             string method = "WriteImportTransactionResponseData()";
             LogMethodStarted(_sCLASS_NAME, method);
 
+            // The id lists are made when a request first brings TransactionKey values; before that there is nothing to write.
+            if (this._InvoiceTxnIds == null)
+            {
+                LogMethodEnded(_sCLASS_NAME, method);
+                return;
+            }
             // Invoice
             if (this._InvoiceTxnIds.Any() || this._InvoiceDraftTxnIds.Any())
             {

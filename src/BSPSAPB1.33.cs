@@ -462,17 +462,9 @@ namespace Obdalia.Int.Platform.BSPSAPB1
 
                     if (asnDetail.lstPackages.Any())
                     {
-                        Package package = null;
-                        // Tree types "T", or components included, get a copied package so that
-                        // changing its quantity leaves the shared source package untouched.
-                        if (bIncludeComponents || asnDetail.TreeType == "T" || asnDetail.FatherType=="T" )
-                        {
-                            package = new Package(asnDetail.lstPackages[0]);
-                        }
-                        else
-                        {
-                            package = asnDetail.lstPackages[0];
-                        }
+                        // A copy, so that setting its quantity leaves the package that the other
+                        // items packed in it share untouched.
+                        Package package = new Package(asnDetail.lstPackages[0]);
                         package.Quantity = asnDetail.Quantity;
                         // itemDetail is reset to null on every iteration, so this branch always
                         // runs and the merge branch below never does.

@@ -411,7 +411,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             }
 
             #region Filter for 3PLs
-            if (_sDocumentType == "PickTicket")
+            if (_sDocumentType.ToUpper() == DOCUMENTTYPE_PICK_TICKET)
             {
                 if (!string.IsNullOrEmpty(_s3PLValues))
                 {
@@ -623,7 +623,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             string sReadAddress = "[OSHP].[TrnspName]";
 
             sReadAddress = "UPPER(" + sReadAddress + ")";
-            sAddressTypeValue = CheckNameforSQL(sAddressTypeValue, "LIKE");
+            sAddressTypeValue = CheckNameforSQL(sAddressTypeValue);
             if (!string.IsNullOrWhiteSpace(sAddressTypeValue))
             {
                 if (string.IsNullOrEmpty(sWhereSql))

@@ -469,8 +469,8 @@ namespace Obdalia.Int.Platform.BSPSAPB1
         /// Groups headers per customer/father set and per ASN type, then applies each of the five
         /// consolidation rules. A header is included only when its ConsolidatedBy matches a rule
         /// and its key fields are non-empty, so any other header is dropped from the result. In mix
-        /// mode, headers without draft consolidation are passed through unchanged first. They also
-        /// still pass through the rule filters, so they can appear twice.
+        /// mode, headers without draft consolidation are passed through unchanged first, and only
+        /// the others go through the rules.
         /// </summary>
         private List<TxnHeader> ConsolidateDocHeader(List<TxnHeader> lstConsoHeaders, bool bMixConsolidation = false)
         {
@@ -481,6 +481,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             if (bMixConsolidation)
             {
                 lstConsoedHeaders.AddRange(lstConsoHeaders.Where(hdr => hdr.IncludeDraftConsolidation == false).ToList());
+                lstConsoHeaders = lstConsoHeaders.Where(hdr => hdr.IncludeDraftConsolidation).ToList();
                 lstCustomers = GroupCustomerwithFatherCode(lstConsoHeaders);
             }
             else

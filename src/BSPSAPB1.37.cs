@@ -247,15 +247,15 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 return;
             }
 
-            // foreach condolidator
-            List<string> lsDocEntry = lstConsolidatedHeaders.Where(x => x.ConsolidatedDocEntry != x.InitialEntry).Select(x => x.InitialEntry).ToList();
+            // foreach condolidator: the documents that others were consolidated into
+            List<string> lsDocEntry = lstConsolidatedHeaders.Where(x => x.ConsolidatedDocEntry != x.InitialEntry).Select(x => x.ConsolidatedDocEntry).Distinct().ToList();
 
             foreach (string sDocEntry in lsDocEntry)
             {
                 // SingleOrDefault throws if two shipments share this DocEntry.
                 Shipment initialShipment = lstShipments.Where(x => x.DocEntry == sDocEntry).SingleOrDefault();
 
-                var lstConsolOrder = lstConsolidatedHeaders.Where(x => x.ConsolidatedDocEntry == sDocEntry).Select(x => x.DocEntry).ToList();
+                var lstConsolOrder = lstConsolidatedHeaders.Where(x => x.ConsolidatedDocEntry == sDocEntry && x.InitialEntry != sDocEntry).Select(x => x.InitialEntry).ToList();
 
                 foreach (string sConsolOrder in lstConsolOrder)
                 {

@@ -103,10 +103,8 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 }
                 else
                 {
-                    // FirstOrDefault yields null when no row matches both the item code and
-                    // sPriceListNumber, and decimal.Parse(null) throws. A non-empty lstPriceData
-                    // is therefore not enough; it must hold a row for this item and list. Only the
-                    // first match is used when several exist.
+                    // The price of the first row for both the item code and sPriceListNumber; an
+                    // item with no price in the list is priced at zero.
                     amount = decimal.Parse(
                        lstPriceData.Where(price =>
                        {
@@ -115,7 +113,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                                            .Element(BSP_FIELD_ITEM_CODE)?.Value &&
                                        price.Element("PriceList").Value ==
                                        sPriceListNumber;
-                       }).Select(price => { return price.Element("Price").Value; }).FirstOrDefault());
+                       }).Select(price => { return price.Element("Price").Value; }).FirstOrDefault() ?? "0");
                 }
             }
 
@@ -159,10 +157,9 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             {
                 bpCatalog = item_bpcatalog_group.Where(bpcatalog =>
                 {
-                    // The filter compares the catalog CardCode with a CardCode on the item row. A
-                    // row without that element throws on .Value when the sequence is enumerated.
-                    return bpcatalog.Element(BSP_FIELD_CARD_CODE).Value ==
-                           item_row.Element(BSP_FIELD_CARD_CODE).Value;
+                    // The catalog rows are matched to the item on the item code.
+                    return bpcatalog.Element(BSP_FIELD_ITEM_CODE).Value ==
+                           item_row.Element(BSP_FIELD_ITEM_CODE).Value;
                 }).Select(bpcatalog =>
                 {
                     return new KeyValuePair<string, string>(
@@ -301,8 +298,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 }
                 else
                 {
-                    // This throws when lstPriceData has no row for this item and list, because
-                    // FirstOrDefault yields null and decimal.Parse(null) throws.
+                    // As in CreateItemNE, an item with no price in the list is priced at zero.
                     amount = decimal.Parse(
                        lstPriceData.Where(price =>
                        {
@@ -311,7 +307,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                                            .Element(BSP_FIELD_ITEM_CODE)?.Value &&
                                        price.Element("PriceList").Value ==
                                        sPriceListNumber;
-                       }).Select(price => { return price.Element("Price").Value; }).FirstOrDefault());
+                       }).Select(price => { return price.Element("Price").Value; }).FirstOrDefault() ?? "0");
                 }
 
             }
@@ -367,8 +363,8 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             {
                 bpCatalog = item_bpcatalog_group.Where(bpcatalog =>
                 {
-                    return bpcatalog.Element(BSP_FIELD_CARD_CODE).Value ==
-                           item_row.Element(BSP_FIELD_CARD_CODE).Value;
+                    return bpcatalog.Element(BSP_FIELD_ITEM_CODE).Value ==
+                           item_row.Element(BSP_FIELD_ITEM_CODE).Value;
                 }).Select(bpcatalog =>
                 {
                     return new KeyValuePair<string, string>(

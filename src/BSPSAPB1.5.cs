@@ -34,7 +34,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             List<XElement> xBPCatalog = new List<XElement>();
             List<XElement> xUDFS = new List<XElement>();
             List<XElement> xBarCodes = new List<XElement>();
-            List<XElement> xPriceLists = new List<XElement>();
+            xPriceLists = new List<XElement>();
             List<XElement> xEPriceLists = new List<XElement>();
 
             string sItemFields = @"ItemCode,ItemName,ItmsGrpCod,InvntItem,frozenFor";
@@ -42,7 +42,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             string sOnHandFields = @"ItemCode,WhsCode,OnHand";
             string sBarCodeFields = @"BcdCode,BcdName";
 
-            List<string> lstItemFields = sItemFields.Split(',').ToList();
+            lstItemFields = sItemFields.Split(',').ToList();
             List<string> lstWarehouseFields = sWarehouseFields.Split(',').ToList();
             List<string> listOnHandFields = sOnHandFields.Split(',').ToList();
             List<string> lstBarCodeFields = sBarCodeFields.Split(',').ToList();
@@ -99,7 +99,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                         // Warehouses are picked by their Location column, so a warehouse appears
                         // only if its location was matched above.
                         xBPWarehouse = this.QueryItemCatalogRelatedData(SAP_TABLE_WAREHOUSE, lstLocationCodes, "Location", null, null, null, null, null, false, false, null);
-                        xBPWarehouse.Elements().ToList().ForEach(e => lstWarehouseCodes.Add(e.Element("WhsCode").Value));
+                        xBPWarehouse?.Elements().ToList().ForEach(e => lstWarehouseCodes.Add(e.Element("WhsCode").Value));
                     }
                     else if (_sSearchMethod == SEARCH_METHDO_BY_WAREHOUSE)
                     {
@@ -107,7 +107,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                         // same split, trim and blank-drop as location mode.
                         xBPWarehouse = this.QueryItemCatalogRelatedData(SAP_TABLE_WAREHOUSE, _sWhsLctns.Split(';').Where(e => !string.IsNullOrEmpty(e.Trim())).Select(e => e.Trim()).ToList(),
                                                                         BSP_FIELD_WHS_CODE, null, null, null, null, null, false, false, null);
-                        xBPWarehouse.Elements().ToList().ForEach(e => lstWarehouseCodes.Add(e.Element(BSP_FIELD_WHS_CODE).Value));
+                        xBPWarehouse?.Elements().ToList().ForEach(e => lstWarehouseCodes.Add(e.Element(BSP_FIELD_WHS_CODE).Value));
 
                         // Query bin location code
                         xBPLocation = this.QueryItemCatalogRelatedData("OLCT", lstLocationCodes, "Code", null, null, null, null, null, false, false, null);
@@ -197,8 +197,8 @@ namespace Obdalia.Int.Platform.BSPSAPB1
 
                 // The price source defaults to last purchase price. It is trimmed here and
                 // compared case-insensitively below.
-                string sPriceListName = string.IsNullOrEmpty(_sPriceSource) ? PRICE_SOURCE_LAST_PURCHASE : _sPriceSource.Trim();
-                string sPriceListNumber = string.Empty;
+                sPriceListName = string.IsNullOrEmpty(_sPriceSource) ? PRICE_SOURCE_LAST_PURCHASE : _sPriceSource.Trim();
+                sPriceListNumber = string.Empty;
 
                 // Query item's special price based on Price list
                 if (sPriceListName.ToUpper() != PRICE_SOURCE_LAST_PURCHASE.ToUpper() && sPriceListName.ToUpper() != PRICE_SOURCE_LAST_EVALUATED.ToUpper())
@@ -208,7 +208,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
 
                     // An unknown price-list name falls back to last purchase price and records a
                     // warning, so the run continues.
-                    if (priceList.Elements().FirstOrDefault() == null)
+                    if (priceList?.Elements().FirstOrDefault() == null)
                     {
                         _WarningMessageList.Add(string.Format(MESSAGE_INVALID_PRICE_SOURCE, sPriceListName, PRICE_SOURCE_LAST_PURCHASE));
                         sPriceListName = PRICE_SOURCE_LAST_PURCHASE;
@@ -237,6 +237,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 {
                     sPriceListName = PRICE_SOURCE_LAST_EVALUATED;
                 }
+                lstPriceData = xPrice?.Elements().ToList();
 
                 // When disabled, the five lists stay empty. The group joins below then give each
                 // item empty barcode, catalog, UDF and pricing groups instead of dropping it.
@@ -253,7 +254,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                     List<XElement> lstItems = xItems.Elements()?.OrderBy(i => i.Element(BSP_FIELD_ITEM_CODE).Value)?.ToList();
                     // Only warehouses in the selected code list are kept, and only on-hand rows
                     // for both a requested item and a selected warehouse.
-                    List<XElement> lstWarehouseData = xBPWarehouse?.Elements()?.Where(e => lstWarehouseCodes.Contains(e.Element(BSP_FIELD_WHS_CODE).Value))?.ToList();
+                    lstWarehouseData = xBPWarehouse?.Elements()?.Where(e => lstWarehouseCodes.Contains(e.Element(BSP_FIELD_WHS_CODE).Value))?.ToList() ?? new List<XElement>();
                     List<XElement> lstOnHandData = xOnHand?.Elements()?.Where(i => lstItemIds.Contains(i.Element(BSP_FIELD_ITEM_CODE).Value) && lstWarehouseCodes.Contains(i.Element(BSP_FIELD_WHS_CODE).Value))?.ToList();
 
                     // Both flags default to "False". They are compared trimmed and upper-cased, so

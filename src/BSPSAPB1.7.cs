@@ -27,14 +27,14 @@ namespace Obdalia.Int.Platform.BSPSAPB1 {
 			List<XElement> xlsUPCIDs = new List<XElement>(); // all XML data about UPC IDs
 			List<XElement> xlsBPCatalogs = new List<XElement>(); // all XML data about OSCN
 			List<XElement> xlsPriceList = new List<XElement>(); // all XML data about ITM1 
-			List<XElement> xPriceLists = new List<XElement>(); // all XML data about OPLN
+			xPriceLists = new List<XElement>(); // all XML data about OPLN
 			List<XElement> lstSpecialPrice = new List<XElement>(); // all XML data about OSPP
 			XElement xWarehouseData = null; // all XML data about OLCT (locations), OWHS (warehouses)
 			XElement xInventories = null; //return the returned XML file by QuerieInventory or QuerieInventoryByLocation function
 			XElement xBarcodes = null; // all barcodes
 			XElement xItemGroup = null; // all item group
 
-			List<string> lstItemFields = @"ItemCode,ItemName,FrgnName,ItmsGrpCod,CstGrpCode,CodeBars,PrchseItem,SellItem,InvntItem,OnHand,IsCommited,OnOrder,DfltWH,CardCode,SuppCatNum,BuyUnitMsr,NumInBuy,ReorderQty,MinLevel,LstEvlDate,SalUnitMsr,NumInSale,PicturName,LastPurCur,LastPurDat,ManSerNum,SHeight1,SHght1Unit,SHeight2,SHght2Unit,SWidth1,SWdth1Unit,SWidth2,SWdth2Unit,SLength1,SLen1Unit,Slength2,SLen2Unit,SVolume,SVolUnit,SWeight1,SWght1Unit,SWeight2,SWght2Unit,BHeight1,BHght1Unit,BHeight2,BHght2Unit,BWidth1,BWdth1Unit,BWidth2,BWdth2Unit,BLength1,BLen1Unit,Blength2,BLen2Unit,BVolume,BVolUnit,BWeight1,BWght1Unit,BWeight2,BWght2Unit,SalFactor1,SalFactor2,SalFactor3,SalFactor4,PurFactor1,PurFactor2,PurFactor3,PurFactor4,CreateDate,CreateTS,UpdateDate,UpdateTS,AvgPrice,ShipType,ItemType,BaseUnit,CountryOrg,StockValue,PricingPrc,InvntryUom,OrdrMulti,MinOrdrQty,ItemClass,InventryNo,Location,CapDate,AcqDate,RetDate,IWeight1,IWght1Unit,IWeight2,IWght2Unit,PrdStdCst,PriceUnit,TaxCatCode,UserText".Split(',').ToList();
+			lstItemFields = @"ItemCode,ItemName,FrgnName,ItmsGrpCod,CstGrpCode,CodeBars,PrchseItem,SellItem,InvntItem,OnHand,IsCommited,OnOrder,DfltWH,CardCode,SuppCatNum,BuyUnitMsr,NumInBuy,ReorderQty,MinLevel,LstEvlDate,SalUnitMsr,NumInSale,PicturName,LastPurCur,LastPurDat,ManSerNum,SHeight1,SHght1Unit,SHeight2,SHght2Unit,SWidth1,SWdth1Unit,SWidth2,SWdth2Unit,SLength1,SLen1Unit,Slength2,SLen2Unit,SVolume,SVolUnit,SWeight1,SWght1Unit,SWeight2,SWght2Unit,BHeight1,BHght1Unit,BHeight2,BHght2Unit,BWidth1,BWdth1Unit,BWidth2,BWdth2Unit,BLength1,BLen1Unit,Blength2,BLen2Unit,BVolume,BVolUnit,BWeight1,BWght1Unit,BWeight2,BWght2Unit,SalFactor1,SalFactor2,SalFactor3,SalFactor4,PurFactor1,PurFactor2,PurFactor3,PurFactor4,CreateDate,CreateTS,UpdateDate,UpdateTS,AvgPrice,ShipType,ItemType,BaseUnit,CountryOrg,StockValue,PricingPrc,InvntryUom,OrdrMulti,MinOrdrQty,ItemClass,InventryNo,Location,CapDate,AcqDate,RetDate,IWeight1,IWght1Unit,IWeight2,IWght2Unit,PrdStdCst,PriceUnit,TaxCatCode,UserText".Split(',').ToList();
 
 			#endregion
 			try {
@@ -71,10 +71,10 @@ namespace Obdalia.Int.Platform.BSPSAPB1 {
 					// warehouse in the named locations.
 					if (_sSearchMethod == SEARCH_METHDO_BY_LOACTION) {
 						lstLocationNames = _sWhsLctns.Split(';').Where(e => { return !string.IsNullOrEmpty(e.Trim()); }).Select(e => e.Trim()).ToList();
-						QueryItemCatalogRelatedData("OLCT", lstLocationNames, "Location").Elements().ToList().ForEach(l => { lstLocationCodes.Add(l.Element("Code").Value); });
+						QueryItemCatalogRelatedData("OLCT", lstLocationNames, "Location")?.Elements().ToList().ForEach(l => { lstLocationCodes.Add(l.Element("Code").Value); });
 
 						xWarehouseData = QueryItemCatalogRelatedData(SAP_TABLE_WAREHOUSE, lstLocationCodes, "Location");
-						xWarehouseData.Elements().ToList().ForEach(w => {
+						xWarehouseData?.Elements().ToList().ForEach(w => {
 							lstWarehouseCodes.Add(w.Element(BSP_FIELD_WHS_CODE).Value);
 						}
 						);
@@ -82,7 +82,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1 {
 					// if using warehouse
 					if (_sSearchMethod == SEARCH_METHDO_BY_WAREHOUSE) {
 						xWarehouseData = QueryItemCatalogRelatedData(SAP_TABLE_WAREHOUSE, _sWhsLctns.Split(';').Where(e => { return !string.IsNullOrEmpty(e.Trim()); }).Select(e => e.Trim()).ToList(), BSP_FIELD_WHS_CODE);
-						xWarehouseData.Elements().ToList().ForEach(w => {
+						xWarehouseData?.Elements().ToList().ForEach(w => {
 							lstWarehouseCodes.Add(w.Element(BSP_FIELD_WHS_CODE).Value);
 						}
 						);
@@ -103,7 +103,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1 {
 
 
 				//1.3 Get in warehouse info
-				xInventories = QueryItemCatalogRelatedData("OITW", lstItemIds, BSP_FIELD_ITEM_CODE, null, null, new List<string> { BSP_FIELD_ITEM_CODE, BSP_FIELD_WHS_CODE, "OnHand" }, sItemQuerySql, BSP_FIELD_ITEM_CODE);
+				xInventories = QueryItemCatalogRelatedData("OITW", lstItemIds, BSP_FIELD_ITEM_CODE, null, null, new List<string> { BSP_FIELD_ITEM_CODE, BSP_FIELD_WHS_CODE, "OnHand", "IsCommited", "OnOrder" }, sItemQuerySql, BSP_FIELD_ITEM_CODE);
 
 				//1.4 query barcode list
 				xBarcodes = QueryItemCatalogRelatedData("OBCD", lstItemIds, BSP_FIELD_ITEM_CODE, null, null, new List<string> { BSP_FIELD_ITEM_CODE, "BcdCode", "BcdName", "BcdEntry" }, sItemQuerySql, BSP_FIELD_ITEM_CODE);
@@ -158,15 +158,15 @@ namespace Obdalia.Int.Platform.BSPSAPB1 {
 				// An empty price source defaults to last purchase price. The comparisons below
 				// ignore case, and the two built-in sources are normalized back to their constant
 				// spelling.
-				string sPriceListName = string.IsNullOrEmpty(_sPriceSource) ? PRICE_SOURCE_LAST_PURCHASE : _sPriceSource.Trim();
-				string sPriceListNumber = string.Empty;
+				sPriceListName = string.IsNullOrEmpty(_sPriceSource) ? PRICE_SOURCE_LAST_PURCHASE : _sPriceSource.Trim();
+				sPriceListNumber = string.Empty;
 
 				if (sPriceListName.ToUpper() != PRICE_SOURCE_LAST_PURCHASE.ToUpper() && sPriceListName.ToUpper() != PRICE_SOURCE_LAST_EVALUATED.ToUpper()) {
 					// if exists, extract price;
 					XElement xPriceList = QueryItemCatalogRelatedData("OPLN", new List<string> { sPriceListName }, "ListName");
 					// An unknown price list name does not fail. A warning is recorded, and the
 					// source falls back to last purchase price, leaving xPrice null.
-					if (xPriceList.Elements()?.FirstOrDefault() == null) {
+					if (xPriceList?.Elements()?.FirstOrDefault() == null) {
 						_WarningMessageList.Add(string.Format(MESSAGE_INVALID_PRICE_SOURCE, sPriceListName, PRICE_SOURCE_LAST_PURCHASE));
 						sPriceListName = PRICE_SOURCE_LAST_PURCHASE;
 					} else {
@@ -201,11 +201,11 @@ namespace Obdalia.Int.Platform.BSPSAPB1 {
 
 					//2.2.1 Assgin all inventory data to XML, only add data for the current item catalog.
 					List<XElement> lstItem = new List<XElement>();
-					List<XElement> lstWarehouseData = new List<XElement>();
+					lstWarehouseData = new List<XElement>();
 					List<XElement> lstInventory = new List<XElement>();
-					List<XElement> lstPriceData = new List<XElement>();
+					lstPriceData = new List<XElement>();
 					List<XElement> lstBarcode = new List<XElement>();
-					List<XElement> lstItemGroupData = new List<XElement>();
+					lstItemGroupData = new List<XElement>();
 					List<XElement> lstLastPurchasePrice = new List<XElement>();
 					List<XElement> lstLastEvaluatedPrice = new List<XElement>();
 

@@ -527,7 +527,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                         else
                         {
                             sSQL = "select [ItemCode],CAST(CAST(OpenValue/OpenQty as numeric(19,2))as numeric(19, 6))as [CalcPrice] from " +
-                                "(select row_number()over(partition by ItemCode order by DocDate,TransNum desc) as num, * from " + sTempTargetTable + " ";
+                                "(select row_number()over(partition by ItemCode order by DocDate desc,TransNum desc) as num, * from " + sTempTargetTable + " ";
                         }      
                     }
                     else

@@ -594,7 +594,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
 
         private XmlNode CreateAtt(XmlNode xmlRequest, string attName, string value)
         {
-            XmlNode temp = xmlRequest.OwnerDocument.CreateNode(XmlNodeType.Attribute, attName, xmlRequest.OwnerDocument.BaseURI);
+            XmlNode temp = xmlRequest.OwnerDocument.CreateNode(XmlNodeType.Attribute, attName, null);
             temp.Value = value;
             return temp;
         }
@@ -693,7 +693,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 }
                 else
                 {
-                    string EmployeeName = document.SelectSingleNode("///SLPCode").InnerText;
+                    string EmployeeName = document.SelectSingleNode("//SLPCode").InnerText;
                     // SLPCode is looked up by name against SlpName, not by code.
                     QueryEmployeeCommPect(cf, EmployeeName);
                 }

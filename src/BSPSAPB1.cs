@@ -986,6 +986,11 @@ namespace Obdalia.Int.Platform.BSPSAPB1
         private string _sPriceLists;
         private List<string> lstItemFields;
         private List<XElement> xPriceLists;
+        private List<XElement> lstWarehouseData;
+        private List<XElement> lstItemGroupData;
+        private List<XElement> lstPriceData;
+        private string sPriceListName;
+        private string sPriceListNumber;
 
         #endregion
 

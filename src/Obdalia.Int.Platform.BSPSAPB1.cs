@@ -256,9 +256,8 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             string sSelect = "SELECT [DocEntry],[DocNum],[CardCode] FROM [{0}] WHERE [DocStatus] != 'C' and [U_TRC_PONm] = '{1}'";
             string sPoNumSql = poNum?.Replace("'", "''");
 
-            // An empty setting counts as matching on PO plus store number. GetValue is assumed to
-            // return a non-null string, because Equals is called on it before the empty check.
-            var config = this._oConfigSettings.GetValue("MatchBaseOn");
+            // An empty or missing setting counts as matching on PO plus store number.
+            var config = this._oConfigSettings.GetValue("MatchBaseOn") ?? string.Empty;
             var key = string.Empty;
             if(config.Equals("Purchase Order Number and Store Number") || string.IsNullOrEmpty(config))
             {

@@ -1,12 +1,17 @@
-// Stand-in for SAP Business One's DI API (SAPbobsCOM): Company, CompanyService, AdminInfo,
-// ItemPriceParams and ItemPriceReturnParams.
+// Stand-in for SAP Business One's DI API (SAPbobsCOM): Company, CompanyService (with its blanket
+// agreements service), AdminInfo, ItemPriceParams and ItemPriceReturnParams.
 // Company connects for real to a SQLite company database on this machine. Server names a folder
 // (or a .db file directly); the company database is <Server>/<CompanyDB>.db, matched without regard
 // to case. If only <Server>/<CompanyDB>.sql exists (a company backup as SQL text), Connect restores
 // it: it creates <CompanyDB>.db from schema.sql (beside this assembly) and then runs the backup.
-// Every Recordset and business object of a Company uses the Company's one SqliteConnection.
+// Every Recordset and business object of a Company uses the Company's one SqliteConnection, on
+// which the company database is attached under CompanyDB beside the catalog tables of both SQL
+// dialects (see OpenCompanyDatabase).
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using Microsoft.Data.Sqlite;
 
 namespace SAPbobsCOM
@@ -110,14 +115,16 @@ namespace SAPbobsCOM
                 return Fail(ErrorDatabaseNotFound, "Server '" + Server + "' is neither a folder nor a .db file on this machine.");
             }
 
+            SqliteConnection opened = new SqliteConnection(ConnectionString(":memory:", SqliteOpenMode.ReadWrite));
             try
             {
-                SqliteConnection opened = new SqliteConnection(ConnectionString(databaseFile, SqliteOpenMode.ReadWrite));
                 opened.Open();
+                OpenCompanyDatabase(opened, databaseFile, string.IsNullOrEmpty(CompanyDB) ? Path.GetFileNameWithoutExtension(databaseFile) : CompanyDB);
                 connection = opened;
             }
             catch (SqliteException ex)
             {
+                opened.Dispose();
                 return Fail(ErrorOpenFailed, "Company database '" + databaseFile + "' could not be opened: " + ex.Message);
             }
 
@@ -215,6 +222,83 @@ namespace SAPbobsCOM
             return errorCode;
         }
 
+        // The connection's own (main) database is an empty one in memory. The company database is
+        // attached under the company's schema name, so HANA's "SCHEMA"."OITM" and "SCHEMA"."OITM"."col"
+        // find it (SQLite matches the name without regard to case), and unqualified names find its
+        // tables as no other database has them. Beside it stand the catalog tables the plug-in reads,
+        // built from the company tables' own columns: SQL Server's INFORMATION_SCHEMA.COLUMNS and
+        // sysobjects/syscolumns/systypes, HANA's SYS.TABLE_COLUMNS, PUBLIC.TABLE_COLUMNS and
+        // TABLE_COLUMNS (with CURRENT_SCHEMA, which HANA's catalog queries compare SCHEMA_NAME with,
+        // as a column), and HANA's one-row dummy. Then the SQL functions of both dialects.
+        private static void OpenCompanyDatabase(SqliteConnection opened, string databaseFile, string schema)
+        {
+            Execute(opened, "ATTACH DATABASE $file AS $schema", "$file", databaseFile, "$schema", schema);
+            Execute(opened, "ATTACH DATABASE ':memory:' AS INFORMATION_SCHEMA; ATTACH DATABASE ':memory:' AS SYS; ATTACH DATABASE ':memory:' AS PUBLIC;"
+                + "CREATE TABLE INFORMATION_SCHEMA.COLUMNS (TABLE_CATALOG TEXT, TABLE_SCHEMA TEXT, TABLE_NAME TEXT, COLUMN_NAME TEXT, ORDINAL_POSITION INTEGER, DATA_TYPE TEXT);"
+                + "CREATE TABLE SYS.TABLE_COLUMNS (SCHEMA_NAME TEXT, TABLE_NAME TEXT, COLUMN_NAME TEXT, POSITION INTEGER, DATA_TYPE_NAME TEXT, CURRENT_SCHEMA TEXT);"
+                + "CREATE TABLE sysobjects (id INTEGER, name TEXT, xtype TEXT); CREATE TABLE syscolumns (id INTEGER, name TEXT, xtype INTEGER, colid INTEGER);"
+                + "CREATE TABLE systypes (name TEXT, xtype INTEGER); CREATE TABLE dummy (DUMMY TEXT);");
+            Execute(opened, "INSERT INTO dummy VALUES ($x)", "$x", "X");
+
+            // Each company column with its table's number and its type's names (by the declared
+            // type's first word; any other type counts as nvarchar).
+            Execute(opened, "CREATE TEMP TABLE column_types (declared TEXT, name TEXT, xtype INTEGER, hana TEXT)");
+            foreach (string[] type in ColumnTypes)
+            {
+                Execute(opened, "INSERT INTO column_types VALUES ($declared, $name, $xtype, $hana)", "$declared", type[0], "$name", type[1], "$xtype", type[2], "$hana", type[3]);
+            }
+            Execute(opened, "CREATE TEMP TABLE company_columns AS SELECT dense_rank() OVER (ORDER BY t.name) AS id, t.name AS tbl, c.name AS col, c.cid + 1 AS pos,"
+                + " IFNULL(k.name, $nvarchar) AS type, IFNULL(k.xtype, $nvarcharType) AS xtype, IFNULL(k.hana, $hanaNvarchar) AS hana"
+                + " FROM pragma_table_list t JOIN pragma_table_info(t.name, t.schema) c"
+                + " LEFT JOIN column_types k ON k.declared = upper(trim(substr(c.type, 1, instr(c.type || $open, $open) - 1)))"
+                + " WHERE t.schema = $db AND t.type = $table AND t.name NOT LIKE $system",
+                "$nvarchar", "nvarchar", "$nvarcharType", 231, "$hanaNvarchar", "NVARCHAR", "$open", "(", "$db", schema, "$table", "table", "$system", "sqlite%");
+            Execute(opened, "INSERT INTO INFORMATION_SCHEMA.COLUMNS SELECT $db, $dbo, tbl, col, pos, type FROM company_columns;"
+                + "INSERT INTO SYS.TABLE_COLUMNS SELECT $db, tbl, col, pos, hana, $db FROM company_columns;"
+                + "CREATE TABLE PUBLIC.TABLE_COLUMNS AS SELECT * FROM SYS.TABLE_COLUMNS; CREATE TABLE main.TABLE_COLUMNS AS SELECT * FROM SYS.TABLE_COLUMNS;"
+                + "INSERT INTO sysobjects SELECT DISTINCT id, tbl, $u FROM company_columns; INSERT INTO syscolumns SELECT id, col, xtype, pos FROM company_columns;"
+                // sysname shares nvarchar's xtype, as in SQL Server.
+                + "INSERT INTO systypes SELECT DISTINCT name, xtype FROM column_types; INSERT INTO systypes VALUES ($sysname, $nvarcharType);"
+                + "DROP TABLE temp.company_columns; DROP TABLE temp.column_types;",
+                "$db", schema, "$dbo", "dbo", "$u", "U", "$sysname", "sysname", "$nvarcharType", 231);
+
+            SqlDialect.RegisterFunctions(opened);
+        }
+
+        // A company column's declared type (its first word) as SQL Server names it (with its xtype)
+        // and as HANA names it.
+        private static readonly string[][] ColumnTypes =
+        {
+            new[] { "NVARCHAR", "nvarchar", "231", "NVARCHAR" },
+            new[] { "VARCHAR", "varchar", "167", "VARCHAR" },
+            new[] { "CHAR", "char", "175", "CHAR" },
+            new[] { "NTEXT", "ntext", "99", "NCLOB" },
+            new[] { "TEXT", "ntext", "99", "NCLOB" },
+            new[] { "INTEGER", "int", "56", "INTEGER" },
+            new[] { "INT", "int", "56", "INTEGER" },
+            new[] { "SMALLINT", "smallint", "52", "SMALLINT" },
+            new[] { "NUMERIC", "numeric", "108", "DECIMAL" },
+            new[] { "DECIMAL", "numeric", "108", "DECIMAL" },
+            new[] { "REAL", "float", "62", "DOUBLE" },
+            new[] { "FLOAT", "float", "62", "DOUBLE" },
+            new[] { "DATETIME", "datetime", "61", "TIMESTAMP" },
+            new[] { "DATE", "datetime", "61", "TIMESTAMP" },
+        };
+
+        // Runs sql with the given parameters, as name, value pairs.
+        private static void Execute(SqliteConnection opened, string sql, params object[] parameters)
+        {
+            using (SqliteCommand command = opened.CreateCommand())
+            {
+                command.CommandText = sql;
+                for (int i = 0; i + 1 < parameters.Length; i += 2)
+                {
+                    command.Parameters.AddWithValue((string)parameters[i], parameters[i + 1]);
+                }
+                command.ExecuteNonQuery();
+            }
+        }
+
         private static string ConnectionString(string databaseFile, SqliteOpenMode mode)
         {
             SqliteConnectionStringBuilder builder = new SqliteConnectionStringBuilder();
@@ -253,6 +337,7 @@ namespace SAPbobsCOM
                 using (SqliteConnection restoring = new SqliteConnection(ConnectionString(databaseFile, SqliteOpenMode.ReadWriteCreate)))
                 {
                     restoring.Open();
+                    SqlDialect.RegisterFunctions(restoring);
                     using (SqliteTransaction transaction = restoring.BeginTransaction())
                     {
                         RunScript(restoring, transaction, File.ReadAllText(schemaFile));
@@ -324,10 +409,22 @@ namespace SAPbobsCOM
             this.company = company;
         }
 
-        // The company's administration settings; for now UniqueSerialNo keeps its default (usNone).
+        // The company's administration settings: UniqueSerialNo is usMfrSerialNo when OADM.UniqSerNum
+        // is 'M', else usNone.
         public AdminInfo GetAdminInfo()
         {
-            return new AdminInfo();
+            object unique = CompanyData.Scalar(company, "SELECT UniqSerNum FROM OADM LIMIT 1");
+            return new AdminInfo { UniqueSerialNo = "M".Equals(unique) ? BoUniqueSerialNumber.usMfrSerialNo : BoUniqueSerialNumber.usNone };
+        }
+
+        // The blanket agreements service is the stand-in's only business service.
+        public object GetBusinessService(ServiceTypes serviceType)
+        {
+            if (serviceType == ServiceTypes.BlanketAgreementsService)
+            {
+                return new BlanketAgreementsService(company);
+            }
+            throw new NotImplementedException("Business service " + serviceType + " is not in the stand-in.");
         }
 
         // Only csdiItemPriceParams is a data interface of the stand-in; any other value gives null.
@@ -340,9 +437,27 @@ namespace SAPbobsCOM
             return null;
         }
 
+        // The partner's price of the item from the company data: with a special price (OSPP) its price
+        // list's price, discount and currency; otherwise the price of the partner's price list
+        // (OCRD.ListNum, ITM1) with no discount. Price is the price before the discount (0 when the list
+        // has none). An unknown partner throws.
         public ItemPriceReturnParams GetItemPrice(ItemPriceParams itemPriceParams)
         {
-            throw new NotImplementedException("CompanyService.GetItemPrice is not yet in the stand-in.");
+            Dictionary<string, object> row = CompanyData.Rows(company,
+                "SELECT ITM1.Price, COALESCE(OSPP.Currency, ITM1.Currency) AS Currency, COALESCE(OSPP.Discount, 0) AS Discount " +
+                "FROM OCRD LEFT JOIN OSPP ON OSPP.CardCode = OCRD.CardCode AND OSPP.ItemCode = @p1 " +
+                "LEFT JOIN ITM1 ON ITM1.ItemCode = @p1 AND ITM1.PriceList = COALESCE(OSPP.ListNum, OCRD.ListNum) " +
+                "WHERE OCRD.CardCode = @p0", itemPriceParams.CardCode, itemPriceParams.ItemCode).FirstOrDefault();
+            if (row == null)
+            {
+                throw new InvalidOperationException("Business partner '" + itemPriceParams.CardCode + "' does not exist.");
+            }
+            return new ItemPriceReturnParams
+            {
+                Price = row["Price"] == null ? 0 : Convert.ToDouble(row["Price"], CultureInfo.InvariantCulture),
+                Currency = ColumnValues.Text(row["Currency"]),
+                Discount = Convert.ToDouble(row["Discount"], CultureInfo.InvariantCulture)
+            };
         }
     }
 

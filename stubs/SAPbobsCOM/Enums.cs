@@ -45,13 +45,15 @@ namespace SAPbobsCOM
         iIngredient = 5
     }
 
-    // The plug-in's names for the company's serial number setting (AdminInfo.UniqueSerialNo).
+    // The plug-in's names for the company's serial number setting (AdminInfo.UniqueSerialNo). Its
+    // files name the same two settings in two ways: serial numbers not unique, a serial row may
+    // carry a quantity (usNone, sNO), or unique by manufacturer serial number (usMfrSerialNo, sYES).
     public enum BoUniqueSerialNumber
     {
         usNone = 0,
         usMfrSerialNo = 1,
-        sYES = 2,
-        sNO = 3
+        sNO = usNone,
+        sYES = usMfrSerialNo
     }
 
     public enum BoYesNoEnum
@@ -107,6 +109,16 @@ namespace SAPbobsCOM
     public enum CompanyServiceDataInterfaces
     {
         csdiItemPriceParams = 1
+    }
+
+    public enum ServiceTypes
+    {
+        BlanketAgreementsService = 1
+    }
+
+    public enum BlanketAgreementsServiceDataInterfaces
+    {
+        basBlanketAgreement = 1
     }
 
     // The plug-in names no member: it casts the ordinals 0 to 5 (BSPSAPB1.28.cs).

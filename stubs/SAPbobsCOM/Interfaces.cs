@@ -8,19 +8,34 @@ namespace SAPbobsCOM
 {
     public interface IDocuments
     {
+        string Address { get; set; }
+        string Address2 { get; set; }
         AddressExtension AddressExtension { get; }
+        int BPL_IDAssignedToInvoice { get; set; }
+        BoYesNoEnum Cancelled { get; }
+        string CardCode { get; set; }
+        string CardName { get; set; }
+        string Comments { get; set; }
+        DateTime DocDate { get; set; }
+        DateTime DocDueDate { get; set; }
         int DocEntry { get; }
         int DocNum { get; set; }
         BoObjectTypes DocObjectCode { get; set; }
         string DocObjectCodeEx { get; set; }
         BoDocumentTypes DocType { get; set; }
+        double DocTotal { get; }
         BoStatus DocumentStatus { get; }
         DocumentsAdditionalExpenses Expenses { get; }
         BoYesNoEnum HandWritten { get; set; }
         Document_Lines Lines { get; }
+        string NumAtCard { get; set; }
         DocumentPackages Packages { get; }
+        string PayToCode { get; set; }
+        int SalesPersonCode { get; set; }
         int Series { get; set; }
+        string ShipToCode { get; set; }
         Document_SpecialLines SpecialLines { get; }
+        DateTime TaxDate { get; set; }
         UserFields UserFields { get; }
         int Add();
         int Cancel();
@@ -32,18 +47,29 @@ namespace SAPbobsCOM
 
     public interface IDocument_Lines
     {
+        int AgreementNo { get; set; }
+        int AgreementRowNumber { get; set; }
         int BaseEntry { get; set; }
         int BaseLine { get; set; }
         int BaseType { get; set; }
         BatchNumbers BatchNumbers { get; }
         DocumentLinesBinAllocations BinAllocations { get; }
+        double CommisionPercent { get; set; }
         int Count { get; }
+        double DiscountPercent { get; set; }
         Document_LinesAdditionalExpenses Expenses { get; }
         string ItemCode { get; set; }
+        string ItemDescription { get; set; }
+        int LineNum { get; }
         BoStatus LineStatus { get; set; }
+        double LineTotal { get; }
+        double Price { get; set; }
         double Quantity { get; set; }
+        int SalesPersonCode { get; set; }
         SerialNumbers SerialNumbers { get; }
+        DateTime ShipDate { get; set; }
         BoItemTreeTypes TreeType { get; }
+        double UnitPrice { get; set; }
         UserFields UserFields { get; }
         int VisualOrder { get; }
         string WarehouseCode { get; set; }
@@ -58,7 +84,11 @@ namespace SAPbobsCOM
         int BaseDocLine { get; set; }
         int BaseDocType { get; set; }
         int Count { get; }
+        BoAdEpnsDistribMethods DistributionMethod { get; set; }
         int ExpenseCode { get; set; }
+        double LineTotal { get; set; }
+        string Remarks { get; set; }
+        string TaxCode { get; set; }
         void Add();
         void SetCurrentLine(int lineNum);
     }
@@ -68,6 +98,7 @@ namespace SAPbobsCOM
         int BaseGroup { get; set; }
         int Count { get; }
         int ExpenseCode { get; set; }
+        double LineTotal { get; set; }
         int LineNumber { get; set; }
         string TaxCode { get; set; }
         void Add();
@@ -76,6 +107,8 @@ namespace SAPbobsCOM
 
     public interface IDocument_SpecialLines
     {
+        int AfterLineNumber { get; set; }
+        string LineText { get; set; }
         BoDocSpecialLineType LineType { get; set; }
         void Add();
     }
@@ -99,9 +132,11 @@ namespace SAPbobsCOM
 
     public interface IDocumentLinesBinAllocations
     {
+        int BaseLineNumber { get; set; }
         int BinAbsEntry { get; set; }
         int Count { get; }
         double Quantity { get; set; }
+        int SerialAndBatchNumbersBaseLine { get; set; }
         void Add();
         void SetCurrentLine(int lineNum);
     }
@@ -109,6 +144,24 @@ namespace SAPbobsCOM
     // The plug-in reads and sets address fields only by reflection, by name.
     public interface IAddressExtension
     {
+        string BillToBlock { get; set; }
+        string BillToBuilding { get; set; }
+        string BillToCity { get; set; }
+        string BillToCountry { get; set; }
+        string BillToCounty { get; set; }
+        string BillToState { get; set; }
+        string BillToStreet { get; set; }
+        string BillToStreetNo { get; set; }
+        string BillToZipCode { get; set; }
+        string ShipToBlock { get; set; }
+        string ShipToBuilding { get; set; }
+        string ShipToCity { get; set; }
+        string ShipToCountry { get; set; }
+        string ShipToCounty { get; set; }
+        string ShipToState { get; set; }
+        string ShipToStreet { get; set; }
+        string ShipToStreetNo { get; set; }
+        string ShipToZipCode { get; set; }
     }
 
     public interface ISerialNumbers
@@ -149,7 +202,12 @@ namespace SAPbobsCOM
     {
         BPAddresses Addresses { get; }
         string CardCode { get; set; }
+        string CardName { get; set; }
         ContactEmployees ContactEmployees { get; }
+        string EmailAddress { get; set; }
+        string Password { get; set; }
+        string Phone1 { get; set; }
+        int Series { get; set; }
         int Add();
         bool GetByKey(string cardCode);
         void set_Properties(int index, BoYesNoEnum value);
@@ -159,8 +217,19 @@ namespace SAPbobsCOM
     public interface IBPAddresses
     {
         string AddressName { get; set; }
+        string AddressName2 { get; set; }
+        string AddressName3 { get; set; }
         BoAddressType AddressType { get; set; }
+        string Block { get; set; }
+        string Building { get; set; }
+        string City { get; set; }
         int Count { get; }
+        string Country { get; set; }
+        string County { get; set; }
+        string State { get; set; }
+        string Street { get; set; }
+        string StreetNo { get; set; }
+        string ZipCode { get; set; }
         void Add();
         void SetCurrentLine(int lineNum);
     }
@@ -168,7 +237,11 @@ namespace SAPbobsCOM
     public interface IContactEmployees
     {
         int Count { get; }
+        string E_Mail { get; set; }
+        string FirstName { get; set; }
+        string LastName { get; set; }
         string Name { get; set; }
+        string Phone1 { get; set; }
         void Add();
         void SetCurrentLine(int lineNum);
     }
@@ -194,6 +267,9 @@ namespace SAPbobsCOM
 
     public interface IStockTransfer_Lines
     {
+        int BaseEntry { get; set; }
+        int BaseLine { get; set; }
+        InvBaseDocTypeEnum BaseType { get; set; }
         BatchNumbers BatchNumbers { get; }
         StockTransferLinesBinAllocations BinAllocations { get; }
         int Count { get; }
@@ -208,6 +284,10 @@ namespace SAPbobsCOM
 
     public interface IStockTransferLinesBinAllocations
     {
+        int BinAbsEntry { get; set; }
+        BinActionTypeEnum BinActionType { get; set; }
+        double Quantity { get; set; }
+        int SerialAndBatchNumbersBaseLine { get; set; }
         void Add();
     }
 
@@ -224,6 +304,9 @@ namespace SAPbobsCOM
 
     public interface IBlanketAgreements_ItemsLine
     {
+        string ItemNo { get; set; }
+        double PlannedQuantity { get; set; }
+        double UnitPrice { get; set; }
         Fields UserFields { get; }
     }
 }

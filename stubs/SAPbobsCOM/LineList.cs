@@ -1,8 +1,11 @@
 // Stand-in for SAP Business One's DI API (SAPbobsCOM): the in-memory line list behind every line
 // collection (document lines, expenses, packages, serial and batch numbers, bin allocations,
-// addresses, contacts ...). As in the DI API a collection starts with one empty current line, Add()
-// appends a new line and makes it current, SetCurrentLine(n) selects line n (0-based) and the
-// collection's properties read and write the current line.
+// addresses, contacts ...) and behind the header values of a business object. As in the DI API a
+// collection starts with one empty current line, Add() appends a new line and makes it current,
+// SetCurrentLine(n) selects line n (0-based) and the collection's properties read and write the
+// current line. A line holds its values by property name; child objects (a line's user fields,
+// serial numbers ...) sit beside them. Add and Update skip lines on which no value was set, as the
+// DI API drops the trailing empty line.
 using System;
 using System.Collections.Generic;
 
@@ -15,7 +18,7 @@ namespace SAPbobsCOM
 
         public LineList()
         {
-            lines.Add(new Dictionary<string, object>());
+            lines.Add(NewLine());
         }
 
         public int Count
@@ -23,9 +26,15 @@ namespace SAPbobsCOM
             get { return lines.Count; }
         }
 
+        // Every line, in order, the empty ones included.
+        internal List<Dictionary<string, object>> Rows
+        {
+            get { return lines; }
+        }
+
         public void Add()
         {
-            lines.Add(new Dictionary<string, object>());
+            lines.Add(NewLine());
             current = lines.Count - 1;
         }
 
@@ -44,12 +53,25 @@ namespace SAPbobsCOM
             lines.RemoveAt(current);
             if (lines.Count == 0)
             {
-                lines.Add(new Dictionary<string, object>());
+                lines.Add(NewLine());
             }
             if (current >= lines.Count)
             {
                 current = lines.Count - 1;
             }
+        }
+
+        // Replaces every line with the given ones (one empty line when there are none) and makes
+        // the first current.
+        internal void Load(List<Dictionary<string, object>> rows)
+        {
+            lines.Clear();
+            lines.AddRange(rows);
+            if (lines.Count == 0)
+            {
+                lines.Add(NewLine());
+            }
+            current = 0;
         }
 
         // The current line's value; an unset string reads as "", any other unset value as its default.
@@ -82,6 +104,30 @@ namespace SAPbobsCOM
                 lines[current][name] = value;
             }
             return (T)value;
+        }
+
+        // A plain value (text, number, date or enum), as opposed to a child object.
+        internal static bool IsValue(object value)
+        {
+            return value is string || value is DateTime || value is Enum || (value != null && value.GetType().IsPrimitive);
+        }
+
+        // True when no value was set on the line (child objects alone do not count).
+        internal static bool IsEmpty(Dictionary<string, object> line)
+        {
+            foreach (object value in line.Values)
+            {
+                if (IsValue(value))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        private static Dictionary<string, object> NewLine()
+        {
+            return new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         }
     }
 }
