@@ -74,12 +74,12 @@ INSERT INTO PDN1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
                 "<Pack><U_TRC_UCC>U1</U_TRC_UCC>" + Item("A1", 5, 0) + "</Pack><Pack><U_TRC_UCC>U2</U_TRC_UCC>" + Item("B1", 3, 1, Lot("B1", "BatchNumber=BT-1", 3)) + "</Pack>"))));
 
             Assert.Equal("Delivery|1", Status(response, "TransactionType") + "|" + Status(response, "TransactionKey"));
-            Assert.Equal("C1|SOPI|A1|5|17|1|0;C1|SOPI|B1|3|17|1|1", Query(company,
+            Assert.Equal("C1|SOPI|A1|5|17|1|0;C1|SOPI|B1|3|17|1|1", company.Query(
                 "SELECT CardCode, U_TRC_ASNT, ItemCode, Quantity, BaseType, BaseEntry, BaseLine FROM ODLN JOIN DLN1 USING (DocEntry) ORDER BY LineNum"));
-            Assert.Equal("0|C;1|O|O", Query(company, "SELECT OpenQty, LineStatus FROM RDR1 WHERE DocEntry = 1 ORDER BY LineNum") + "|" + Query(company, "SELECT DocStatus FROM ORDR WHERE DocEntry = 1"));
-            Assert.Equal("1|U1|A1|5;2|U2|B1|3", Query(company, "SELECT PackageNum, U_TRC_UCC, ItemCode, Quantity FROM DLN7 JOIN DLN8 USING (DocEntry, PackageNum)"));
-            Assert.Equal("15|B1|1|-3|7", Query(company, "SELECT DocType, ITL1.ItemCode, MdAbsEntry, Quantity, OnHand FROM OITL JOIN ITL1 USING (LogEntry) JOIN OITW ON OITW.ItemCode = ITL1.ItemCode WHERE DocType = 15"));
-            Assert.Equal("1|12.5|C;2|3|C", Query(company, "SELECT ExpnsCode, LineTotal, (SELECT Status FROM RDR3) FROM DLN3 UNION ALL "
+            Assert.Equal("0|C;1|O|O", company.Query("SELECT OpenQty, LineStatus FROM RDR1 WHERE DocEntry = 1 ORDER BY LineNum") + "|" + company.Query("SELECT DocStatus FROM ORDR WHERE DocEntry = 1"));
+            Assert.Equal("1|U1|A1|5;2|U2|B1|3", company.Query("SELECT PackageNum, U_TRC_UCC, ItemCode, Quantity FROM DLN7 JOIN DLN8 USING (DocEntry, PackageNum)"));
+            Assert.Equal("15|B1|1|-3|7", company.Query("SELECT DocType, ITL1.ItemCode, MdAbsEntry, Quantity, OnHand FROM OITL JOIN ITL1 USING (LogEntry) JOIN OITW ON OITW.ItemCode = ITL1.ItemCode WHERE DocType = 15"));
+            Assert.Equal("1|12.5|C;2|3|C", company.Query("SELECT ExpnsCode, LineTotal, (SELECT Status FROM RDR3) FROM DLN3 UNION ALL "
                 + "SELECT ExpnsCode, LineTotal, (SELECT Status FROM RDR2) FROM DLN2 WHERE LineNum = 1"));
         }
 
@@ -90,9 +90,9 @@ INSERT INTO PDN1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
             company.Connect().ExportTransactions(TestCompany.Request("<Request><Transaction TransactionType=\"Advance Ship Notice SOI\"><Shipment><Order><DocNum>20</DocNum>"
                 + "<CardCode>V1</CardCode>" + Item("A1", 6, 0) + Item("B1", 6, 1, Lot("B1", "BatchNumber=BT-9", 6)) + "</Order></Shipment></Transaction></Request>"));
 
-            Assert.Equal("A1|6|22|1|0;B1|6|22|1|1", Query(company, "SELECT ItemCode, Quantity, BaseType, BaseEntry, BaseLine FROM PDN1 WHERE DocEntry = 2 ORDER BY LineNum"));
-            Assert.Equal("4|O;0|C|O", Query(company, "SELECT OpenQty, LineStatus FROM POR1 ORDER BY LineNum") + "|" + Query(company, "SELECT DocStatus FROM OPOR"));
-            Assert.Equal("2|BT-9|6", Query(company, "SELECT AbsEntry, DistNumber, Quantity FROM OBTN JOIN ITL1 ON MdAbsEntry = AbsEntry WHERE DistNumber = 'BT-9'"));
+            Assert.Equal("A1|6|22|1|0;B1|6|22|1|1", company.Query("SELECT ItemCode, Quantity, BaseType, BaseEntry, BaseLine FROM PDN1 WHERE DocEntry = 2 ORDER BY LineNum"));
+            Assert.Equal("4|O;0|C|O", company.Query("SELECT OpenQty, LineStatus FROM POR1 ORDER BY LineNum") + "|" + company.Query("SELECT DocStatus FROM OPOR"));
+            Assert.Equal("2|BT-9|6", company.Query("SELECT AbsEntry, DistNumber, Quantity FROM OBTN JOIN ITL1 ON MdAbsEntry = AbsEntry WHERE DistNumber = 'BT-9'"));
         }
 
         // The A/R invoice copies the order's freight and the batch allocated on it; based on a
@@ -107,9 +107,9 @@ INSERT INTO PDN1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
             company.Connect().ExportTransactions(TestCompany.Request(Invoice("AR Invoice", "<CardCode>C1</CardCode><U_TRC_ASNT>SOI</U_TRC_ASNT><NumAtCard>INV-1</NumAtCard>",
                 $"<Line><ItemCode>B1</ItemCode><Quantity>4</Quantity><UnitPrice>20</UnitPrice><BaseEntry>1</BaseEntry>{baseType}<BaseLine>1</BaseLine></Line>")));
 
-            Assert.Equal("INV-1|B1|4|1|1|0|C", Query(company, $"SELECT NumAtCard, INV1.ItemCode, INV1.Quantity, INV1.BaseEntry, INV1.BaseLine, b.OpenQty, b.LineStatus FROM OINV JOIN INV1 USING (DocEntry) "
+            Assert.Equal("INV-1|B1|4|1|1|0|C", company.Query($"SELECT NumAtCard, INV1.ItemCode, INV1.Quantity, INV1.BaseEntry, INV1.BaseLine, b.OpenQty, b.LineStatus FROM OINV JOIN INV1 USING (DocEntry) "
                 + $"JOIN {baseLines} b ON b.DocEntry = INV1.BaseEntry AND b.LineNum = INV1.BaseLine"));
-            Assert.Equal(expected, Query(company, query));
+            Assert.Equal(expected, company.Query(query));
         }
 
         // The A/P invoice is based on the purchase order, or in the PO/GRPO/Inv flow on its goods receipt.
@@ -123,7 +123,7 @@ INSERT INTO PDN1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
             company.Plugin.ExportTransactions(TestCompany.Request(Invoice("Invoice", "<CardCode>V1</CardCode><DocNum>20</DocNum><NumAtCard>AP-1</NumAtCard>",
                 "<Line><ItemCode>A1</ItemCode><Quantity>4</Quantity><UnitPrice>3</UnitPrice><BaseLine>0</BaseLine></Line>")));
 
-            Assert.Equal("AP-1|A1|4|4|" + expected, Query(company, "SELECT NumAtCard, ItemCode, Quantity, Price, BaseType, BaseEntry, BaseLine, "
+            Assert.Equal("AP-1|A1|4|4|" + expected, company.Query("SELECT NumAtCard, ItemCode, Quantity, Price, BaseType, BaseEntry, BaseLine, "
                 + "(SELECT OpenQty FROM POR1 WHERE LineNum = 0), (SELECT LineStatus FROM PDN1) FROM OPCH JOIN PCH1 USING (DocEntry)"));
         }
 
@@ -134,7 +134,7 @@ INSERT INTO PDN1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
             using var company = new TestCompany(Company);
             company.Connect().ExportTransactions(TestCompany.Request(Shipment("SOI", Order(10, "C1", Item("A1", 2, 0)) + Order(11, "C2", Item("A1", 3, 0)))));
 
-            Assert.Equal("C1|A1|2|1;C2|A1|3|2", Query(company, "SELECT CardCode, ItemCode, Quantity, BaseEntry FROM ODLN JOIN DLN1 USING (DocEntry) ORDER BY DocEntry"));
+            Assert.Equal("C1|A1|2|1;C2|A1|3|2", company.Query("SELECT CardCode, ItemCode, Quantity, BaseEntry FROM ODLN JOIN DLN1 USING (DocEntry) ORDER BY DocEntry"));
         }
 
         // Over-shipment, a line that is not on the order, a lot quantity more or less than the line
@@ -156,7 +156,7 @@ INSERT INTO PDN1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
 
             Assert.Equal("Error", Status(response, "StatusSeverity"));
             Assert.StartsWith(error, Status(response, "StatusMessage"));
-            Assert.Equal("0|5|2", Query(company, "SELECT count(*), (SELECT OpenQty FROM RDR1 WHERE LineNum = 0 AND DocEntry = 1), (SELECT count(*) FROM OSRI WHERE Status = 0) FROM ODLN"));
+            Assert.Equal("0|5|2", company.Query("SELECT count(*), (SELECT OpenQty FROM RDR1 WHERE LineNum = 0 AND DocEntry = 1), (SELECT count(*) FROM OSRI WHERE Status = 0) FROM ODLN"));
         }
 
         // With over-shipment allowed the order line closes, and a line without a base line is shipped
@@ -167,8 +167,8 @@ INSERT INTO PDN1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
             using var company = new TestCompany(Company);
             company.Connect().ExportTransactions(TestCompany.Request(Shipment("SOI", Order(10, "C1", Item("A1", 7, 0) + Item("A2", 1, null)), "<AllowOvership>Y</AllowOvership>")));
 
-            Assert.Equal("A1|7|1;A2|1|", Query(company, "SELECT ItemCode, Quantity, BaseEntry FROM DLN1 ORDER BY LineNum"));
-            Assert.Equal("0|C", Query(company, "SELECT OpenQty, LineStatus FROM RDR1 WHERE DocEntry = 1 AND LineNum = 0"));
+            Assert.Equal("A1|7|1;A2|1|", company.Query("SELECT ItemCode, Quantity, BaseEntry FROM DLN1 ORDER BY LineNum"));
+            Assert.Equal("0|C", company.Query("SELECT OpenQty, LineStatus FROM RDR1 WHERE DocEntry = 1 AND LineNum = 0"));
         }
 
         // A kit goes through a draft that becomes the delivery (or stays a draft with Create945Draft);
@@ -183,7 +183,7 @@ INSERT INTO PDN1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
             company.Plugin.Connect(company.ConnectRequest(("OverrideLotsAllocatedOnSalesOrder", "Y"), ("Create945Draft", createDraft)));
             company.Plugin.ExportTransactions(TestCompany.Request(Shipment("SOI", Order(11, "C2", Item("S1", 1, 1, Lot("S1", "SerialNumber=" + serial, 1)) + Item("K1", 1, 2)))));
 
-            Assert.Equal(expected, Query(company, "SELECT group_concat(ItemCode), (SELECT MdAbsEntry FROM ITL1 WHERE LogEntry > 1), (SELECT OpenQty FROM RDR1 WHERE DocEntry = 2 AND LineNum = 1), "
+            Assert.Equal(expected, company.Query("SELECT group_concat(ItemCode), (SELECT MdAbsEntry FROM ITL1 WHERE LogEntry > 1), (SELECT OpenQty FROM RDR1 WHERE DocEntry = 2 AND LineNum = 1), "
                 + $"(SELECT count(*) FROM ODRF) FROM {lines} GROUP BY DocEntry"));
         }
 
@@ -195,7 +195,7 @@ INSERT INTO PDN1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
             company.Plugin.Connect(company.ConnectRequest(("EnableBinAllocation", "Y")));
             company.Plugin.ExportTransactions(TestCompany.Request(Shipment("SOI", Order(10, "C1", Item("A1", 5, 0)), "<PickIdNo>1</PickIdNo>")));
 
-            Assert.Equal("1|95|95", Query(company, "SELECT count(*), (SELECT OnHandQty FROM OIBQ), (SELECT OnHand FROM OITW WHERE ItemCode = 'A1') FROM DLN1"));
+            Assert.Equal("1|95|95", company.Query("SELECT count(*), (SELECT OnHandQty FROM OIBQ), (SELECT OnHand FROM OITW WHERE ItemCode = 'A1') FROM DLN1"));
         }
 
         // A bad request to each of the other jobs leaves its error and no document.
@@ -212,23 +212,10 @@ INSERT INTO PDN1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
             var response = company.Connect().ExportTransactions(TestCompany.Request(request));
 
             Assert.Equal(error, Status(response, "StatusMessage"));
-            Assert.Equal("0", Query(company, $"SELECT count(*) FROM {table} WHERE DocEntry > 1"));
+            Assert.Equal("0", company.Query($"SELECT count(*) FROM {table} WHERE DocEntry > 1"));
         }
 
         private static string Status(XmlNode response, string attribute) =>
             response.SelectSingleNode("//Status[@StatusSeverity='Error']/@" + attribute)?.Value ?? response.SelectSingleNode("//Status/@" + attribute).Value;
-
-        private static string Query(TestCompany company, string sql)
-        {
-            using var connection = new SqliteConnection("Data Source=" + Path.Combine(company.Folder, TestCompany.Name + ".db") + ";Pooling=False");
-            connection.Open();
-            using var command = connection.CreateCommand();
-            command.CommandText = sql;
-            using var reader = command.ExecuteReader();
-            var rows = new List<string>();
-            while (reader.Read())
-                rows.Add(string.Join("|", Enumerable.Range(0, reader.FieldCount).Select(i => Convert.ToString(reader.GetValue(i), System.Globalization.CultureInfo.InvariantCulture))));
-            return string.Join(";", rows);
-        }
     }
 }

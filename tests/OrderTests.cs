@@ -57,10 +57,10 @@ INSERT INTO RDR1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
             company.Connect().ExportTransactions(TestCompany.Request(PurchaseOrder()));
 
             Assert.Equal("2|100|1|C1|Cust One|PO-7|SOIP|2026-12-20|Store 1|Springfield|98",
-                Query(company, "SELECT o.DocEntry, DocNum, Series, CardCode, CardName, NumAtCard, U_TRC_ASNT, DocDueDate, ShipToCode, CityS, DocTotal "
+                company.Query("SELECT o.DocEntry, DocNum, Series, CardCode, CardName, NumAtCard, U_TRC_ASNT, DocDueDate, ShipToCode, CityS, DocTotal "
                     + "FROM ORDR o JOIN RDR12 a ON a.DocEntry = o.DocEntry AND a.ObjectType = 17 WHERE U_TRC_PONm = 'PO-7' AND length(U_TRC_DocLookupID) = 36"));
-            Assert.Equal("0|A1|4|9.5|N|1;1|K1|2|30|S|2;2|A1|4|0|I|", Query(company, "SELECT LineNum, ItemCode, Quantity, Price, TreeType, U_TRC_LNum FROM RDR1 WHERE DocEntry = 2 ORDER BY VisOrder"));
-            Assert.Equal("0|T|Gift wrap", Query(company, "SELECT AftLineNum, LineType, LineText FROM RDR10 WHERE DocEntry = 2"));
+            Assert.Equal("0|A1|4|9.5|N|1;1|K1|2|30|S|2;2|A1|4|0|I|", company.Query("SELECT LineNum, ItemCode, Quantity, Price, TreeType, U_TRC_LNum FROM RDR1 WHERE DocEntry = 2 ORDER BY VisOrder"));
+            Assert.Equal("0|T|Gift wrap", company.Query("SELECT AftLineNum, LineType, LineText FROM RDR10 WHERE DocEntry = 2"));
         }
 
         [Fact]
@@ -72,8 +72,8 @@ INSERT INTO RDR1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
                 + "<Comments>Ack 500</Comments></Header><Lines><Line><LineNum>0</LineNum><ItemCode>A1</ItemCode><Quantity>8</Quantity></Line>"
                 + "<Line><LineNum>1</LineNum><ItemCode>A2</ItemCode><Quantity>2</Quantity><UnitPrice>7</UnitPrice></Line></Lines></Transaction></Request>"));
 
-            Assert.Equal("500|Ack 500|46", Query(company, "SELECT DocNum, Comments, DocTotal FROM OPOR"));
-            Assert.Equal("0|A1|8|8|4;1|A2|2|2|7", Query(company, "SELECT LineNum, ItemCode, Quantity, OpenQty, Price FROM POR1 ORDER BY VisOrder"));
+            Assert.Equal("500|Ack 500|46", company.Query("SELECT DocNum, Comments, DocTotal FROM OPOR"));
+            Assert.Equal("0|A1|8|8|4;1|A2|2|2|7", company.Query("SELECT LineNum, ItemCode, Quantity, OpenQty, Price FROM POR1 ORDER BY VisOrder"));
         }
 
         [Fact]
@@ -84,7 +84,7 @@ INSERT INTO RDR1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
                 "<Line><ItemCode>A1</ItemCode><Quantity>6</Quantity><UnitPrice>10</UnitPrice></Line>"
                 + "<Line><ItemCode>K1</ItemCode><Quantity>1</Quantity><UnitPrice>30</UnitPrice></Line>")));
 
-            Assert.Equal("0|A1|6|O;1|A2|1|O;2|K1|1|O;3|A1|2|O", Query(company, "SELECT LineNum, ItemCode, Quantity, LineStatus FROM RDR1 WHERE DocEntry = 1 ORDER BY VisOrder"));
+            Assert.Equal("0|A1|6|O;1|A2|1|O;2|K1|1|O;3|A1|2|O", company.Query("SELECT LineNum, ItemCode, Quantity, LineStatus FROM RDR1 WHERE DocEntry = 1 ORDER BY VisOrder"));
         }
 
         // Remove Line Item replaces the order's lines by the message's; Close Line Item closes the
@@ -99,7 +99,7 @@ INSERT INTO RDR1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
             company.Plugin.Connect(company.ConnectRequest(("CancelItem", cancelItem)));
             company.Plugin.ExportTransactions(TestCompany.Request(OrderChange("<Line><ItemCode>A1</ItemCode><Quantity>6</Quantity><UnitPrice>10</UnitPrice><U_TRC_LNum>1</U_TRC_LNum></Line>", header)));
 
-            Assert.Equal(expected, Query(company, "SELECT ItemCode, Quantity, LineStatus, CANCELED FROM RDR1 JOIN ORDR USING (DocEntry) ORDER BY VisOrder"));
+            Assert.Equal(expected, company.Query("SELECT ItemCode, Quantity, LineStatus, CANCELED FROM RDR1 JOIN ORDR USING (DocEntry) ORDER BY VisOrder"));
         }
 
         // CreatePOas, at partner level, makes a draft (ODRF with ObjType 17) or a quotation; with
@@ -115,8 +115,8 @@ INSERT INTO RDR1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
             company.Plugin.Connect(company.ConnectRequest(("UsePartnerLevelSettings", "Y")));
             company.Plugin.ExportTransactions(TestCompany.Request(PurchaseOrder()));
 
-            Assert.Equal(expected, Query(company, query + " WHERE U_TRC_PONm = 'PO-7'"));
-            Assert.Equal("1", Query(company, "SELECT count(*) FROM ORDR"));
+            Assert.Equal(expected, company.Query(query + " WHERE U_TRC_PONm = 'PO-7'"));
+            Assert.Equal("1", company.Query("SELECT count(*) FROM ORDR"));
         }
 
         // A bad request leaves its error and no sales order.
@@ -129,11 +129,10 @@ INSERT INTO RDR1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
         {
             using var company = new TestCompany(Company);
             company.Plugin.Connect(company.ConnectRequest((setting, value), ("DuplicatePOCheck", "Purchase Order Number and Store Number")));
-            using var log = new LogCapture();
-            company.Plugin.ExportTransactions(TestCompany.Request(PurchaseOrder(poNumber, itemCode)));
+            var response = company.Plugin.ExportTransactions(TestCompany.Request(PurchaseOrder(poNumber, itemCode)));
 
-            Assert.Contains(error, log.Text);
-            Assert.Equal("1|100", Query(company, "SELECT count(*), (SELECT NextNumber FROM NNM1 WHERE Series = 1) FROM ORDR"));
+            Assert.Contains(error, response.SelectSingleNode("//Status[@StatusSeverity='Error']/@StatusMessage").Value);
+            Assert.Equal("1|100", company.Query("SELECT count(*), (SELECT NextNumber FROM NNM1 WHERE Series = 1) FROM ORDR"));
         }
 
         // Lines that name their item by bar code or by the customer's catalog number get its item
@@ -145,8 +144,8 @@ INSERT INTO RDR1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
             company.Connect().ExportTransactions(TestCompany.Request(PurchaseOrder().Replace("<ItemCode>A1</ItemCode>", "<BarCode>0001</BarCode>")
                 .Replace("<ItemCode>K1</ItemCode>", "<SubCatNum>C1-A2</SubCatNum>")));
 
-            Assert.Equal("A1;A2", Query(company, "SELECT ItemCode FROM RDR1 WHERE DocEntry = 2 ORDER BY VisOrder"));
-            Assert.Equal("0|Gift wrap", Query(company, "SELECT AftLineNum, LineText FROM RDR10 WHERE DocEntry = 2"));
+            Assert.Equal("A1;A2", company.Query("SELECT ItemCode FROM RDR1 WHERE DocEntry = 2 ORDER BY VisOrder"));
+            Assert.Equal("0|Gift wrap", company.Query("SELECT AftLineNum, LineText FROM RDR10 WHERE DocEntry = 2"));
         }
 
         [Fact]
@@ -159,9 +158,9 @@ INSERT INTO RDR1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
                 + "<ShipToAddress><AddressName>Shop</AddressName><Street>1 High St</Street><City>Salem</City></ShipToAddress></Customer>")
                 .Replace("<CardCode>C1</CardCode>", "<CardCode>WEB</CardCode>")));
 
-            Assert.Equal("NEWSHOP00000001|New Shop|Shop|Shop|Salem", Query(company, "SELECT CardCode, CardName, ShipToDef, CRD1.Address, CRD1.City FROM OCRD JOIN CRD1 USING (CardCode) WHERE CardName = 'New Shop'"));
-            Assert.Equal("Ann|Lee|New Shop;||Blank", Query(company, "SELECT FirstName, LastName, Name FROM OCPR WHERE CardCode = 'NEWSHOP00000001' ORDER BY CntctCode"));
-            Assert.Equal("NEWSHOP00000001", Query(company, "SELECT CardCode FROM ORDR WHERE U_TRC_PONm = 'PO-7'"));
+            Assert.Equal("NEWSHOP00000001|New Shop|Shop|Shop|Salem", company.Query("SELECT CardCode, CardName, ShipToDef, CRD1.Address, CRD1.City FROM OCRD JOIN CRD1 USING (CardCode) WHERE CardName = 'New Shop'"));
+            Assert.Equal("Ann|Lee|New Shop;||Blank", company.Query("SELECT FirstName, LastName, Name FROM OCPR WHERE CardCode = 'NEWSHOP00000001' ORDER BY CntctCode"));
+            Assert.Equal("NEWSHOP00000001", company.Query("SELECT CardCode FROM ORDR WHERE U_TRC_PONm = 'PO-7'"));
         }
 
         [Fact]
@@ -173,42 +172,9 @@ INSERT INTO RDR1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
                 "<DropShipCode>EDIDROP</DropShipCode><ShipToAddress><Street>9 Elm St</Street><City>Dover</City></ShipToAddress>").Replace(
                 "<Line><ItemCode>K1</ItemCode><Quantity>2</Quantity><UnitPrice>30</UnitPrice><WarehouseCode>01</WarehouseCode><U_TRC_LNum>2</U_TRC_LNum></Line>", "")));
 
-            Assert.Equal("V1|Based On Sales Orders 100.|Dover|A1|4|2|17|0", Query(company,
+            Assert.Equal("V1|Based On Sales Orders 100.|Dover|A1|4|2|17|0", company.Query(
                 "SELECT CardCode, Comments, CityS, ItemCode, Quantity, BaseEntry, BaseType, BaseLine FROM OPOR JOIN POR1 USING (DocEntry) JOIN POR12 USING (DocEntry) WHERE DocNum = 501"));
-            Assert.Equal("Dover|501|22", Query(company, "SELECT CityS, PoTrgNum, PcDocType FROM RDR1 JOIN RDR12 USING (DocEntry) WHERE DocEntry = 2"));
-        }
-
-        private static string Query(TestCompany company, string sql)
-        {
-            using var connection = new SqliteConnection("Data Source=" + Path.Combine(company.Folder, TestCompany.Name + ".db") + ";Pooling=False");
-            connection.Open();
-            using var command = connection.CreateCommand();
-            command.CommandText = sql;
-            using var reader = command.ExecuteReader();
-            var rows = new List<string>();
-            while (reader.Read())
-                rows.Add(string.Join("|", Enumerable.Range(0, reader.FieldCount).Select(i => Convert.ToString(reader.GetValue(i), System.Globalization.CultureInfo.InvariantCulture))));
-            return string.Join(";", rows);
-        }
-
-        // The plug-in's log while it lives: the messages of the errors it reports.
-        private sealed class LogCapture : TraceListener
-        {
-            private readonly StringBuilder text = new StringBuilder();
-
-            public LogCapture() => Trace.Listeners.Add(this);
-
-            public string Text { get { lock (text) return text.ToString(); } }
-
-            public override void Write(string message) { lock (text) text.Append(message); }
-
-            public override void WriteLine(string message) => Write(message + "\n");
-
-            protected override void Dispose(bool disposing)
-            {
-                Trace.Listeners.Remove(this);
-                base.Dispose(disposing);
-            }
+            Assert.Equal("Dover|501|22", company.Query("SELECT CityS, PoTrgNum, PcDocType FROM RDR1 JOIN RDR12 USING (DocEntry) WHERE DocEntry = 2"));
         }
     }
 }

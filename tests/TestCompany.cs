@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Xml;
 using Obdalia.Int.Platform.BSPSAPB1;
@@ -49,6 +50,20 @@ namespace BSPSAPB1.Tests
 
         public SAPbobsCOM.Company Company =>
             (SAPbobsCOM.Company)typeof(Obdalia.Int.Platform.BSPSAPB1.BSPSAPB1).GetField("_oCompany", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Plugin);
+
+        // The rows of a query on the company database, columns joined by '|' and rows by ';'.
+        public string Query(string sql)
+        {
+            using var connection = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(Folder, Name + ".db") + ";Pooling=False");
+            connection.Open();
+            using var command = connection.CreateCommand();
+            command.CommandText = sql;
+            using var reader = command.ExecuteReader();
+            var rows = new System.Collections.Generic.List<string>();
+            while (reader.Read())
+                rows.Add(string.Join("|", System.Linq.Enumerable.Range(0, reader.FieldCount).Select(i => Convert.ToString(reader.GetValue(i), System.Globalization.CultureInfo.InvariantCulture))));
+            return string.Join(";", rows);
+        }
 
         public static XmlNode Request(string xml)
         {
