@@ -1,6 +1,6 @@
 // Stand-in for the integration platform's plug-in base: the text encryption of the platform's utility
-// library (namespace Obdalia.Pub.Utils). The plug-in uses Encrypt to hide passwords in logged requests;
-// Decrypt reverses it. AES-256-CBC with a key derived in code and a random IV per call; the output is
+// library (namespace Obdalia.Pub.Utils). The plug-in uses Encrypt to hide passwords in logged requests.
+// AES-256-CBC with a key derived in code and a random IV per call; the output is
 // Base64 of IV followed by cipher text.
 
 using System;
@@ -30,26 +30,6 @@ namespace Obdalia.Pub.Utils
                 Buffer.BlockCopy(aes.IV, 0, output, 0, aes.IV.Length);
                 Buffer.BlockCopy(cipher, 0, output, aes.IV.Length, cipher.Length);
                 return Convert.ToBase64String(output);
-            }
-        }
-
-        /// <summary>Decrypts what Encrypt produced; null stays null. Other input throws FormatException or CryptographicException.</summary>
-        public static string Decrypt(string cipherText)
-        {
-            if (cipherText == null)
-                return null;
-
-            byte[] input = Convert.FromBase64String(cipherText);
-            using (Aes aes = Aes.Create())
-            {
-                int ivLength = aes.BlockSize / 8;
-                if (input.Length < ivLength * 2)
-                    throw new CryptographicException("The text is too short to be encrypted text.");
-                aes.Key = Key;
-                byte[] iv = new byte[ivLength];
-                Buffer.BlockCopy(input, 0, iv, 0, ivLength);
-                byte[] plain = aes.DecryptCbc(new ReadOnlySpan<byte>(input, ivLength, input.Length - ivLength), iv);
-                return Encoding.UTF8.GetString(plain);
             }
         }
     }

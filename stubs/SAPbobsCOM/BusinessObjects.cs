@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Microsoft.Data.Sqlite;
 
 namespace SAPbobsCOM
 {
@@ -75,12 +74,12 @@ namespace SAPbobsCOM
                     if (!"Y".Equals(series.ContainsKey("IsManual") ? series["IsManual"] : null))
                     {
                         int size;
-                        int.TryParse(ColumnValues.Text(series.ContainsKey("NumSize") ? series["NumSize"] : null), out size);
+                        int.TryParse(ColumnValues.Text(series, "NumSize"), out size);
                         row["CardCode"] = ColumnValues.Text(series["BeginStr"]) + ColumnValues.Text(series["NextNumber"]).PadLeft(size, '0') + ColumnValues.Text(series["EndStr"]);
                         CompanyData.Execute(Company, "UPDATE NNM1 SET NextNumber = NextNumber + 1 WHERE Series = @p0", Series);
                     }
                 }
-                string cardCode = ColumnValues.Text(row.ContainsKey("CardCode") ? row["CardCode"] : null);
+                string cardCode = ColumnValues.Text(row, "CardCode");
                 if (cardCode.Length == 0)
                 {
                     throw new StandInError(StandInError.Invalid, "[OCRD.CardCode] No code is set for the business partner.");
@@ -119,14 +118,7 @@ namespace SAPbobsCOM
                 }
             }
             addresses.Data.Load(CompanyData.Rows(Company, "SELECT * FROM CRD1 WHERE CardCode = @p0 ORDER BY rowid", cardCode).Select(AddressMap.FromRow).ToList());
-            List<Dictionary<string, object>> contacts = new List<Dictionary<string, object>>();
-            foreach (Dictionary<string, object> contactRow in CompanyData.Rows(Company, "SELECT * FROM OCPR WHERE CardCode = @p0 ORDER BY CntctCode", cardCode))
-            {
-                Dictionary<string, object> contact = ContactMap.FromRow(contactRow);
-                contact[Documents.LoadedRow] = contactRow;
-                contacts.Add(contact);
-            }
-            contactEmployees.Data.Load(contacts);
+            contactEmployees.Data.Load(CompanyData.Rows(Company, "SELECT * FROM OCPR WHERE CardCode = @p0 ORDER BY CntctCode", cardCode).Select(r => ContactMap.FromLoadedRow(r)).ToList());
             return true;
         }
 
@@ -174,7 +166,7 @@ namespace SAPbobsCOM
             foreach (Dictionary<string, object> address in addresses.Data.Rows.Where(a => !LineList.IsEmpty(a)))
             {
                 Dictionary<string, object> row = AddressMap.ToRow(address);
-                if (ColumnValues.Text(row.ContainsKey("Address") ? row["Address"] : null).Length == 0)
+                if (ColumnValues.Text(row, "Address").Length == 0)
                 {
                     throw new StandInError(StandInError.Invalid, "[CRD1.Address] An address of business partner '" + cardCode + "' has no name.");
                 }
@@ -185,7 +177,7 @@ namespace SAPbobsCOM
                     row["AdresType"] = ColumnValues.ToColumn(BoAddressType.bo_ShipTo);
                 }
                 string defaultColumn = "S".Equals(row["AdresType"]) ? "ShipToDef" : "BillToDef";
-                if (!defaults.ContainsKey(defaultColumn) && (loaded == null || ColumnValues.Text(loaded.ContainsKey(defaultColumn) ? loaded[defaultColumn] : null).Length == 0))
+                if (!defaults.ContainsKey(defaultColumn) && (loaded == null || ColumnValues.Text(loaded, defaultColumn).Length == 0))
                 {
                     defaults[defaultColumn] = row["Address"];
                 }
@@ -205,14 +197,14 @@ namespace SAPbobsCOM
                     CompanyData.Update(Company, "OCPR", row, new Dictionary<string, object> { { "CntctCode", code } });
                     continue;
                 }
-                if (ColumnValues.Text(row.ContainsKey("Name") ? row["Name"] : null).Length == 0)
+                if (ColumnValues.Text(row, "Name").Length == 0)
                 {
                     throw new StandInError(StandInError.Invalid, "[OCPR.Name] A contact person of business partner '" + cardCode + "' has no name.");
                 }
                 row["CntctCode"] = CompanyData.NextNumber(Company, "OCPR", "CntctCode");
                 kept.Add(row["CntctCode"]);
                 CompanyData.Insert(Company, "OCPR", row);
-                if (!defaults.ContainsKey("CntctPrsn") && (loaded == null || ColumnValues.Text(loaded.ContainsKey("CntctPrsn") ? loaded["CntctPrsn"] : null).Length == 0))
+                if (!defaults.ContainsKey("CntctPrsn") && (loaded == null || ColumnValues.Text(loaded, "CntctPrsn").Length == 0))
                 {
                     defaults["CntctPrsn"] = row["Name"];
                 }
@@ -400,7 +392,7 @@ namespace SAPbobsCOM
                 }
                 int docEntry = CompanyData.NextNumber(Company, headerTable, "DocEntry");
                 Dictionary<string, object> row = HeaderMap.ToRow(header.Rows[0]);
-                CompanyData.PutUserFields(userFields, row);
+                CompanyData.PutUserFields(userFields.Fields, row);
                 row["DocEntry"] = docEntry;
                 row["ObjType"] = (int)ObjectType;
                 row["DocNum"] = NextDocNum(row);
@@ -411,10 +403,10 @@ namespace SAPbobsCOM
                     {
                         throw new StandInError(StandInError.Invalid, "[OWTR.CardCode] Business partner '" + CardCode + "' does not exist.");
                     }
-                    SetDefault(row, "CardName", partner["CardName"]);
+                    ColumnValues.SetDefault(row, "CardName", partner["CardName"]);
                 }
-                SetDefault(row, "DocDate", ColumnValues.ToColumn(DateTime.Today));
-                SetDefault(row, "TaxDate", row["DocDate"]);
+                ColumnValues.SetDefault(row, "DocDate", ColumnValues.ToColumn(DateTime.Today));
+                ColumnValues.SetDefault(row, "TaxDate", row["DocDate"]);
                 CompanyData.Insert(Company, headerTable, row);
 
                 List<int> requests = new List<int>();
@@ -423,12 +415,7 @@ namespace SAPbobsCOM
                 {
                     string at = "[WTR1.ItemCode][line: " + (lineNum + 1) + "] ";
                     Dictionary<string, object> lineRow = LineMap.ToRow(line);
-                    UserFields lineFields = line.ContainsKey("UserFields") ? line["UserFields"] as UserFields : null;
-                    if (lineFields != null)
-                    {
-                        CompanyData.PutUserFields(lineFields, lineRow);
-                    }
-                    string itemCode = ColumnValues.Text(lineRow.ContainsKey("ItemCode") ? lineRow["ItemCode"] : null);
+                    string itemCode = ColumnValues.Text(lineRow, "ItemCode");
                     Dictionary<string, object> item = CompanyData.Rows(Company, "SELECT ItemName, ManBtchNum, ManSerNum FROM OITM WHERE ItemCode = @p0", itemCode).FirstOrDefault();
                     if (item == null)
                     {
@@ -446,7 +433,7 @@ namespace SAPbobsCOM
                     lineRow["WhsCode"] = to;
                     lineRow["FromWhsCod"] = from;
                     lineRow["OpenQty"] = quantity;
-                    SetDefault(lineRow, "Dscription", item["ItemName"]);
+                    ColumnValues.SetDefault(lineRow, "Dscription", item["ItemName"]);
                     if (line.ContainsKey("BaseType") && Convert.ToInt32(line["BaseType"], CultureInfo.InvariantCulture) == BaseTransferRequest)
                     {
                         lineRow["BaseType"] = TransferRequest;
@@ -457,12 +444,12 @@ namespace SAPbobsCOM
                     List<Dictionary<string, object>> numbers = Numbers(line, itemCode, item, quantity, at);
                     if (numbers.Count > 0)
                     {
-                        Log(itemCode, docEntry, row["DocNum"], lineNum, from, 1, -quantity, numbers.Select(n => Negated(n)).ToList());
-                        Log(itemCode, docEntry, row["DocNum"], lineNum, to, 1, quantity, numbers);
+                        StockMoves.Log(Company, (int)ObjectType, itemCode, docEntry, row["DocNum"], lineNum, from, 1, -quantity, numbers.Select(n => Negated(n)).ToList());
+                        StockMoves.Log(Company, (int)ObjectType, itemCode, docEntry, row["DocNum"], lineNum, to, 1, quantity, numbers);
                     }
                     MoveBinStock(line, itemCode, quantity, fromWarehouse, toWarehouse, at);
-                    AddStock("OITW", "OnHand", itemCode, from, null, -quantity);
-                    AddStock("OITW", "OnHand", itemCode, to, null, quantity);
+                    AddStock(itemCode, from, -quantity);
+                    AddStock(itemCode, to, quantity);
                     lineNum++;
                 }
                 foreach (int request in requests.Distinct())
@@ -481,8 +468,7 @@ namespace SAPbobsCOM
                 Company.SetLastError(StandInError.NotFound, "No matching records found: " + headerTable + " has no document with DocEntry " + docEntry + ".");
                 return false;
             }
-            Dictionary<string, object> values = HeaderMap.FromRow(row);
-            values[Documents.LoadedRow] = row;
+            Dictionary<string, object> values = HeaderMap.FromLoadedRow(row);
             header.Load(new List<Dictionary<string, object>> { values });
             userFields = CompanyData.NewUserFields(Company, headerTable, row);
 
@@ -498,9 +484,7 @@ namespace SAPbobsCOM
             List<Dictionary<string, object>> lineValues = new List<Dictionary<string, object>>();
             foreach (Dictionary<string, object> lineRow in CompanyData.Rows(Company, "SELECT * FROM " + lineTable + " WHERE DocEntry = @p0 ORDER BY VisOrder, LineNum", docEntry))
             {
-                Dictionary<string, object> line = LineMap.FromRow(lineRow);
-                line[Documents.LoadedRow] = lineRow;
-                line["UserFields"] = CompanyData.NewUserFields(Company, lineTable, lineRow);
+                Dictionary<string, object> line = LineMap.FromLoadedRow(lineRow, Company, lineTable);
                 BatchNumbers batches = new BatchNumbers();
                 SerialNumbers serials = new SerialNumbers();
                 foreach (Dictionary<string, object> lot in lots.Where(l => ColumnValues.Text(l["DocLine"]) == ColumnValues.Text(lineRow["LineNum"])))
@@ -557,7 +541,7 @@ namespace SAPbobsCOM
                     string at = "[WTQ1.ItemCode][line: " + (Convert.ToInt32(lineRow["LineNum"], CultureInfo.InvariantCulture) + 1) + "] ";
                     Dictionary<string, object> item = CompanyData.Rows(Company, "SELECT ManBtchNum, ManSerNum FROM OITM WHERE ItemCode = @p0", itemCode).FirstOrDefault();
                     List<Dictionary<string, object>> numbers = Numbers(line, itemCode, item, -1, at);
-                    Log(itemCode, DocEntry, DocNum, lineRow["LineNum"], ColumnValues.Text(lineRow["FromWhsCod"]), 2, numbers.Sum(n => (double)n["Quantity"]), numbers);
+                    StockMoves.Log(Company, (int)ObjectType, itemCode, DocEntry, DocNum, lineRow["LineNum"], ColumnValues.Text(lineRow["FromWhsCod"]), 2, numbers.Sum(n => (double)n["Quantity"]), numbers);
                 }
                 return DocEntry;
             });
@@ -642,26 +626,6 @@ namespace SAPbobsCOM
             return negated;
         }
 
-        // One serial/batch log entry of a document line (StockEff 1 stock moved, 2 allocated).
-        private void Log(string itemCode, int docEntry, object docNum, object lineNum, string warehouse, int stockEffect, double quantity, List<Dictionary<string, object>> numbers)
-        {
-            int logEntry = CompanyData.NextNumber(Company, "OITL", "LogEntry");
-            CompanyData.Insert(Company, "OITL", new Dictionary<string, object>
-            {
-                { "LogEntry", logEntry }, { "ItemCode", itemCode }, { "DocEntry", docEntry }, { "DocLine", lineNum }, { "DocNum", docNum },
-                { "DocType", (int)ObjectType }, { "ApplyEntry", docEntry }, { "ApplyLine", lineNum }, { "ApplyType", (int)ObjectType },
-                { "StockEff", stockEffect }, { "LocCode", warehouse }, { "DocQty", quantity },
-            });
-            foreach (Dictionary<string, object> number in numbers)
-            {
-                CompanyData.Insert(Company, "ITL1", new Dictionary<string, object>
-                {
-                    { "LogEntry", logEntry }, { "ItemCode", itemCode }, { "MdAbsEntry", number["AbsEntry"] }, { "SysNumber", number["SysNumber"] },
-                    { "Quantity", stockEffect == 2 ? 0 : number["Quantity"] }, { "AllocQty", stockEffect == 2 ? number["Quantity"] : 0 },
-                });
-            }
-        }
-
         // Moves the line's bin stock (OIBQ) by its bin allocations: each bin must be in the
         // warehouse of its action, and a warehouse with bins (BinActivat Y) needs allocations for
         // the whole quantity.
@@ -680,7 +644,7 @@ namespace SAPbobsCOM
                     throw new StandInError(StandInError.Invalid, at + "Bin " + binAbsEntry + " is not a bin of warehouse '" + warehouse["WhsCode"] + "'.");
                 }
                 allocated[action] += binQuantity;
-                AddStock("OIBQ", "OnHandQty", itemCode, ColumnValues.Text(warehouse["WhsCode"]), binAbsEntry, action == BinActionTypeEnum.batFromWarehouse ? -binQuantity : binQuantity);
+                StockMoves.AddToBin(Company, "OIBQ", itemCode, binAbsEntry, ColumnValues.Text(warehouse["WhsCode"]), action == BinActionTypeEnum.batFromWarehouse ? -binQuantity : binQuantity, null);
             }
             foreach (KeyValuePair<BinActionTypeEnum, double> side in allocated)
             {
@@ -692,20 +656,12 @@ namespace SAPbobsCOM
             }
         }
 
-        // Adds quantity to the item's stock in the warehouse (OITW) or, with bin, in the bin (OIBQ).
-        private void AddStock(string table, string column, string itemCode, string warehouse, object bin, double quantity)
+        // Adds quantity to the item's stock in the warehouse (OITW).
+        private void AddStock(string itemCode, string warehouse, double quantity)
         {
-            string where = bin == null ? "ItemCode = @p1 AND WhsCode = @p2" : "ItemCode = @p1 AND BinAbs = @p2";
-            object place = bin ?? warehouse;
-            if (CompanyData.Execute(Company, "UPDATE " + table + " SET " + column + " = " + column + " + @p0 WHERE " + where, quantity, itemCode, place) == 0)
+            if (CompanyData.Execute(Company, "UPDATE OITW SET OnHand = OnHand + @p0 WHERE ItemCode = @p1 AND WhsCode = @p2", quantity, itemCode, warehouse) == 0)
             {
-                Dictionary<string, object> row = new Dictionary<string, object> { { "ItemCode", itemCode }, { "WhsCode", warehouse }, { column, quantity } };
-                if (bin != null)
-                {
-                    row["AbsEntry"] = CompanyData.NextNumber(Company, table, "AbsEntry");
-                    row["BinAbs"] = bin;
-                }
-                CompanyData.Insert(Company, table, row);
+                CompanyData.Insert(Company, "OITW", new Dictionary<string, object> { { "ItemCode", itemCode }, { "WhsCode", warehouse }, { "OnHand", quantity } });
             }
         }
 
@@ -752,36 +708,11 @@ namespace SAPbobsCOM
             return string.Join(";", lots.Where(l => !l.EndsWith("=0", StringComparison.Ordinal)));
         }
 
-        private static void SetDefault(Dictionary<string, object> row, string column, object value)
-        {
-            if (!row.ContainsKey(column) || ColumnValues.Text(row[column]).Length == 0)
-            {
-                row[column] = value;
-            }
-        }
-
         // Runs one write in a transaction, reads back the document it leaves behind and turns a
         // refusal into the DI API's return code and last error.
         private int Write(Func<int> write)
         {
-            int docEntry;
-            try
-            {
-                docEntry = CompanyData.InTransaction(Company, write);
-            }
-            catch (StandInError e)
-            {
-                Company.SetLastError(e.Code, e.Message);
-                return e.Code;
-            }
-            catch (SqliteException e)
-            {
-                Company.SetLastError(StandInError.Database, e.Message);
-                return StandInError.Database;
-            }
-            GetByKey(docEntry);
-            Company.SetLastError(0, string.Empty);
-            return 0;
+            return CompanyData.Write(Company, write, docEntry => GetByKey(docEntry));
         }
     }
 
@@ -1066,10 +997,7 @@ namespace SAPbobsCOM
                 }
                 int id = CompanyData.NextNumber(company, "OOAT", "AbsID");
                 Dictionary<string, object> row = HeaderMap.ToRow(agreement.Values.Rows[0]);
-                foreach (Field field in agreement.UserFields.Where(f => f.Value != null && !"".Equals(f.Value)))
-                {
-                    row[field.Name] = field.Value;
-                }
+                CompanyData.PutUserFields(agreement.UserFields, row);
                 row["AbsID"] = id;
                 CompanyData.Insert(company, "OOAT", row);
                 int lineNum = 0;

@@ -18,7 +18,6 @@ namespace SAPbobsCOM
 {
     public class Company
     {
-        private const int ErrorNotConnected = -1;
         private const int ErrorDatabaseNotFound = -2;
         private const int ErrorRestoreFailed = -3;
         private const int ErrorOpenFailed = -4;

@@ -127,7 +127,6 @@ namespace SAPbobsCOM
         public int DocNum { get { return header.Get<int>("DocNum"); } set { header.Set("DocNum", value); } }
         public BoObjectTypes DocObjectCode { get { return header.Get<BoObjectTypes>("DocObjectCode"); } set { header.Set("DocObjectCode", value); } }
         public string DocObjectCodeEx { get { return header.Get<string>("DocObjectCodeEx"); } set { header.Set("DocObjectCodeEx", value); } }
-        public double DocTotal { get { return header.Get<double>("DocTotal"); } }
         public BoDocumentTypes DocType { get { return header.Get<BoDocumentTypes>("DocType"); } set { header.Set("DocType", value); } }
         public BoStatus DocumentStatus { get { return header.Get<BoStatus>("DocumentStatus"); } }
         public DocumentsAdditionalExpenses Expenses { get { return expenses; } }
@@ -201,9 +200,9 @@ namespace SAPbobsCOM
                     throw new StandInError(StandInError.Invalid, "Only a draft can be saved to a document.");
                 }
                 Documents document = new Documents(Company, (BoObjectTypes)tables.Target);
-                CopyValues(header.Rows[0], document.header.Rows[0], "DocEntry", "DocNum", "DocumentStatus", "Cancelled", "Series", "HandWritten", "DocObjectCode", "DocTotal");
+                CopyValues(header.Rows[0], document.header.Rows[0], "DocEntry", "DocNum", "DocumentStatus", "Cancelled", "Series", "HandWritten", "DocObjectCode");
                 CopyFields(userFields, document.userFields);
-                CopyRows(lines.Data.Rows, document.lines.Data.Rows, tables.Lines, "LineNum", "VisualOrder", "LineStatus");
+                CopyRows(lines.Data.Rows, document.lines.Data.Rows, tables.Lines, "VisualOrder", "LineStatus");
                 CopyRows(specialLines.Data.Rows, document.specialLines.Data.Rows, tables.Lines);
                 CopyRows(expenses.Data.Rows, document.expenses.Data.Rows, tables.Lines);
                 CopyRows(packages.Data.Rows, document.packages.Data.Rows, tables.Packages);
@@ -224,11 +223,11 @@ namespace SAPbobsCOM
                 written.Clear();
                 Dictionary<string, object> original = Original(header.Rows[0]);
                 Dictionary<string, object> row = HeaderRow(Original(header.Rows[0]));
-                foreach (string fixedColumn in new[] { "DocEntry", "DocNum", "ObjType", "Series", "Handwrtten", "DocTotal" })
+                foreach (string fixedColumn in new[] { "DocEntry", "DocNum", "ObjType", "Series", "Handwrtten" })
                 {
                     row.Remove(fixedColumn);
                 }
-                if (!string.Equals(CardCode, Text(original, "CardCode"), StringComparison.Ordinal))
+                if (!string.Equals(CardCode, ColumnValues.Text(original, "CardCode"), StringComparison.Ordinal))
                 {
                     RequireBusinessPartner(CardCode);
                 }
@@ -292,27 +291,7 @@ namespace SAPbobsCOM
         // refusal into the DI API's return code and last error.
         private int Run(Func<int> write)
         {
-            int docEntry;
-            try
-            {
-                docEntry = CompanyData.InTransaction(Company, write);
-            }
-            catch (StandInError e)
-            {
-                Company.SetLastError(e.Code, e.Message);
-                return e.Code;
-            }
-            catch (SqliteException e)
-            {
-                Company.SetLastError(StandInError.Database, e.Message);
-                return StandInError.Database;
-            }
-            if (docEntry > 0)
-            {
-                Load(docEntry);
-            }
-            Company.SetLastError(0, string.Empty);
-            return 0;
+            return CompanyData.Write(Company, write, docEntry => { if (docEntry > 0) Load(docEntry); });
         }
 
         private int Insert(bool approval)
@@ -354,14 +333,14 @@ namespace SAPbobsCOM
             row["DocEntry"] = docEntry;
             row["ObjType"] = into.Target;
             AssignNumber(row, into);
-            SetDefault(row, "DocStatus", "O");
-            SetDefault(row, "CANCELED", "N");
-            SetDefault(row, "Handwrtten", "N");
-            SetDefault(row, "CardName", partner["CardName"]);
-            SetDefault(row, "DocDate", ColumnValues.ToColumn(DateTime.Today));
-            SetDefault(row, "TaxDate", row["DocDate"]);
-            SetDefault(row, "ShipToCode", partner.ContainsKey("ShipToDef") ? partner["ShipToDef"] : null);
-            SetDefault(row, "PayToCode", partner.ContainsKey("BillToDef") ? partner["BillToDef"] : null);
+            ColumnValues.SetDefault(row, "DocStatus", "O");
+            ColumnValues.SetDefault(row, "CANCELED", "N");
+            ColumnValues.SetDefault(row, "Handwrtten", "N");
+            ColumnValues.SetDefault(row, "CardName", partner["CardName"]);
+            ColumnValues.SetDefault(row, "DocDate", ColumnValues.ToColumn(DateTime.Today));
+            ColumnValues.SetDefault(row, "TaxDate", row["DocDate"]);
+            ColumnValues.SetDefault(row, "ShipToCode", partner.ContainsKey("ShipToDef") ? partner["ShipToDef"] : null);
+            ColumnValues.SetDefault(row, "PayToCode", partner.ContainsKey("BillToDef") ? partner["BillToDef"] : null);
             CompanyData.Insert(Company, into.Header, row);
 
             int lineNum = 0;
@@ -389,8 +368,8 @@ namespace SAPbobsCOM
             SaveSpecialLinesAndExpenses(docEntry);
 
             Dictionary<string, object> address = AddressMap.ToRow(addressExtension.Values.Rows[0]);
-            CopyPartnerAddress(address, Text(row, "ShipToCode"), "S");
-            CopyPartnerAddress(address, Text(row, "PayToCode"), "B");
+            CopyPartnerAddress(address, ColumnValues.Text(row, "ShipToCode"), "S");
+            CopyPartnerAddress(address, ColumnValues.Text(row, "PayToCode"), "B");
             address["DocEntry"] = docEntry;
             address["ObjectType"] = into.Target.ToString(CultureInfo.InvariantCulture);
             CompanyData.Insert(Company, into.Address, address);
@@ -403,13 +382,13 @@ namespace SAPbobsCOM
         private Dictionary<string, object> HeaderRow(Dictionary<string, object> original)
         {
             Dictionary<string, object> row = HeaderMap.ToRow(header.Rows[0]);
-            string shipTo = Text(row, "ShipToCode");
-            if (shipTo.Length > 0 && shipTo != Text(original, "ShipToCode") && CompanyData.Exists(Company, "CRD1")
+            string shipTo = ColumnValues.Text(row, "ShipToCode");
+            if (shipTo.Length > 0 && shipTo != ColumnValues.Text(original, "ShipToCode") && CompanyData.Exists(Company, "CRD1")
                 && CompanyData.Rows(Company, "SELECT 1 FROM CRD1 WHERE CardCode = @p0 AND AdresType = 'S' AND Address = @p1", CardCode, shipTo).Count == 0)
             {
                 throw new StandInError(StandInError.Invalid, "[" + tables.Header + ".ShipToCode] Ship-to address '" + shipTo + "' does not exist for business partner '" + CardCode + "'.");
             }
-            CompanyData.PutUserFields(userFields, row);
+            CompanyData.PutUserFields(userFields.Fields, row);
             return row;
         }
 
@@ -421,7 +400,7 @@ namespace SAPbobsCOM
             Dictionary<string, object> row = LineRow(line, null, position++);
             row["LineNum"] = lineNum++;
             rows.Add(row);
-            string itemCode = Text(row, "ItemCode");
+            string itemCode = ColumnValues.Text(row, "ItemCode");
             Dictionary<string, object> tree = line.ContainsKey("TreeType") || !CompanyData.Exists(Company, "OITT") ? null
                 : CompanyData.Rows(Company, "SELECT * FROM OITT WHERE Code = @p0", itemCode).FirstOrDefault();
             if (tree == null)
@@ -437,13 +416,13 @@ namespace SAPbobsCOM
             double quantity = Number(row, "Quantity");
             foreach (Dictionary<string, object> component in CompanyData.Rows(Company, "SELECT * FROM ITT1 WHERE Father = @p0 ORDER BY ChildNum", itemCode))
             {
-                Dictionary<string, object> item = RequireItem(Text(component, "Code"), position);
+                Dictionary<string, object> item = RequireItem(ColumnValues.Text(component, "Code"), position);
                 double componentQuantity = quantity * Number(component, "Quantity") / perTree;
                 Dictionary<string, object> componentRow = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase)
                 {
                     { "DocEntry", row["DocEntry"] }, { "ObjType", row["ObjType"] }, { "LineNum", lineNum++ }, { "VisOrder", position++ },
                     { "ItemCode", component["Code"] }, { "Dscription", item["ItemName"] }, { "Quantity", componentQuantity },
-                    { "OpenQty", componentQuantity }, { "InvQty", componentQuantity }, { "WhsCode", Text(component, "Warehouse").Length > 0 ? component["Warehouse"] : Text(row, "WhsCode") },
+                    { "OpenQty", componentQuantity }, { "InvQty", componentQuantity }, { "WhsCode", ColumnValues.Text(component, "Warehouse").Length > 0 ? component["Warehouse"] : ColumnValues.Text(row, "WhsCode") },
                     { "TreeType", "I" }, { "Price", 0.0 }, { "PriceBefDi", 0.0 }, { "LineTotal", 0.0 }, { "LineStatus", "O" },
                 };
                 if (row.ContainsKey("BaseRef"))
@@ -466,28 +445,23 @@ namespace SAPbobsCOM
         private Dictionary<string, object> LineRow(Dictionary<string, object> line, Dictionary<string, object> loaded, int position)
         {
             Dictionary<string, object> row = LineMap.ToRow(line);
-            UserFields lineFields;
-            if (line.ContainsKey("UserFields") && (lineFields = line["UserFields"] as UserFields) != null)
-            {
-                CompanyData.PutUserFields(lineFields, row);
-            }
             Dictionary<string, object> baseRow = loaded == null ? BaseRow(row, position) : null;
             foreach (KeyValuePair<string, object> value in baseRow == null ? Enumerable.Empty<KeyValuePair<string, object>>() : baseRow.Where(v => !NotFromBase.Contains(v.Key)))
             {
-                SetDefault(row, value.Key, value.Value);
+                ColumnValues.SetDefault(row, value.Key, value.Value);
             }
-            string itemCode = Text(row, "ItemCode");
-            if (loaded == null || itemCode != Text(loaded, "ItemCode"))
+            string itemCode = ColumnValues.Text(row, "ItemCode");
+            if (loaded == null || itemCode != ColumnValues.Text(loaded, "ItemCode"))
             {
                 Dictionary<string, object> item = RequireItem(itemCode, position);
-                SetDefault(row, "Dscription", item["ItemName"]);
+                ColumnValues.SetDefault(row, "Dscription", item["ItemName"]);
                 if (!row.ContainsKey("WhsCode") && item.ContainsKey("DfltWH"))
                 {
                     row["WhsCode"] = item["DfltWH"];
                 }
             }
-            string warehouse = Text(row, "WhsCode");
-            if (warehouse.Length > 0 && warehouse != Text(loaded, "WhsCode") && CompanyData.Exists(Company, "OWHS")
+            string warehouse = ColumnValues.Text(row, "WhsCode");
+            if (warehouse.Length > 0 && warehouse != ColumnValues.Text(loaded, "WhsCode") && CompanyData.Exists(Company, "OWHS")
                 && CompanyData.Rows(Company, "SELECT 1 FROM OWHS WHERE WhsCode = @p0", warehouse).Count == 0)
             {
                 throw new StandInError(StandInError.Invalid, "[" + tables.Lines + ".WhsCode][line: " + (position + 1) + "] Warehouse '" + warehouse + "' does not exist.");
@@ -507,7 +481,7 @@ namespace SAPbobsCOM
             row["VisOrder"] = position;
             row["DocEntry"] = entry;
             row["ObjType"] = tables.Target;
-            SetDefault(row, "LineStatus", "O");
+            ColumnValues.SetDefault(row, "LineStatus", "O");
             return row;
         }
 
@@ -522,8 +496,8 @@ namespace SAPbobsCOM
                 return;
             }
             string where = "[" + tables.Lines + "][line: " + (Number(row, "VisOrder") + 1) + "] ";
-            string itemCode = Text(row, "ItemCode");
-            string warehouse = Text(row, "WhsCode");
+            string itemCode = ColumnValues.Text(row, "ItemCode");
+            string warehouse = ColumnValues.Text(row, "WhsCode");
             List<KeyValuePair<string, int>> numbers = StockMoves.LogNumbers(Company, tables.Target, entry, Convert.ToInt32(docNum, CultureInfo.InvariantCulture), Convert.ToInt32(row["LineNum"], CultureInfo.InvariantCulture),
                 itemCode, warehouse, direction * Number(row, "InvQty"), line.ContainsKey("BatchNumbers") ? ((BatchNumbers)line["BatchNumbers"]).Data : null,
                 line.ContainsKey("SerialNumbers") ? ((SerialNumbers)line["SerialNumbers"]).Data : null, where);
@@ -560,7 +534,7 @@ namespace SAPbobsCOM
                 row["LineNum"] = lineNum;
                 row["GroupNum"] = group++;
                 row["ObjType"] = tables.Target;
-                SetDefault(row, "Status", "O");
+                ColumnValues.SetDefault(row, "Status", "O");
                 if (row.ContainsKey("BaseGroup") && line.ContainsKey("BaseType") && line.ContainsKey("BaseEntry"))
                 {
                     row["BaseType"] = line["BaseType"];
@@ -590,7 +564,7 @@ namespace SAPbobsCOM
                 row["DocEntry"] = docEntry;
                 row["LineNum"] = lineNum++;
                 row["ObjType"] = tables.Target;
-                SetDefault(row, "Status", "O");
+                ColumnValues.SetDefault(row, "Status", "O");
                 CloseBaseExpense(row, false);
                 CompanyData.Insert(Company, tables.Expenses, row);
             }
@@ -599,7 +573,6 @@ namespace SAPbobsCOM
                 Dictionary<string, object> row = PackageMap.ToRow(package);
                 row["DocEntry"] = docEntry;
                 row["ObjType"] = tables.Target;
-                CompanyData.PutUserFields(packages.UserFieldsOf(package), row);
                 CompanyData.Insert(Company, tables.Packages, row);
                 foreach (Dictionary<string, object> item in packages.ItemsOf(package).Data.Rows.Where(i => !LineList.IsEmpty(i)))
                 {
@@ -657,21 +630,21 @@ namespace SAPbobsCOM
             string where = "[" + tables.Lines + ".BaseLine][line: " + (position + 1) + "] ";
             if (baseRow == null)
             {
-                throw new StandInError(StandInError.Invalid, where + "Line " + Number(row, "BaseLine") + " of " + from.Header + " " + Text(row, "BaseEntry") + " does not exist.");
+                throw new StandInError(StandInError.Invalid, where + "Line " + Number(row, "BaseLine") + " of " + from.Header + " " + ColumnValues.Text(row, "BaseEntry") + " does not exist.");
             }
-            if (Text(baseRow, "BaseCard") != CardCode)
+            if (ColumnValues.Text(baseRow, "BaseCard") != CardCode)
             {
-                throw new StandInError(StandInError.Invalid, where + "The base document belongs to business partner '" + Text(baseRow, "BaseCard") + "', not '" + CardCode + "'.");
+                throw new StandInError(StandInError.Invalid, where + "The base document belongs to business partner '" + ColumnValues.Text(baseRow, "BaseCard") + "', not '" + CardCode + "'.");
             }
-            if (Text(baseRow, "LineStatus") == "C")
+            if (ColumnValues.Text(baseRow, "LineStatus") == "C")
             {
-                throw new StandInError(StandInError.Invalid, where + "Line " + Number(row, "BaseLine") + " of " + from.Header + " " + Text(row, "BaseEntry") + " is closed.");
+                throw new StandInError(StandInError.Invalid, where + "Line " + Number(row, "BaseLine") + " of " + from.Header + " " + ColumnValues.Text(row, "BaseEntry") + " is closed.");
             }
-            if (Text(row, "ItemCode").Length > 0 && Text(row, "ItemCode") != Text(baseRow, "ItemCode"))
+            if (ColumnValues.Text(row, "ItemCode").Length > 0 && ColumnValues.Text(row, "ItemCode") != ColumnValues.Text(baseRow, "ItemCode"))
             {
-                throw new StandInError(StandInError.Invalid, where + "Item '" + Text(row, "ItemCode") + "' is not the base line's item '" + Text(baseRow, "ItemCode") + "'.");
+                throw new StandInError(StandInError.Invalid, where + "Item '" + ColumnValues.Text(row, "ItemCode") + "' is not the base line's item '" + ColumnValues.Text(baseRow, "ItemCode") + "'.");
             }
-            row["BaseRef"] = Text(baseRow, "BaseDocNum");
+            row["BaseRef"] = ColumnValues.Text(baseRow, "BaseDocNum");
             row["BaseDocNum"] = baseRow["BaseDocNum"];
             row["BaseCard"] = baseRow["BaseCard"];
             return baseRow;
@@ -692,7 +665,7 @@ namespace SAPbobsCOM
             }
             foreach (string column in AddressColumns.Where(partnerAddress.ContainsKey))
             {
-                SetDefault(address, column.Replace("GlblLocNum", "GlbLocNum") + suffix, partnerAddress[column]);
+                ColumnValues.SetDefault(address, column.Replace("GlblLocNum", "GlbLocNum") + suffix, partnerAddress[column]);
             }
         }
 
@@ -815,8 +788,7 @@ namespace SAPbobsCOM
             }
             tables = from;
 
-            Dictionary<string, object> values = HeaderMap.FromRow(row);
-            values[LoadedRow] = row;
+            Dictionary<string, object> values = HeaderMap.FromLoadedRow(row);
             if (from.IsDraft)
             {
                 values["DocObjectCode"] = (BoObjectTypes)from.Target;
@@ -828,9 +800,7 @@ namespace SAPbobsCOM
             List<Dictionary<string, object>> lineValues = new List<Dictionary<string, object>>();
             foreach (Dictionary<string, object> lineRow in CompanyData.Rows(Company, "SELECT * FROM " + CompanyData.Quote(from.Lines) + " WHERE DocEntry = @p0 ORDER BY VisOrder, LineNum", docEntry))
             {
-                Dictionary<string, object> line = LineMap.FromRow(lineRow);
-                line[LoadedRow] = lineRow;
-                line["UserFields"] = CompanyData.NewUserFields(Company, from.Lines, lineRow);
+                Dictionary<string, object> line = LineMap.FromLoadedRow(lineRow, Company, from.Lines);
                 Document_LinesAdditionalExpenses expensesOfLine = new Document_LinesAdditionalExpenses();
                 expensesOfLine.Data.Load(lineExpenses.Where(e => Equals(e["LineNum"], lineRow["LineNum"])).Select(LineExpenseMap.FromRow).ToList());
                 line["Expenses"] = expensesOfLine;
@@ -855,14 +825,8 @@ namespace SAPbobsCOM
                 packages.ItemsOf(package).Data.Load(packageItems.Where(i => Equals(i["PackageNum"], packageRow["PackageNum"])).Select(PackageItemMap.FromRow).ToList());
                 return package;
             }).ToList());
-            List<Dictionary<string, object>> address = new List<Dictionary<string, object>>();
-            foreach (Dictionary<string, object> addressRow in CompanyData.Rows(Company, "SELECT * FROM " + CompanyData.Quote(from.Address) + " WHERE DocEntry = @p0", docEntry).Take(1))
-            {
-                Dictionary<string, object> addressValues = AddressMap.FromRow(addressRow);
-                addressValues[LoadedRow] = addressRow;
-                address.Add(addressValues);
-            }
-            addressExtension.Values.Load(address);
+            addressExtension.Values.Load(CompanyData.Rows(Company, "SELECT * FROM " + CompanyData.Quote(from.Address) + " WHERE DocEntry = @p0", docEntry).Take(1)
+                .Select(r => AddressMap.FromLoadedRow(r)).ToList());
             return true;
         }
 
@@ -889,24 +853,10 @@ namespace SAPbobsCOM
             return key;
         }
 
-        private static void SetDefault(Dictionary<string, object> row, string column, object value)
-        {
-            if ((!row.ContainsKey(column) || row[column] == null || "".Equals(row[column])) && value != null)
-            {
-                row[column] = value;
-            }
-        }
-
-        private static string Text(Dictionary<string, object> row, string column)
-        {
-            object value;
-            return row != null && row.TryGetValue(column, out value) ? ColumnValues.Text(value) : string.Empty;
-        }
-
         private static double Number(Dictionary<string, object> row, string column)
         {
             double number;
-            return double.TryParse(Text(row, column), NumberStyles.Float, CultureInfo.InvariantCulture, out number) ? number : 0;
+            return double.TryParse(ColumnValues.Text(row, column), NumberStyles.Float, CultureInfo.InvariantCulture, out number) ? number : 0;
         }
 
         private static void CopyValues(Dictionary<string, object> from, Dictionary<string, object> to, params string[] except)
@@ -1029,7 +979,8 @@ namespace SAPbobsCOM
                 .Where(p => p.Name != "Count" && !this.excluded.Contains(p.Name) && ColumnValues.IsSimple(p.PropertyType)).ToList();
         }
 
-        // The column values of a line: each value set on it under its property's column.
+        // The column values of a line: each value set on it under its property's column, and the
+        // user fields that the line carries (a document, transfer or package line's UserFields).
         public Dictionary<string, object> ToRow(Dictionary<string, object> line)
         {
             Dictionary<string, object> row = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
@@ -1039,6 +990,11 @@ namespace SAPbobsCOM
                 {
                     row[columnOf(value.Key)] = ColumnValues.ToColumn(value.Value);
                 }
+            }
+            object userFields;
+            if (line.TryGetValue("UserFields", out userFields) && userFields is UserFields)
+            {
+                CompanyData.PutUserFields(((UserFields)userFields).Fields, row);
             }
             return row;
         }
@@ -1054,6 +1010,19 @@ namespace SAPbobsCOM
                 {
                     line[property.Name] = ColumnValues.FromColumn(value, property.PropertyType);
                 }
+            }
+            return line;
+        }
+
+        // The values of a line read from a table row, with the row (LoadedRow) and, given
+        // userFieldsTable, the line's user fields (that table's U_ columns).
+        public Dictionary<string, object> FromLoadedRow(Dictionary<string, object> row, Company company = null, string userFieldsTable = null)
+        {
+            Dictionary<string, object> line = FromRow(row);
+            line[Documents.LoadedRow] = row;
+            if (userFieldsTable != null)
+            {
+                line["UserFields"] = CompanyData.NewUserFields(company, userFieldsTable, row);
             }
             return line;
         }
@@ -1121,6 +1090,22 @@ namespace SAPbobsCOM
         public static string Text(object value)
         {
             return value == null || value is DBNull ? string.Empty : Convert.ToString(value, CultureInfo.InvariantCulture);
+        }
+
+        // The text of the row's column; "" when the row or the column is missing.
+        public static string Text(Dictionary<string, object> row, string column)
+        {
+            object value;
+            return row != null && row.TryGetValue(column, out value) ? Text(value) : string.Empty;
+        }
+
+        // Sets the column to value (when not null) where the row leaves it unset or empty.
+        public static void SetDefault(Dictionary<string, object> row, string column, object value)
+        {
+            if (value != null && Text(row, column).Length == 0)
+            {
+                row[column] = value;
+            }
         }
     }
 
@@ -1268,6 +1253,30 @@ namespace SAPbobsCOM
             }
         }
 
+        // Runs one write of a business object in a transaction, then reload with the key it returns;
+        // a refusal becomes the DI API's return code and the company's last error.
+        public static int Write(Company company, Func<int> write, Action<int> reload)
+        {
+            int key;
+            try
+            {
+                key = InTransaction(company, write);
+            }
+            catch (StandInError e)
+            {
+                company.SetLastError(e.Code, e.Message);
+                return e.Code;
+            }
+            catch (SqliteException e)
+            {
+                company.SetLastError(StandInError.Database, e.Message);
+                return StandInError.Database;
+            }
+            reload(key);
+            company.SetLastError(0, string.Empty);
+            return 0;
+        }
+
         // The table's user fields (its U_ columns, in column order) with their values in row, or
         // empty ("" for text, 0 for numbers) when row is null or holds NULL.
         public static UserFields NewUserFields(Company company, string table, Dictionary<string, object> row)
@@ -1282,9 +1291,9 @@ namespace SAPbobsCOM
         }
 
         // Puts the user fields that hold a value into row.
-        public static void PutUserFields(UserFields userFields, Dictionary<string, object> row)
+        public static void PutUserFields(Fields userFields, Dictionary<string, object> row)
         {
-            foreach (Field field in userFields.Fields)
+            foreach (Field field in userFields)
             {
                 if (field.Value != null && !"".Equals(field.Value))
                 {
@@ -1363,10 +1372,10 @@ namespace SAPbobsCOM
             List<KeyValuePair<Dictionary<string, object>, double>> moved = new List<KeyValuePair<Dictionary<string, object>, double>>();
             foreach (Dictionary<string, object> batch in NonEmpty(batches))
             {
-                Dictionary<string, object> found = Find(company, "OBTN", "DistNumber", itemCode, Text(batch, "BatchNumber"), shipped, where, "Batch", new Dictionary<string, object>
+                Dictionary<string, object> found = Find(company, "OBTN", "DistNumber", itemCode, ColumnValues.Text(batch, "BatchNumber"), shipped, where, "Batch", new Dictionary<string, object>
                 {
-                    { "DistNumber", Text(batch, "BatchNumber") }, { "MnfSerial", Text(batch, "ManufacturerSerialNumber") },
-                    { "LotNumber", Text(batch, "InternalSerialNumber") }, { "ExpDate", Date(batch, "ExpiryDate") },
+                    { "DistNumber", ColumnValues.Text(batch, "BatchNumber") }, { "MnfSerial", ColumnValues.Text(batch, "ManufacturerSerialNumber") },
+                    { "LotNumber", ColumnValues.Text(batch, "InternalSerialNumber") }, { "ExpDate", Date(batch, "ExpiryDate") },
                 });
                 moved.Add(new KeyValuePair<Dictionary<string, object>, double>(found, Amount(batch, "Quantity")));
                 numbers.Add(new KeyValuePair<string, int>("OBBQ", Convert.ToInt32(found["AbsEntry"], CultureInfo.InvariantCulture)));
@@ -1374,11 +1383,11 @@ namespace SAPbobsCOM
             double batched = moved.Sum(m => m.Value);
             foreach (Dictionary<string, object> serial in NonEmpty(serials))
             {
-                string number = Text(serial, "InternalSerialNumber").Length > 0 ? Text(serial, "InternalSerialNumber") : Text(serial, "ManufacturerSerialNumber");
-                Dictionary<string, object> found = Find(company, "OSRN", Text(serial, "InternalSerialNumber").Length > 0 ? "DistNumber" : "MnfSerial", itemCode, number, shipped, where, "Serial number",
+                string number = ColumnValues.Text(serial, "InternalSerialNumber").Length > 0 ? ColumnValues.Text(serial, "InternalSerialNumber") : ColumnValues.Text(serial, "ManufacturerSerialNumber");
+                Dictionary<string, object> found = Find(company, "OSRN", ColumnValues.Text(serial, "InternalSerialNumber").Length > 0 ? "DistNumber" : "MnfSerial", itemCode, number, shipped, where, "Serial number",
                     new Dictionary<string, object>
                     {
-                        { "DistNumber", number }, { "MnfSerial", Text(serial, "ManufacturerSerialNumber") }, { "LotNumber", Text(serial, "BatchID") },
+                        { "DistNumber", number }, { "MnfSerial", ColumnValues.Text(serial, "ManufacturerSerialNumber") }, { "LotNumber", ColumnValues.Text(serial, "BatchID") },
                         { "ExpDate", Date(serial, "ExpiryDate") },
                     });
                 object status = CompanyData.Scalar(company, "SELECT Status FROM OSRI WHERE ItemCode = @p0 AND SysSerial = @p1", itemCode, found["SysNumber"]);
@@ -1401,23 +1410,33 @@ namespace SAPbobsCOM
             }
             if (moved.Count > 0)
             {
-                int log = CompanyData.NextNumber(company, "OITL", "LogEntry");
-                CompanyData.Insert(company, "OITL", new Dictionary<string, object>
-                {
-                    { "LogEntry", log }, { "ItemCode", itemCode }, { "DocEntry", docEntry }, { "DocLine", lineNum }, { "DocNum", docNum }, { "DocType", objectType },
-                    { "ApplyEntry", docEntry }, { "ApplyLine", lineNum }, { "ApplyType", objectType }, { "StockEff", 1 }, { "LocCode", warehouse }, { "DocQty", quantity },
-                });
-                foreach (IGrouping<object, KeyValuePair<Dictionary<string, object>, double>> number in moved.GroupBy(m => m.Key["AbsEntry"]))
-                {
-                    CompanyData.Insert(company, "ITL1", new Dictionary<string, object>
-                    {
-                        { "LogEntry", log }, { "ItemCode", itemCode }, { "MdAbsEntry", number.Key }, { "SysNumber", number.First().Key["SysNumber"] },
-                        { "Quantity", Math.Sign(quantity) * number.Sum(m => m.Value) }, { "AllocQty", 0 },
-                    });
-                }
+                Log(company, objectType, itemCode, docEntry, docNum, lineNum, warehouse, 1, quantity, moved.GroupBy(m => m.Key["AbsEntry"])
+                    .Select(n => new Dictionary<string, object> { { "AbsEntry", n.Key }, { "SysNumber", n.First().Key["SysNumber"] }, { "Quantity", Math.Sign(quantity) * n.Sum(m => m.Value) } }).ToList());
             }
             CompanyData.Execute(company, "UPDATE OITW SET OnHand = OnHand + @p0 WHERE ItemCode = @p1 AND WhsCode = @p2", quantity, itemCode, warehouse);
             return numbers;
+        }
+
+        // One serial/batch log entry of a document line (StockEff 1 stock moved, 2 allocated) with its
+        // batch or serial rows (numbers: AbsEntry, SysNumber and Quantity of each).
+        public static void Log(Company company, int objectType, string itemCode, int docEntry, object docNum, object lineNum, string warehouse, int stockEffect, double quantity,
+            List<Dictionary<string, object>> numbers)
+        {
+            int logEntry = CompanyData.NextNumber(company, "OITL", "LogEntry");
+            CompanyData.Insert(company, "OITL", new Dictionary<string, object>
+            {
+                { "LogEntry", logEntry }, { "ItemCode", itemCode }, { "DocEntry", docEntry }, { "DocLine", lineNum }, { "DocNum", docNum },
+                { "DocType", objectType }, { "ApplyEntry", docEntry }, { "ApplyLine", lineNum }, { "ApplyType", objectType },
+                { "StockEff", stockEffect }, { "LocCode", warehouse }, { "DocQty", quantity },
+            });
+            foreach (Dictionary<string, object> number in numbers)
+            {
+                CompanyData.Insert(company, "ITL1", new Dictionary<string, object>
+                {
+                    { "LogEntry", logEntry }, { "ItemCode", itemCode }, { "MdAbsEntry", number["AbsEntry"] }, { "SysNumber", number["SysNumber"] },
+                    { "Quantity", stockEffect == 2 ? 0 : number["Quantity"] }, { "AllocQty", stockEffect == 2 ? number["Quantity"] : 0 },
+                });
+            }
         }
 
         public static void MoveBins(Company company, string itemCode, string warehouse, int direction, LineList bins, List<KeyValuePair<string, int>> numbers, string where)
@@ -1440,7 +1459,7 @@ namespace SAPbobsCOM
         }
 
         // Adds quantity to the item's (batch's or serial's: number) stock in the bin.
-        private static void AddToBin(Company company, string table, string itemCode, object bin, string warehouse, double quantity, object number)
+        public static void AddToBin(Company company, string table, string itemCode, object bin, string warehouse, double quantity, object number)
         {
             if (CompanyData.Execute(company, "UPDATE " + table + " SET OnHandQty = OnHandQty + @p0 WHERE ItemCode = @p1 AND BinAbs = @p2"
                 + (number == null ? "" : " AND SnBMDAbs = @p3"), quantity, itemCode, bin, number) == 0)
@@ -1478,12 +1497,6 @@ namespace SAPbobsCOM
         private static IEnumerable<Dictionary<string, object>> NonEmpty(LineList rows)
         {
             return rows == null ? Enumerable.Empty<Dictionary<string, object>>() : rows.Rows.Where(r => !LineList.IsEmpty(r));
-        }
-
-        private static string Text(Dictionary<string, object> row, string name)
-        {
-            object value;
-            return row.TryGetValue(name, out value) ? ColumnValues.Text(value) : string.Empty;
         }
 
         private static double Amount(Dictionary<string, object> row, string name)
@@ -1530,9 +1543,7 @@ namespace SAPbobsCOM
         public Document_LinesAdditionalExpenses Expenses { get { return lines.Child("Expenses", () => new Document_LinesAdditionalExpenses()); } }
         public string ItemCode { get { return lines.Get<string>("ItemCode"); } set { lines.Set("ItemCode", value); } }
         public string ItemDescription { get { return lines.Get<string>("ItemDescription"); } set { lines.Set("ItemDescription", value); } }
-        public int LineNum { get { return lines.Get<int>("LineNum"); } }
         public BoStatus LineStatus { get { return lines.Get<BoStatus>("LineStatus"); } set { lines.Set("LineStatus", value); } }
-        public double LineTotal { get { return lines.Get<double>("LineTotal"); } }
         public double Price { get { return lines.Get<double>("Price"); } set { lines.Set("Price", value); } }
         public double Quantity { get { return lines.Get<double>("Quantity"); } set { lines.Set("Quantity", value); } }
         public int SalesPersonCode { get { return lines.Get<int>("SalesPersonCode"); } set { lines.Set("SalesPersonCode", value); } }
@@ -1693,11 +1704,6 @@ namespace SAPbobsCOM
                 package["Items"] = new DocumentPackageItems();
             }
             return (DocumentPackageItems)package["Items"];
-        }
-
-        internal UserFields UserFieldsOf(Dictionary<string, object> package)
-        {
-            return package.ContainsKey("UserFields") ? (UserFields)package["UserFields"] : new UserFields();
         }
 
         public void Add()

@@ -23,7 +23,6 @@ namespace SAPbobsCOM
         BoObjectTypes DocObjectCode { get; set; }
         string DocObjectCodeEx { get; set; }
         BoDocumentTypes DocType { get; set; }
-        double DocTotal { get; }
         BoStatus DocumentStatus { get; }
         DocumentsAdditionalExpenses Expenses { get; }
         BoYesNoEnum HandWritten { get; set; }
@@ -60,9 +59,7 @@ namespace SAPbobsCOM
         Document_LinesAdditionalExpenses Expenses { get; }
         string ItemCode { get; set; }
         string ItemDescription { get; set; }
-        int LineNum { get; }
         BoStatus LineStatus { get; set; }
-        double LineTotal { get; }
         double Price { get; set; }
         double Quantity { get; set; }
         int SalesPersonCode { get; set; }
