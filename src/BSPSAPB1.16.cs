@@ -273,7 +273,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1 {
             // a missing open line.
             if (int.TryParse(baseDocEntry, out iBaseDocEntry) && int.TryParse(ItemNode.SelectSingleNode(BSP_FIELD_BASE_LINE).InnerXml, out iBaseLine))
             {//exists open SO/open PO or ASN for the corresponding item
-                string strSQL = string.Format("SELECT [ItemCode],[Quantity] FROM [" + tableName + "] WHERE " + sqlWhere, iBaseDocEntry, CheckNameforSQL(sItemCode, ""));
+                string strSQL = string.Format("SELECT [ItemCode],[OpenQty] FROM [" + tableName + "] WHERE " + sqlWhere, iBaseDocEntry, CheckNameforSQL(sItemCode, ""));
                 strSQL += " and  [LineNum] = " + iBaseLine;
 
                 item = ExcuteGetXElement(strSQL, tableName, sFunc);//get open SO 的行
@@ -282,7 +282,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1 {
             if (item != null)
             {//exists open SO/open po or ASN
                 var itemQuan = double.Parse(ItemNode["Quantity"].InnerText);//got current item shipping quantity
-                var purchaseQuantity = double.Parse(item.Elements().First().Element("Quantity").Value);//got SO or PO or ASN open quantity
+                var purchaseQuantity = double.Parse(item.Elements().First().Element("OpenQty").Value);//got SO or PO or ASN open quantity
 
                 // Only strictly larger quantities count, so shipping exactly the open quantity
                 // passes.

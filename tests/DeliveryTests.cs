@@ -39,8 +39,8 @@ INSERT INTO ORDR (DocEntry, DocNum, CardCode) VALUES (1, 10, 'C1'), (2, 11, 'C2'
 INSERT INTO RDR1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, InvQty, PriceBefDi, Price, WhsCode, TreeType) VALUES
     (1, 0, 0, 'A1', 5, 5, 5, 10, 10, '01', 'N'), (1, 1, 1, 'B1', 4, 4, 4, 20, 20, '01', 'N'), (2, 0, 0, 'A1', 3, 3, 3, 10, 10, '01', 'N'),
     (2, 1, 1, 'S1', 2, 2, 2, 50, 50, '01', 'N'), (2, 2, 2, 'K1', 1, 1, 1, 30, 30, '01', 'S'), (2, 3, 3, 'A1', 2, 2, 2, 0, 0, '01', 'I');
-INSERT INTO RDR3 (DocEntry, LineNum, ExpnsCode, Comments, DistrbMthd, LineTotal, TotalFrgn) VALUES (1, 0, 1, 'Freight', 'Q', 12.5, 0);
-INSERT INTO RDR2 (DocEntry, LineNum, GroupNum, ExpnsCode, LineTotal, TotalFrgn) VALUES (1, 1, 0, 2, 3, 0);
+INSERT INTO RDR3 (DocEntry, LineNum, ExpnsCode, Comments, DistrbMthd, LineTotal) VALUES (1, 0, 1, 'Freight', 'Q', 12.5);
+INSERT INTO RDR2 (DocEntry, LineNum, GroupNum, ExpnsCode, LineTotal) VALUES (1, 1, 0, 2, 3);
 INSERT INTO OITL (LogEntry, ItemCode, DocEntry, DocLine, DocType, ApplyEntry, ApplyLine, ApplyType, StockEff) VALUES (1, 'B1', 1, 1, 17, 1, 1, 17, 2);
 INSERT INTO ITL1 (LogEntry, ItemCode, MdAbsEntry, SysNumber, AllocQty) VALUES (1, 'B1', 1, 1, 4);
 INSERT INTO OPOR (DocEntry, DocNum, CardCode) VALUES (1, 20, 'V1');
@@ -79,8 +79,8 @@ INSERT INTO PDN1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
             Assert.Equal("0|C;1|O|O", company.Query("SELECT OpenQty, LineStatus FROM RDR1 WHERE DocEntry = 1 ORDER BY LineNum") + "|" + company.Query("SELECT DocStatus FROM ORDR WHERE DocEntry = 1"));
             Assert.Equal("1|U1|A1|5;2|U2|B1|3", company.Query("SELECT PackageNum, U_TRC_UCC, ItemCode, Quantity FROM DLN7 JOIN DLN8 USING (DocEntry, PackageNum)"));
             Assert.Equal("15|B1|1|-3|7", company.Query("SELECT DocType, ITL1.ItemCode, MdAbsEntry, Quantity, OnHand FROM OITL JOIN ITL1 USING (LogEntry) JOIN OITW ON OITW.ItemCode = ITL1.ItemCode WHERE DocType = 15"));
-            Assert.Equal("1|12.5|C;2|3|C", company.Query("SELECT ExpnsCode, LineTotal, (SELECT Status FROM RDR3) FROM DLN3 UNION ALL "
-                + "SELECT ExpnsCode, LineTotal, (SELECT Status FROM RDR2) FROM DLN2 WHERE LineNum = 1"));
+            Assert.Equal("1|12.5|C;2|3|C;125.5", company.Query("SELECT ExpnsCode, LineTotal, (SELECT Status FROM RDR3) FROM DLN3 UNION ALL "
+                + "SELECT ExpnsCode, LineTotal, (SELECT Status FROM RDR2) FROM DLN2 WHERE LineNum = 1") + ";" + company.Query("SELECT DocTotal FROM ODLN"));
         }
 
         [Fact]
@@ -157,6 +157,18 @@ INSERT INTO PDN1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
             Assert.Equal("Error", Status(response, "StatusSeverity"));
             Assert.StartsWith(error, Status(response, "StatusMessage"));
             Assert.Equal("0|5|2", company.Query("SELECT count(*), (SELECT OpenQty FROM RDR1 WHERE LineNum = 0 AND DocEntry = 1), (SELECT count(*) FROM OSRI WHERE Status = 0) FROM ODLN"));
+        }
+
+        // After a partial delivery only the open quantity is left to ship.
+        [Fact]
+        public void ShippingMoreThanIsLeftAfterAPartialDeliveryIsRefused()
+        {
+            using var company = new TestCompany(Company);
+            company.Connect().ExportTransactions(TestCompany.Request(Shipment("SOI", Order(10, "C1", Item("A1", 2, 0)))));
+            var response = company.Plugin.ExportTransactions(TestCompany.Request(Shipment("SOI", Order(10, "C1", Item("A1", 4, 0)))));
+
+            Assert.StartsWith("Quantity shipped exceeds the remaining quantity.", Status(response, "StatusMessage"));
+            Assert.Equal("1|3", company.Query("SELECT count(*), (SELECT OpenQty FROM RDR1 WHERE DocEntry = 1 AND LineNum = 0) FROM ODLN"));
         }
 
         // With over-shipment allowed the order line closes, and a line without a base line is shipped

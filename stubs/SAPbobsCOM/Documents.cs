@@ -669,13 +669,13 @@ namespace SAPbobsCOM
             }
         }
 
-        // DocTotal: the line totals and the expenses (no tax), to the cent.
+        // DocTotal: the line totals and the header and line expenses (no tax), to the cent.
         private void UpdateTotal(int docEntry)
         {
             if (CompanyData.ColumnName(Company, tables.Header, "DocTotal") != null && CompanyData.ColumnName(Company, tables.Lines, "LineTotal") != null)
             {
-                string expenses = CompanyData.ColumnName(Company, tables.Expenses, "LineTotal") == null ? ""
-                    : " + (SELECT IFNULL(SUM(LineTotal), 0) FROM " + CompanyData.Quote(tables.Expenses) + " WHERE DocEntry = @p0)";
+                string expenses = string.Concat(new[] { tables.Expenses, tables.LineExpenses }.Where(table => CompanyData.ColumnName(Company, table, "LineTotal") != null)
+                    .Select(table => " + (SELECT IFNULL(SUM(LineTotal), 0) FROM " + CompanyData.Quote(table) + " WHERE DocEntry = @p0)"));
                 CompanyData.Execute(Company, "UPDATE " + CompanyData.Quote(tables.Header) + " SET DocTotal = ROUND((SELECT IFNULL(SUM(LineTotal), 0) FROM "
                     + CompanyData.Quote(tables.Lines) + " WHERE DocEntry = @p0)" + expenses + ", 2) WHERE DocEntry = @p0", docEntry);
             }
