@@ -52,6 +52,8 @@ internal static class Program
             connected = true;
             if (positional.Count == 3)
                 Print(positional[1], Operations[positional[1]](plugin, Load(positional[2])));
+            if (partnerSettings != null)
+                SavePartnerSettings(plugin, partnerSettings);
             return 0;
         }
         catch (Exception e)
@@ -64,6 +66,22 @@ internal static class Program
             if (connected)
                 plugin.Disconnect();
         }
+    }
+
+    // The platform keeps the partner-level settings that changed in the run (the document numbers
+    // it handed out, what the plug-in updated) for the next one.
+    private static void SavePartnerSettings(BSPSAPB1 plugin, string path)
+    {
+        XDocument settings = XDocument.Load(path);
+        bool changed = false;
+        foreach (XElement partner in settings.Root.Elements("Partner"))
+        {
+            XElement parameters = XElement.Parse(plugin.TransactionConfigurations[(string)partner.Attribute("AcctId") + "|" + (string)partner.Attribute("TransactionType")]);
+            changed |= !XNode.DeepEquals(parameters, partner.Element("Parameters"));
+            partner.Element("Parameters").ReplaceWith(parameters);
+        }
+        if (changed)
+            settings.Save(path);
     }
 
     private static XmlNode Load(string path)

@@ -307,7 +307,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 SAPbobsCOM.BoObjectTypes objectType = (SAPbobsCOM.BoObjectTypes)OBJECT_TYPE_PURCHASEORDER;
                 Documents oDocument = null;
                 oDocument = (Documents)_oCompany.GetBusinessObject(objectType);
-                if (oDocument.GetByKey(int.Parse(sDocEntry)))
+                if (oDocument.GetByKey(int.Parse(sDocEntry ?? "0")))
                 {
                     // bost_Open bost_Close bost_Paid
                     if(oDocument.DocumentStatus != BoStatus.bost_Close)

@@ -217,7 +217,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                     xPackageDetail.Elements().Where(item => item.Element("InitialEntry").Value == sDocEntry).ToList(), xBom, txnHeader);
                 foreach (ItemDetail itemDetail in lstItems)
                 {
-                    BuildImportAsnItemLot(itemDetail, xItemLot.Elements().Where(lot => lot.Element(BSP_FIELD_DOC_ENTRY).Value == RemoveSuffix(sDocEntry)
+                    BuildImportAsnItemLot(itemDetail, xItemLot.Elements().Where(lot => lot.Element(BSP_FIELD_DOC_ENTRY).Value == sDocEntry
                                                                                   && lot.Element(BSP_FIELD_ITEM_CODE).Value == itemDetail.ItemCode).ToList());
                 }
                 List<Package> lstPackages = xPackageHeader.Elements().Where(pkg => pkg.Element("InitialEntry").Value == sDocEntry).Select(pkg => new Package(pkg)).ToList();

@@ -16,7 +16,6 @@ namespace BSPSAPB1.Tests
         // 501 with a text after line 0; transfer request 601 from 01 to 02 on pick list 2.
         private const string Company = @"
 INSERT INTO OCRD (CardCode, CardName, CardType) VALUES ('C1', 'Cust One', 'C'), ('V1', 'Vendor One', 'S');
-INSERT INTO OUSR (USERID, USER_CODE, U_NAME) VALUES (1, 'manager', 'Manager');
 INSERT INTO OITM (ItemCode, ItemName) VALUES ('A1', 'Widget'), ('A2', 'Gadget'), ('K1', 'Kit');
 INSERT INTO OITT (Code, TreeType, Qauntity) VALUES ('K1', 'S', 1);
 INSERT INTO ITT1 (Father, ChildNum, Code, Quantity, Warehouse, Type) VALUES ('K1', 0, 'A1', 2, '01', 4);
@@ -85,6 +84,22 @@ INSERT INTO PKL1 (AbsEntry, PickEntry, OrderEntry, OrderLine, BaseObject, RelQtt
             XmlNode response = Import(company, "Invoice|1-INV", "Invoice|1-Draft-INV");
 
             Assert.Equal("1-INV|301|A1|1-Draft-INV|1-Draft|A2", Values(response, "//Transaction/@TransactionKey|//Header/DocNum|//Line/ItemCode"));
+        }
+
+        // A posted delivery and a draft delivery with the same DocEntry: only the posted one has lots.
+        [Fact]
+        public void ADraftDeliveryTakesNoLotsOfThePostedDeliveryWithItsDocEntry()
+        {
+            using var company = new TestCompany(Company + @"
+INSERT INTO ODRF (DocEntry, DocNum, ObjType, CardCode, CardName, U_TRC_PONm, U_TRC_ASNT) VALUES (2, 2, 15, 'C1', 'Cust One', 'PO-2', 'SOI');
+INSERT INTO DRF1 (DocEntry, LineNum, VisOrder, ObjType, ItemCode, Quantity, Price) VALUES (2, 0, 0, 15, 'A2', 1, 20);
+INSERT INTO OBTN (AbsEntry, ItemCode, SysNumber, DistNumber) VALUES (1, 'A2', 1, 'BT-2');
+INSERT INTO OITL (LogEntry, ItemCode, DocEntry, DocLine, DocType, StockEff) VALUES (1, 'A2', 2, 0, 15, 1);
+INSERT INTO ITL1 (LogEntry, ItemCode, MdAbsEntry, SysNumber, Quantity) VALUES (1, 'A2', 1, 1, -1);");
+            company.Connect();
+            XmlNode response = Import(company, "Delivery|2-ASN", "Delivery|2-Draft-ASN");
+
+            Assert.Equal("2-ASN|A2|BT-2|2-Draft-ASN|A2", Values(response, "//Transaction/@TransactionKey|//Item/ItemCode|//Item//BatchNumber"));
         }
 
         [Theory]

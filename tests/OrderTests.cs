@@ -77,6 +77,17 @@ INSERT INTO RDR1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
         }
 
         [Fact]
+        public void AcknowledgementOfAnUnknownPurchaseOrderGivesItsError()
+        {
+            using var company = new TestCompany(Company);
+            var response = company.Connect().ExportTransactions(TestCompany.Request(
+                "<Request><Transaction TransactionType=\"Purchase Order Acknowledgement\"><Header><DocNum>999</DocNum><CardCode>V1</CardCode></Header>"
+                + "<Lines><Line><LineNum>0</LineNum><ItemCode>A1</ItemCode><Quantity>8</Quantity></Line></Lines></Transaction></Request>"));
+
+            Assert.Equal("Error|Cannot find Purchase Order number 999.", response.SelectSingleNode("//Status/@StatusSeverity").Value + "|" + response.SelectSingleNode("//Status/@StatusMessage").Value);
+        }
+
+        [Fact]
         public void PurchaseOrderChangeUpdatesTheSalesOrderLines()
         {
             using var company = new TestCompany(Company);
@@ -117,6 +128,20 @@ INSERT INTO RDR1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
 
             Assert.Equal(expected, company.Query(query + " WHERE U_TRC_PONm = 'PO-7'"));
             Assert.Equal("1", company.Query("SELECT count(*) FROM ORDR"));
+        }
+
+        // Draft numbers count on from the partner's NextDraftDocNo.NextDocumentNumber, as the platform holds it.
+        [Fact]
+        public void DraftPurchaseOrdersTakeTheNumbersAfterThePartnersCounter()
+        {
+            using var company = new TestCompany(Company + "INSERT INTO ODRF (DocEntry, DocNum, ObjType, CardCode) VALUES (1, 1, 17, 'C1');");
+            company.Plugin.TransactionConfigurations["C1|Purchase Order"] = "<Parameters><Parameter Type=\"Configuration\" Name=\"CreatePOas\">Draft Sales Order</Parameter>"
+                + "<Parameter Type=\"Configuration\" Name=\"UseNextDraftDocumentNumber\">Y</Parameter><Parameter Type=\"Configuration\" Name=\"NextDraftDocNo.NextDocumentNumber\">9500</Parameter></Parameters>";
+            company.Plugin.Connect(company.ConnectRequest(("UsePartnerLevelSettings", "Y")));
+            company.Plugin.ExportTransactions(TestCompany.Request(PurchaseOrder()));
+            company.Plugin.ExportTransactions(TestCompany.Request(PurchaseOrder("PO-8")));
+
+            Assert.Equal("1;9501;9502", company.Query("SELECT DocNum FROM ODRF ORDER BY DocEntry"));
         }
 
         // A bad request leaves its error and no sales order.

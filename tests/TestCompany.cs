@@ -21,7 +21,7 @@ namespace BSPSAPB1.Tests
         {
             Directory.CreateDirectory(Folder);
             File.WriteAllText(Path.Combine(Folder, Name + ".sql"),
-                "INSERT INTO OADM (CompnyName) VALUES ('Test Company');\n" + sql);
+                "INSERT INTO OADM (CompnyName) VALUES ('Test Company');\nINSERT INTO OUSR (USERID, USER_CODE, U_NAME, PASSWORD) VALUES (1, 'manager', 'Manager', 'pw');\n" + sql);
             SqlType = sqlType;
         }
 

@@ -10,7 +10,7 @@ VALUES (1, 'Sample Company', '100 Harbor Drive, Portland, OR 97201', 'OR', 'www.
     'N', 'N', 'N');
 INSERT INTO ADM1 (Code, Street, StreetNo, Block, Building, City, ZipCode, County, Country)
 VALUES (1, 'Harbor Drive', '100', 'Suite 300', 'Harbor Center', 'Portland', '97201', 'Multnomah', 'US');
-INSERT INTO OUSR (USERID, USER_CODE, U_NAME) VALUES (1, 'manager', 'Manager'), (2, 'picker', 'Warehouse Picker');
+INSERT INTO OUSR (USERID, USER_CODE, U_NAME, PASSWORD) VALUES (1, 'manager', 'Manager', 'sample'), (2, 'picker', 'Warehouse Picker', 'picker');
 INSERT INTO OSLP (SlpCode, SlpName, Commission) VALUES (-1, '-No Sales Employee-', 0), (1, 'Jane Miller', 2.5),
     (2, 'Tom Becker', 3);
 INSERT INTO OCRY (Code, Name) VALUES ('US', 'USA'), ('CA', 'Canada');

@@ -240,15 +240,30 @@ namespace Obdalia.Int.Platform.BSPPlugin
 
         /// <summary>
         /// Hands out the next number of a document-number counter and returns it as text. The counter
-        /// is named by the setting that holds the number (parameterName); with partnerSetting it is
-        /// kept per partner (key acctId + "|" + parameterName), without it there is one counter for the
-        /// company (key parameterName).
+        /// is the setting named parameterName, holding the last number handed out: with partnerSetting
+        /// it is that setting in the partner's configuration as the host holds it (the first of the
+        /// partner's transaction types that has it), which takes the new number. A partner without the
+        /// setting, or a call without partnerSetting, counts in DocumentNumbers (key acctId + "|" +
+        /// parameterName with partnerSetting, else parameterName).
         /// </summary>
         protected string RequestNextDocumentNumber(string acctId, bool partnerSetting, string parameterName)
         {
             string key = partnerSetting ? (acctId ?? string.Empty) + "|" + parameterName : parameterName ?? string.Empty;
             lock (_numberLock)
             {
+                foreach (string configurationKey in TransactionConfigurations.Keys.Where(k => partnerSetting && k.StartsWith((acctId ?? string.Empty) + "|", StringComparison.OrdinalIgnoreCase)).ToList())
+                {
+                    XmlDocument configuration = new XmlDocument();
+                    configuration.LoadXml(TransactionConfigurations[configurationKey]);
+                    XmlElement setting = configuration.DocumentElement.ChildNodes.OfType<XmlElement>()
+                        .FirstOrDefault(p => string.Equals(p.GetAttribute("Name"), parameterName, StringComparison.OrdinalIgnoreCase));
+                    if (setting != null)
+                    {
+                        setting.InnerText = (long.Parse(setting.InnerText.Trim(), System.Globalization.CultureInfo.InvariantCulture) + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                        TransactionConfigurations[configurationKey] = configuration.OuterXml;
+                        return setting.InnerText;
+                    }
+                }
                 long last;
                 DocumentNumbers.TryGetValue(key, out last);
                 long next = last + 1;

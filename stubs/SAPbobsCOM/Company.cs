@@ -4,6 +4,7 @@
 // (or a .db file directly); the company database is <Server>/<CompanyDB>.db, matched without regard
 // to case. If only <Server>/<CompanyDB>.sql exists (a company backup as SQL text), Connect restores
 // it: it creates <CompanyDB>.db from schema.sql (beside this assembly) and then runs the backup.
+// UserName and Password must be a user of the company and its password (OUSR.USER_CODE, PASSWORD).
 // Every Recordset and business object of a Company uses the Company's one SqliteConnection, on
 // which the company database is attached under CompanyDB beside the catalog tables of both SQL
 // dialects (see OpenCompanyDatabase).
@@ -23,6 +24,7 @@ namespace SAPbobsCOM
         private const int ErrorOpenFailed = -4;
         private const int ErrorNoClient = -5;
         private const int ErrorLicenseRefused = -6;
+        private const int ErrorLoginRefused = -7;
 
         // Object type codes that the plug-in casts from ints and does not name.
         private const int CreditNotes = 14;
@@ -119,6 +121,18 @@ namespace SAPbobsCOM
             {
                 opened.Open();
                 OpenCompanyDatabase(opened, databaseFile, string.IsNullOrEmpty(CompanyDB) ? Path.GetFileNameWithoutExtension(databaseFile) : CompanyDB);
+                // The SAP user logs in with the password that the company's users (OUSR) hold for it.
+                using (SqliteCommand command = opened.CreateCommand())
+                {
+                    command.CommandText = "SELECT count(*) FROM OUSR WHERE USER_CODE = @user AND PASSWORD = @password";
+                    command.Parameters.AddWithValue("@user", UserName);
+                    command.Parameters.AddWithValue("@password", Password);
+                    if (Convert.ToInt32(command.ExecuteScalar(), CultureInfo.InvariantCulture) == 0)
+                    {
+                        opened.Dispose();
+                        return Fail(ErrorLoginRefused, "User '" + UserName + "' could not log in to company '" + CompanyDB + "': wrong user name or password.");
+                    }
+                }
                 connection = opened;
             }
             catch (SqliteException ex)
