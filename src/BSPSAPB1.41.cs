@@ -288,9 +288,9 @@ namespace Obdalia.Int.Platform.BSPSAPB1
         }
 
         /// <summary>The rows of a query result; none for a query that found no rows.</summary>
-        private static IEnumerable<XElement> ResultRows(XElement xResult)
+        private static List<XElement> ResultRows(XElement xResult)
         {
-            return xResult == null ? Enumerable.Empty<XElement>() : xResult.Elements();
+            return xResult?.Elements().ToList() ?? new List<XElement>();
         }
 
         /// <summary>

@@ -19,16 +19,16 @@ namespace Obdalia.Int.Platform.BSPSAPB1
         /// </summary>
         private XElement BuildITEM_WHS_ItemRow(ref XElement xImport, XElement item, IEnumerable<XElement> item_inventory_group, XElement xWarehouse, ref XElement xItemGroup, ref XElement xWeightsUOM, IEnumerable<XElement> item_barcode_group, IEnumerable<XElement> item_pricing_group, IEnumerable<XElement> item_bpcatalog_group, IEnumerable<XElement> udf_group, IEnumerable<XElement> item_specialprice_group, ref XElement xBPLocation)
         {
-            List<XElement> lstLocationData = Rows(xBPLocation);
+            List<XElement> lstLocationData = ResultRows(xBPLocation);
             if (_sOptimizeXml.Trim().ToUpper() == "TRUE")
             {
                 return CreateItemOverWarehouses(item, item_inventory_group, item_barcode_group, item_bpcatalog_group, udf_group, item_pricing_group, item_specialprice_group,
-                                                Rows(xItemGroup), Rows(xWeightsUOM), lstLocationData, true, false);
+                                                ResultRows(xItemGroup), ResultRows(xWeightsUOM), lstLocationData, true, false);
             }
 
             XElement inventory = item_inventory_group.First();
             dynamic record = CreateItemSub(item, WithLocation(inventory, xWarehouse, lstLocationData), xWarehouse, item_barcode_group, item_bpcatalog_group, udf_group, item_pricing_group, item_specialprice_group,
-                                           Rows(xItemGroup), Rows(xWeightsUOM), lstPriceData, lstLocationData, sPriceListName, sPriceListNumber);
+                                           ResultRows(xItemGroup), ResultRows(xWeightsUOM), lstPriceData, lstLocationData, sPriceListName, sPriceListNumber);
             return ItemRecordXml((object)record, (string)record.dropship_indicator, WarehouseFields((string)record.whsCode, string.Join(",", (IEnumerable<string>)record.location_code)));
         }
 
@@ -40,7 +40,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
         private XElement BuildITEM_WHS_ItemRow_SingleWarehouse(ref XElement xImport, XElement item, IEnumerable<XElement> item_inventory_group, XElement xWarehouse, ref XElement xItemGroup, ref XElement xWeightsUOM, IEnumerable<XElement> item_barcode_group, IEnumerable<XElement> item_pricing_group, IEnumerable<XElement> item_bpcatalog_group, IEnumerable<XElement> udf_group, IEnumerable<XElement> item_specialprice_group, ref XElement xBPLocation)
         {
             return CreateItemOverWarehouses(item, item_inventory_group, item_barcode_group, item_bpcatalog_group, udf_group, item_pricing_group, item_specialprice_group,
-                                            Rows(xItemGroup), Rows(xWeightsUOM), Rows(xBPLocation), _sOptimizeXml.Trim().ToUpper() == "TRUE", true);
+                                            ResultRows(xItemGroup), ResultRows(xWeightsUOM), ResultRows(xBPLocation), _sOptimizeXml.Trim().ToUpper() == "TRUE", true);
         }
 
         /// <summary>
@@ -172,11 +172,6 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             row.Add(new XElement(BSP_FIELD_ITEM_PICKING_BIN,
                 lstLocationData.Where(l => l.Element("Code").Value == warehouse?.Element("Location")?.Value).Select(l => l.Element("Location").Value).FirstOrDefault()));
             return row;
-        }
-
-        private static List<XElement> Rows(XElement xRows)
-        {
-            return xRows?.Elements().ToList() ?? new List<XElement>();
         }
     }
 }

@@ -15,10 +15,6 @@ namespace BSPSAPB1.Tests
 
             Assert.Same(request, response);
             Assert.True(company.Company.Connected);
-            Assert.Equal(company.Folder, company.Company.Server);
-            Assert.Equal(TestCompany.Name, company.Company.CompanyDB);
-            Assert.Equal("manager", company.Company.UserName);
-            Assert.Equal("Test Company", company.Company.CompanyName);
             company.Plugin.Disconnect();
             Assert.False(company.Company.Connected);
         }

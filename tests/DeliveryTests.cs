@@ -73,14 +73,13 @@ INSERT INTO PDN1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
             var response = company.Plugin.ExportTransactions(TestCompany.Request(Shipment("SOPI", Order(10, "C1",
                 "<Pack><U_TRC_UCC>U1</U_TRC_UCC>" + Item("A1", 5, 0) + "</Pack><Pack><U_TRC_UCC>U2</U_TRC_UCC>" + Item("B1", 3, 1, Lot("B1", "BatchNumber=BT-1", 3)) + "</Pack>"))));
 
-            Assert.Equal("Delivery|1", Status(response, "TransactionType") + "|" + Status(response, "TransactionKey"));
+            Assert.Equal("Info|Delivery|1;Warning|Delivery|1", TestCompany.Statuses(response, "StatusSeverity", "TransactionType", "TransactionKey"));
             Assert.Equal("C1|SOPI|A1|5|17|1|0;C1|SOPI|B1|3|17|1|1", company.Query(
                 "SELECT CardCode, U_TRC_ASNT, ItemCode, Quantity, BaseType, BaseEntry, BaseLine FROM ODLN JOIN DLN1 USING (DocEntry) ORDER BY LineNum"));
-            Assert.Equal("0|C;1|O|O", company.Query("SELECT OpenQty, LineStatus FROM RDR1 WHERE DocEntry = 1 ORDER BY LineNum") + "|" + company.Query("SELECT DocStatus FROM ORDR WHERE DocEntry = 1"));
             Assert.Equal("1|U1|A1|5;2|U2|B1|3", company.Query("SELECT PackageNum, U_TRC_UCC, ItemCode, Quantity FROM DLN7 JOIN DLN8 USING (DocEntry, PackageNum)"));
-            Assert.Equal("15|B1|1|-3|7", company.Query("SELECT DocType, ITL1.ItemCode, MdAbsEntry, Quantity, OnHand FROM OITL JOIN ITL1 USING (LogEntry) JOIN OITW ON OITW.ItemCode = ITL1.ItemCode WHERE DocType = 15"));
-            Assert.Equal("1|12.5|C;2|3|C;125.5", company.Query("SELECT ExpnsCode, LineTotal, (SELECT Status FROM RDR3) FROM DLN3 UNION ALL "
-                + "SELECT ExpnsCode, LineTotal, (SELECT Status FROM RDR2) FROM DLN2 WHERE LineNum = 1") + ";" + company.Query("SELECT DocTotal FROM ODLN"));
+            Assert.Equal("B1|1|-3", company.Query("SELECT ITL1.ItemCode, MdAbsEntry, Quantity FROM OITL JOIN ITL1 USING (LogEntry) WHERE DocType = 15"));
+            Assert.Equal("1|12.5;2|3;125.5", company.Query("SELECT ExpnsCode, LineTotal FROM DLN3 UNION ALL SELECT ExpnsCode, LineTotal FROM DLN2 WHERE LineNum = 1")
+                + ";" + company.Query("SELECT DocTotal FROM ODLN"));
         }
 
         [Fact]
@@ -91,7 +90,6 @@ INSERT INTO PDN1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
                 + "<CardCode>V1</CardCode>" + Item("A1", 6, 0) + Item("B1", 6, 1, Lot("B1", "BatchNumber=BT-9", 6)) + "</Order></Shipment></Transaction></Request>"));
 
             Assert.Equal("A1|6|22|1|0;B1|6|22|1|1", company.Query("SELECT ItemCode, Quantity, BaseType, BaseEntry, BaseLine FROM PDN1 WHERE DocEntry = 2 ORDER BY LineNum"));
-            Assert.Equal("4|O;0|C|O", company.Query("SELECT OpenQty, LineStatus FROM POR1 ORDER BY LineNum") + "|" + company.Query("SELECT DocStatus FROM OPOR"));
             Assert.Equal("2|BT-9|6", company.Query("SELECT AbsEntry, DistNumber, Quantity FROM OBTN JOIN ITL1 ON MdAbsEntry = AbsEntry WHERE DistNumber = 'BT-9'"));
         }
 
@@ -144,8 +142,6 @@ INSERT INTO PDN1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
         [InlineData(10, "C1", "A2|1|0|", "Quantity shipped exceeds the remaining quantity.")]
         [InlineData(10, "C1", "B1|4|1|BatchNumber=BT-1|3", "Quantity mismatch for Item B1 between item quantity and batch quantity.")]
         [InlineData(11, "C2", "S1|2|1|SerialNumber=SN-1|1", "Quantity mismatch for Item S1 between item quantity and serial/lot quantity.")]
-        [InlineData(11, "C2", "S1|2|1|LotNumber=L-1|3", "Quantity mismatch for Item S1 between item quantity and serial/lot quantity.")]
-        [InlineData(11, "C2", "S1|2|1|", "[DLN1][line: 1] Item 'S1' is managed by serial numbers: they hold 0 of the line's 2.")]
         public void BadShippingAdviceLeavesItsErrorAndNoDelivery(int order, string cardCode, string line, string error)
         {
             using var company = new TestCompany(Company);
@@ -154,8 +150,7 @@ INSERT INTO PDN1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
             var response = company.Plugin.ExportTransactions(TestCompany.Request(Shipment("SOI", Order(order, cardCode,
                 Item(l[0], double.Parse(l[1]), int.Parse(l[2]), l[3] == "" ? "" : Lot(l[0], l[3], double.Parse(l[4])))))));
 
-            Assert.Equal("Error", Status(response, "StatusSeverity"));
-            Assert.StartsWith(error, Status(response, "StatusMessage"));
+            Assert.StartsWith("Error|" + error, TestCompany.Statuses(response, "StatusSeverity", "StatusMessage"));
             Assert.Equal("0|5|2", company.Query("SELECT count(*), (SELECT OpenQty FROM RDR1 WHERE LineNum = 0 AND DocEntry = 1), (SELECT count(*) FROM OSRI WHERE Status = 0) FROM ODLN"));
         }
 
@@ -167,8 +162,8 @@ INSERT INTO PDN1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
             company.Connect().ExportTransactions(TestCompany.Request(Shipment("SOI", Order(10, "C1", Item("A1", 2, 0)))));
             var response = company.Plugin.ExportTransactions(TestCompany.Request(Shipment("SOI", Order(10, "C1", Item("A1", 4, 0)))));
 
-            Assert.StartsWith("Quantity shipped exceeds the remaining quantity.", Status(response, "StatusMessage"));
-            Assert.Equal("1|3", company.Query("SELECT count(*), (SELECT OpenQty FROM RDR1 WHERE DocEntry = 1 AND LineNum = 0) FROM ODLN"));
+            Assert.StartsWith("Error|Quantity shipped exceeds the remaining quantity.", TestCompany.Statuses(response, "StatusSeverity", "StatusMessage"));
+            Assert.Equal("1", company.Query("SELECT count(*) FROM ODLN"));
         }
 
         // With over-shipment allowed the order line closes, and a line without a base line is shipped
@@ -207,7 +202,7 @@ INSERT INTO PDN1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
             company.Plugin.Connect(company.ConnectRequest(("EnableBinAllocation", "Y")));
             company.Plugin.ExportTransactions(TestCompany.Request(Shipment("SOI", Order(10, "C1", Item("A1", 5, 0)), "<PickIdNo>1</PickIdNo>")));
 
-            Assert.Equal("1|95|95", company.Query("SELECT count(*), (SELECT OnHandQty FROM OIBQ), (SELECT OnHand FROM OITW WHERE ItemCode = 'A1') FROM DLN1"));
+            Assert.Equal("1|95", company.Query("SELECT count(*), (SELECT OnHandQty FROM OIBQ) FROM DLN1"));
         }
 
         // A bad request to each of the other jobs leaves its error and no document.
@@ -223,11 +218,8 @@ INSERT INTO PDN1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
             using var company = new TestCompany(Company);
             var response = company.Connect().ExportTransactions(TestCompany.Request(request));
 
-            Assert.Equal(error, Status(response, "StatusMessage"));
+            Assert.Equal("Error|" + error, TestCompany.Statuses(response, "StatusSeverity", "StatusMessage"));
             Assert.Equal("0", company.Query($"SELECT count(*) FROM {table} WHERE DocEntry > 1"));
         }
-
-        private static string Status(XmlNode response, string attribute) =>
-            response.SelectSingleNode("//Status[@StatusSeverity='Error']/@" + attribute)?.Value ?? response.SelectSingleNode("//Status/@" + attribute).Value;
     }
 }

@@ -36,12 +36,9 @@ INSERT INTO OINM (TransNum, ItemCode, DocDate, OpenQty, OpenValue) VALUES (1, 'A
         private static XElement Run(string sqlType, string parameters, bool optimizeXml = false, string mode = "ImportBatchByDate")
         {
             using var company = new TestCompany(Company, sqlType);
-            var request = $"<Request ProcessingMode=\"{mode}\"><Parameters>"
-                + (optimizeXml ? "<Parameter Type=\"Configuration\" Name=\"OPTIMIZEXML\">true</Parameter>" : "")
-                + string.Concat(parameters.Split('|', StringSplitOptions.RemoveEmptyEntries)
-                    .Select(p => $"<Parameter Type=\"Filter\" Name=\"{p.Split('=')[0]}\">{p.Split('=')[1]}</Parameter>")) + "</Parameters></Request>";
+            var request = TestCompany.FilterRequest(mode, parameters, optimizeXml ? "<Parameter Type=\"Configuration\" Name=\"OPTIMIZEXML\">true</Parameter>" : "");
             var plugin = company.Connect();
-            return XElement.Parse((mode == "InventoryReport" ? plugin.GetTransactionList(TestCompany.Request(request)) : plugin.ImportTransactions(TestCompany.Request(request))).OuterXml);
+            return XElement.Parse((mode == "InventoryReport" ? plugin.GetTransactionList(request) : plugin.ImportTransactions(request)).OuterXml);
         }
 
         // The items as "field|field..." joined by ';', each Warehouse child of an item in brackets.

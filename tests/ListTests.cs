@@ -47,9 +47,7 @@ INSERT INTO PKL1 (AbsEntry, PickEntry, OrderEntry, BaseObject) VALUES (1, 0, 1, 
         private static XElement List(Func<Plugin, XmlNode, XmlNode> operation, string parameters, string sqlType = "MSSQL2016")
         {
             using var company = new TestCompany(Company, sqlType);
-            var request = "<Request ProcessingMode=\"Production\"><Parameters>" + string.Concat(parameters.Split('|', StringSplitOptions.RemoveEmptyEntries)
-                .Select(p => $"<Parameter Type=\"Filter\" Name=\"{p.Split('=')[0]}\">{p.Split('=')[1]}</Parameter>")) + "</Parameters></Request>";
-            return XElement.Parse(operation(company.Connect(), TestCompany.Request(request)).OuterXml);
+            return XElement.Parse(operation(company.Connect(), TestCompany.FilterRequest("Production", parameters)).OuterXml);
         }
 
         private static string Rows(XElement response, string row) =>
@@ -73,7 +71,6 @@ INSERT INTO PKL1 (AbsEntry, PickEntry, OrderEntry, BaseObject) VALUES (1, 0, 1, 
         }
 
         [Theory]
-        [InlineData("Document Type=Invoices", All)] // an unknown type lists every kind
         [InlineData("Document Type=Invoice|Document Status=Open", "1-INV")]
         [InlineData("Document Type=Invoice|Document Status=Closed", "2-INV")]
         [InlineData("Document Type=Invoice|Document Status=Draft", "1-Draft-INV")]

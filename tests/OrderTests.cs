@@ -84,7 +84,7 @@ INSERT INTO RDR1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
                 "<Request><Transaction TransactionType=\"Purchase Order Acknowledgement\"><Header><DocNum>999</DocNum><CardCode>V1</CardCode></Header>"
                 + "<Lines><Line><LineNum>0</LineNum><ItemCode>A1</ItemCode><Quantity>8</Quantity></Line></Lines></Transaction></Request>"));
 
-            Assert.Equal("Error|Cannot find Purchase Order number 999.", response.SelectSingleNode("//Status/@StatusSeverity").Value + "|" + response.SelectSingleNode("//Status/@StatusMessage").Value);
+            Assert.Equal("Error|Cannot find Purchase Order number 999.", TestCompany.Statuses(response, "StatusSeverity", "StatusMessage"));
         }
 
         [Fact]
@@ -156,7 +156,8 @@ INSERT INTO RDR1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
             company.Plugin.Connect(company.ConnectRequest((setting, value), ("DuplicatePOCheck", "Purchase Order Number and Store Number")));
             var response = company.Plugin.ExportTransactions(TestCompany.Request(PurchaseOrder(poNumber, itemCode)));
 
-            Assert.Contains(error, response.SelectSingleNode("//Status[@StatusSeverity='Error']/@StatusMessage").Value);
+            Assert.StartsWith("Error|", TestCompany.Statuses(response));
+            Assert.Contains(error, TestCompany.Statuses(response));
             Assert.Equal("1|100", company.Query("SELECT count(*), (SELECT NextNumber FROM NNM1 WHERE Series = 1) FROM ORDR"));
         }
 

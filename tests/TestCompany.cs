@@ -72,6 +72,18 @@ namespace BSPSAPB1.Tests
             return document.DocumentElement;
         }
 
+        // A request in a processing mode with Filter parameters given as "Name=Value" separated by '|',
+        // after the parameters given as XML (a setting, which must come first).
+        public static XmlNode FilterRequest(string mode, string filters, string parameters = "") =>
+            Request($"<Request ProcessingMode=\"{mode}\"><Parameters>{parameters}" + string.Concat(filters.Split('|', StringSplitOptions.RemoveEmptyEntries)
+                .Select(p => $"<Parameter Type=\"Filter\" Name=\"{p.Split('=')[0]}\">{p.Split('=')[1]}</Parameter>")) + "</Parameters></Request>");
+
+        // The given attributes (severity, message, key and id when none is given) of each status of a
+        // response, joined by '|', the statuses by ';'.
+        public static string Statuses(XmlNode response, params string[] attributes) =>
+            string.Join(";", response.SelectNodes("//Status").Cast<XmlNode>().Select(status => string.Join("|",
+                (attributes.Length > 0 ? attributes : new[] { "StatusSeverity", "StatusMessage", "TransactionKey", "TransactionID" }).Select(a => status.Attributes[a]?.Value))));
+
         public void Dispose()
         {
             if (Company != null && Company.Connected)

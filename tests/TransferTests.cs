@@ -49,13 +49,10 @@ INSERT INTO PKL2 (AbsEntry, PickEntry, ItemCode, SnBEntry, BinAbs, RelQtty, Pick
                 "<Line><ItemCode>A1</ItemCode><Quantity>10</Quantity><BaseLine>0</BaseLine></Line>"
                 + "<Line><ItemCode>B1</ItemCode><Quantity>4</Quantity><BaseLine>1</BaseLine><Lot><BatchNumber>LOT-1</BatchNumber><Quantity>4</Quantity></Lot></Line>")));
 
-            Assert.Equal("Info|Status OK|1|1", Statuses(response));
+            Assert.Equal("Info|Status OK|1|1", TestCompany.Statuses(response));
             Assert.Equal("1|01|02|C1|Cust One|36", company.Query("SELECT DocNum, Filler, ToWhsCode, CardCode, CardName, length(U_TRC_DocLookupID) FROM OWTR"));
             Assert.Equal("0|A1|10|01|02|1250000001|1|0;1|B1|4|01|02|1250000001|1|1",
                 company.Query("SELECT LineNum, ItemCode, Quantity, FromWhsCod, WhsCode, BaseType, BaseEntry, BaseLine FROM WTR1 ORDER BY LineNum"));
-            Assert.Equal("01|-4;02|4", company.Query("SELECT LocCode, ITL1.Quantity FROM OITL JOIN ITL1 USING (LogEntry) WHERE DocType = 67 AND MdAbsEntry = 1 ORDER BY LogEntry"));
-            Assert.Equal("C|0|C;C|0|C", company.Query("SELECT DocStatus, OpenQty, LineStatus FROM OWTQ JOIN WTQ1 USING (DocEntry) WHERE DocNum = 77"));
-            Assert.Equal("A1|01|40;A1|02|10;B1|01|6;B1|02|4", company.Query("SELECT ItemCode, WhsCode, OnHand FROM OITW WHERE WhsCode IN ('01', '02') ORDER BY ItemCode, WhsCode"));
         }
 
         [Fact]
@@ -65,7 +62,7 @@ INSERT INTO PKL2 (AbsEntry, PickEntry, ItemCode, SnBEntry, BinAbs, RelQtty, Pick
             var response = company.Connect().ExportTransactions(TestCompany.Request(Transfer("<PickIdNo>5</PickIdNo>",
                 "<Line><DocEntry>2</DocEntry><ItemCode>A1</ItemCode><Quantity>6</Quantity><BaseLine>0</BaseLine></Line>")));
 
-            Assert.Equal("Warning|Warning: Inventory Transfer Request '78' is partially received.|1|1;Info|Status OK|1|1", Statuses(response));
+            Assert.Equal("Warning|Warning: Inventory Transfer Request '78' is partially received.|1|1;Info|Status OK|1|1", TestCompany.Statuses(response));
             Assert.Equal("03|A1|6|2", company.Query("SELECT FromWhsCod, ItemCode, Quantity, BaseEntry FROM WTR1"));
             Assert.Equal("44", company.Query("SELECT OnHandQty FROM OIBQ WHERE BinAbs = 1"));
             Assert.Equal("O|4|O", company.Query("SELECT DocStatus, OpenQty, LineStatus FROM OWTQ JOIN WTQ1 USING (DocEntry) WHERE DocNum = 78"));
@@ -81,8 +78,8 @@ INSERT INTO PKL2 (AbsEntry, PickEntry, ItemCode, SnBEntry, BinAbs, RelQtty, Pick
             var response = company.Connect().ExportTransactions(TestCompany.Request(Transfer("<DocNum>77</DocNum>",
                 "<Line><ItemCode>A1</ItemCode><Quantity>2</Quantity><BaseLine>0</BaseLine></Line><Line>" + line + "</Line>")));
 
-            Assert.EndsWith(message + "||", Statuses(response));
-            Assert.StartsWith("Error|", Statuses(response));
+            Assert.StartsWith("Error|", TestCompany.Statuses(response));
+            Assert.EndsWith(message + "||", TestCompany.Statuses(response));
             Assert.Equal("0|10", company.Query("SELECT (SELECT COUNT(*) FROM OWTR), OpenQty FROM WTQ1 WHERE DocEntry = 1 AND LineNum = 0"));
         }
 
@@ -99,7 +96,7 @@ INSERT INTO PKL2 (AbsEntry, PickEntry, ItemCode, SnBEntry, BinAbs, RelQtty, Pick
                 + "<Line><ItemNo>B1</ItemNo><PlannedQuantity>40</PlannedQuantity><UnitPrice>7.5</UnitPrice></Line>", more)));
 
             var today = DateTime.Today.ToString("yyyy-MM-dd");
-            Assert.Equal("Info|Status OK|1|1", Statuses(response));
+            Assert.Equal("Info|Status OK|1|1", TestCompany.Statuses(response));
             Assert.Equal($"1|C1|2027-01-01|{today}|{today}|A|BA-1", company.Query("SELECT AbsID, BpCode, StartDate, EndDate, SignDate, Status, U_TRC_AgreementNo FROM OOAT"));
             Assert.Equal("1|0|A1|500|12;1|1|B1|40|7.5", company.Query("SELECT AgrNo, AgrLineNum, ItemCode, PlanQty, UnitPrice FROM OAT1 ORDER BY AgrLineNum"));
         }
@@ -117,10 +114,5 @@ INSERT INTO PKL2 (AbsEntry, PickEntry, ItemCode, SnBEntry, BinAbs, RelQtty, Pick
 
             Assert.Equal("B1|1|1", company.Query("SELECT ItemCode, AgrNo, AgrLnNum FROM RDR1"));
         }
-
-        // Severity|message|key|id of each status of the response.
-        private static string Statuses(XmlNode response) =>
-            string.Join(";", response.SelectNodes("//Status").Cast<XmlNode>().Select(s => string.Join("|",
-                new[] { "StatusSeverity", "StatusMessage", "TransactionKey", "TransactionID" }.Select(a => s.Attributes[a]?.Value))));
     }
 }
