@@ -275,7 +275,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                             // Split nodes already sent are remembered in _lstShipForRery, so a
                             // retry after a server fault skips shipments that were already
                             // created.
-                            if (!_lstShipForRery.Contains(xmlNodes))
+                            if (!_lstShipForRery.Any(n => n.OuterXml == xmlNodes.OuterXml))
                             {
                                 iDoEntry = CreateShipment(xmlNodes, sTransType);
                                 lstDocEntries.Add(iDoEntry);
