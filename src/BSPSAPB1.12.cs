@@ -327,8 +327,13 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 }
 
                 // Values are written to the current line. For an existing customer whose address
-                // matched, this overwrites that line in place. Otherwise the values land on the
-                // line that Add() below creates.
+                // matched, this overwrites that line in place. For an existing customer without a
+                // match, a new line is added and selected first.
+                if (_bCustExist && !exist)
+                {
+                    ((IBPAddresses)oBPAddresses).Add();
+                    ((IBPAddresses)oBPAddresses).SetCurrentLine(oBPAddresses.Count - 1);
+                }
                 foreach (XmlNode n in billToAddressNode.ChildNodes)
                 {
                     if (!n.Name.Equals("DocType"))
@@ -342,7 +347,8 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 if (!_bCustExist || (!exist && _bCustExist))
                 {
                     ((IBPAddresses)oBPAddresses).AddressType = BoAddressType.bo_BillTo;
-                    ((IBPAddresses)oBPAddresses).Add();
+                    if (!_bCustExist)
+                        ((IBPAddresses)oBPAddresses).Add();
                 }
             }
 
@@ -381,6 +387,11 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                     }
                 }
 
+                if (_bCustExist && !exist)
+                {
+                    ((IBPAddresses)oBPAddresses).Add();
+                    ((IBPAddresses)oBPAddresses).SetCurrentLine(oBPAddresses.Count - 1);
+                }
                 foreach (XmlNode n in shipToAddressNode.ChildNodes)
                 {
                     if (!n.Name.Equals("DocType"))
@@ -395,7 +406,8 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 if (!_bCustExist || (_bCustExist && !exist))
                 {
                     ((IBPAddresses)oBPAddresses).AddressType = BoAddressType.bo_ShipTo;
-                    ((IBPAddresses)oBPAddresses).Add();
+                    if (!_bCustExist)
+                        ((IBPAddresses)oBPAddresses).Add();
                 }
             }
 
@@ -871,9 +883,8 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 sCommand = string.Format(sCommand);
 
                 // When several partners match, the first row returned sets _sCardCode. With no
-                // criteria matched, the query has no WHERE clause and matches any partner that has
-                // a contact.
-                if (ExecuteRecordset(ref _oRecordset, sCommand, sCLASS_METHOD) && _oRecordset.RecordCount != 0)
+                // criteria matched, no query is run and the customer is reported as not existing.
+                if (sCondition != string.Empty && ExecuteRecordset(ref _oRecordset, sCommand, sCLASS_METHOD) && _oRecordset.RecordCount != 0)
                 {
                     _sCardCode = _oRecordset.Fields.Item(0).Value.ToString().Trim();
                     isExited = true;
