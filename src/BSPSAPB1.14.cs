@@ -550,7 +550,7 @@ AND [RDR12].[DocEntry] ={2}";
                     XmlAttribute[] appendAtt = new XmlAttribute[father.Attributes.Count];
                     father.Attributes.CopyTo(appendAtt, 0);
                     foreach (XmlAttribute att in appendAtt) {
-                        item.Attributes.Append(att);
+                        item.Attributes.Append((XmlAttribute)att.Clone());
                     }
                 }
             }
