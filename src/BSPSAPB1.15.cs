@@ -495,6 +495,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             }
 
             int posCount = pt.Items.Count;
+            BoItemTreeTypes fatherTreeType = pt.TreeType;
             // Component quantities are scaled by the father's quantity and are used to match
             // children and compute overship amounts.
             List<string[]> componentsQty = StoreComoponentsToArrayWithQuantity(pt, double.Parse(lineItem["Quantity"].InnerText));
@@ -603,7 +604,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                             }
                             else
                             {
-                                AddKitAtt(node, GetTreeTypeforChild(pt.TreeType, BoItemTreeTypes.iNotATree, !bForceChild), linePath, topFather, itemCode, ctlNotForLot, ctlIgnoreLot);
+                                AddKitAtt(node, GetTreeTypeforChild(fatherTreeType, BoItemTreeTypes.iNotATree, !bForceChild), linePath, topFather, itemCode, ctlNotForLot, ctlIgnoreLot);
                                 AddBaseEntry(node, baseEntry);
                             }
                             posCount = posCount - 1;
