@@ -178,20 +178,26 @@ namespace Obdalia.Int.Platform.BSPSAPB1 {
                     return;
                 }
                 ProductTrees_Lines ptLines = pt.Items;
+                var lines = new List<KeyValuePair<string, double>>();
                 for (int l = 0; l < pt.Items.Count; l++)
                 {
                     ptLines.SetCurrentLine(l);
+                    lines.Add(new KeyValuePair<string, double>(ptLines.ItemCode, ptLines.Quantity));
+                }
+                foreach (var line in lines)
+                {
+                    double lineQty = line.Value * lineItemQty;
                     // Quantities add up across kits, so a component that is shared by two parents
                     // is counted once with the summed quantity.
-                    if (removeItemDic.ContainsKey(ptLines.ItemCode))
+                    if (removeItemDic.ContainsKey(line.Key))
                     {
-                        removeItemDic[ptLines.ItemCode] += ptLines.Quantity * lineItemQty;
+                        removeItemDic[line.Key] += lineQty;
                     }
                     else
                     {
-                        removeItemDic[ptLines.ItemCode] = ptLines.Quantity * lineItemQty;
+                        removeItemDic[line.Key] = lineQty;
                     }
-                    RecursiveAllKit(ptLines.ItemCode, pt, removeItemDic, ptLines.Quantity, needLoopTemplate);
+                    RecursiveAllKit(line.Key, pt, removeItemDic, lineQty, needLoopTemplate);
                 }
             }
         }
@@ -213,11 +219,12 @@ namespace Obdalia.Int.Platform.BSPSAPB1 {
                     {
                         var quantity = TryParseXmlToInt(curItemNode, "Quantity");
 
-                        // Here rmQty is not reduced. A partial cut on this line ends the amount
+                        // Here rmQty is set to 0. A partial cut on this line ends the amount
                         // still owed, and later matches skip only when it reaches 0.
                         if (quantity > rmQty)
                         {
                             var result = quantity - rmQty;
+                            rmQty = 0;
                             curItemNode.SelectSingleNode("Quantity").InnerXml = result.ToString();
                         }
                         else
