@@ -126,12 +126,13 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                     // CopyDocHeader must run before the header loop below. It rewrites and appends
                     // header nodes (warehouses, sales person, price list, contact) from the
                     // request, and the loop then copies whatever the header holds at that point.
-                    CopyDocHeader(ITDocument, xHeader, sShipToCode);
+                    XmlNode xReqHeader = xHeader.CloneNode(true);
+                    CopyDocHeader(ITDocument, xReqHeader, sShipToCode);
                     LogMessage("Start Process Header");
                     Fields dictObj = null;
                     dictObj = this.GetOFields(cITDocument, typeof(IStockTransfer));
                     Dictionary<string, int> oCacheFieldDic = CreateCaheFieldDic(dictObj);
-                    foreach (XmlNode child in xHeader.ChildNodes)
+                    foreach (XmlNode child in xReqHeader.ChildNodes)
                     {
                         // The XML SalesPerson element feeds the SalesPersonCode property.
                         // CopyDocHeader has already put a value there, either from the name lookup
@@ -145,7 +146,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
 
                     // FromWarehouse is sure to exist here because CopyDocHeader appends it when it
                     // is missing. ToWarehouse was checked as non-empty at the start.
-                    CheckWHS(xHeader.SelectSingleNode("FromWarehouse").InnerText, xHeader.SelectSingleNode("ToWarehouse").InnerText, ref bFromBin, ref bToBin);
+                    CheckWHS(xReqHeader.SelectSingleNode("FromWarehouse").InnerText, xReqHeader.SelectSingleNode("ToWarehouse").InnerText, ref bFromBin, ref bToBin);
                     // Lines are validated against the request, the pick list and the bin flags
                     // before any line is written to the new document.
                     CheckInventoryTransferLines(ITDocument, lLines, bLotOverwrite, isByPickID, pt, bFromBin, bToBin);
