@@ -342,11 +342,11 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                                     throw new Exception(string.Format(MESSAGE_IT_BATCH_NOT_FOUND_ERROR, xItemCode.InnerText));
 
                             if (isItemNumInBatchWithSerial)
-                                if (!Lots.Select(lot => lot.InnerText).ToList().Contains(xBatNo.InnerText))
+                                if (!Lots.Select(lot => lot.SelectSingleNode(BSP_FIELD_BATCH_NUMBER)?.InnerText).ToList().Contains(xBatNo.InnerText))
                                     throw new Exception(string.Format(MESSAGE_IT_SNB_NOT_MATCH_ERROR, xItemCode.InnerText));
 
                             if (isSnB && !isItemNumInBatchWithSerial)
-                                if (!Lots.Select(lot => lot.InnerText).ToList().Contains(xSerNo.InnerText))
+                                if (!Lots.Select(lot => lot.SelectSingleNode(BSP_FIELD_SN_NUMBER)?.InnerText).ToList().Contains(xSerNo.InnerText))
                                     throw new Exception(string.Format(MESSAGE_IT_SNB_NOT_MATCH_ERROR, xItemCode.InnerText));
                         }
 
@@ -376,7 +376,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                     foreach (XmlNode dicssn in ici)
                     {
                         XmlNode xQuanC = dicssn.SelectSingleNode("Quantity");
-                        XmlNode xMatch = Lots.Where(x => x.SelectSingleNode(BSP_FIELD_BATCH_NUMBER).InnerText == dicssn.SelectSingleNode(BSP_FIELD_BATCH_NUMBER).InnerText).FirstOrDefault();
+                        XmlNode xMatch = isItemNumInBatchWithSerial ? Lots.Where(x => x.SelectSingleNode(BSP_FIELD_BATCH_NUMBER)?.InnerText == dicssn.SelectSingleNode(BSP_FIELD_BATCH_NUMBER)?.InnerText).FirstOrDefault() : null;
 
                         decimal dictemp = decimal.TryParse(xQuanC.InnerText, out decimal dLot) ? dLot : decimal.Zero;
 
