@@ -258,10 +258,10 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             foreach (XmlNode xLot in xLots)
             {
                 string lotNo = xLot.SelectSingleNode(lotFiled).InnerText; // Key use
-                int eQuantity;
-                // A quantity that is not an integer, such as a fractional batch quantity, is
-                // counted as 0 rather than rejected.
-                eQuantity = int.TryParse(xLot.SelectSingleNode("Quantity").InnerText, out eQuantity) ? eQuantity : 0;
+                double eQuantity;
+                // A quantity that cannot be parsed as a number is counted as 0 rather than
+                // rejected.
+                eQuantity = double.TryParse(xLot.SelectSingleNode("Quantity").InnerText, out eQuantity) ? eQuantity : 0;
 
                 if (dicITLots.Keys.Contains(lotNo))
                 {
@@ -468,15 +468,17 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                     }
                     else
                     {
-                        // A serial takes one unassigned request serial per transfer line lot,
-                        // quantity 1, whether or not that lot is lost. Serial quantities are not
-                        // compared.
-                        foreach (string fixLotNo in fixLots)
+                        // A serial takes one unassigned request serial per lost transfer line lot,
+                        // quantity 1. Serial quantities are not compared.
+                        if (lostLots.Contains(xLotNo))
                         {
-                            if (!itrLotsAssigned.Keys.Contains(fixLotNo))
+                            foreach (string fixLotNo in fixLots)
                             {
-                                itrLotsAssigned.Add(fixLotNo, 1);
-                                break;
+                                if (!itrLotsAssigned.Keys.Contains(fixLotNo))
+                                {
+                                    itrLotsAssigned.Add(fixLotNo, 1);
+                                    break;
+                                }
                             }
                         }
                     }
