@@ -456,8 +456,8 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             if (!oRecordSet.EoF)
             {
                 // MAX over no rows still returns one row, holding DBNull. Its ToString is empty,
-                // and int.Parse throws on that.
-                latestDocNum = int.Parse(((Field)oRecordSet.Fields.Item(0)).Value.ToString());
+                // and int.TryParse yields 0 for that.
+                int.TryParse(((Field)oRecordSet.Fields.Item(0)).Value.ToString(), out latestDocNum);
             }
 
             oRecordSet = null;
