@@ -226,7 +226,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                                 continue;
                             }
                             XElement binAlloc = (isSerialManaged ? mergedBinAlloc.Where(e => e.Element(BSP_FIELD_SN_NUMBER).Value == sSerNo).Select(e => e).FirstOrDefault() :
-                                                                         mergedBinAlloc.Where(e => e.Element(BSP_FIELD_LOT_NUMBER).Value == sSerNo).Select(e => e).FirstOrDefault());
+                                                                         mergedBinAlloc.Where(e => e.Element(BSP_FIELD_LOT_NUMBER).Value == sBatchNo).Select(e => e).FirstOrDefault());
                             if (binAlloc != null)
                             {
                                 // This records which serial line of the document line the
@@ -244,8 +244,8 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                             {
                                 // Dictionary.Add throws if the same serial or batch shows up twice
                                 // among the unmatched lines.
-                                newSNLines.Add(sSerNo, idx);
-                                newSNs.Add(sSerNo, dSerQty);
+                                newSNLines.Add(isSerialManaged ? sSerNo : sBatchNo, idx);
+                                newSNs.Add(isSerialManaged ? sSerNo : sBatchNo, dSerQty);
                             }
                         }
                         if (newSNLines.Count > 0)
