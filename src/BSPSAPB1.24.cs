@@ -254,7 +254,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             {
                 BatchNumber = sBatchNumber
             };
-            if (BatchAssignedList.Contains(newLotSerial) && string.IsNullOrEmpty(sBatchNumber))
+            if (BatchAssignedList.Contains(newLotSerial) && !string.IsNullOrEmpty(sBatchNumber))
             {
                 throw new Exception(String.Format(MESSAGE_LOTSN_EXISTED, sBatchNumber, sItemCode));
             }
