@@ -94,11 +94,11 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 {
                     // LineNum is used as the line position to update. It must be a valid integer
                     // when the line already exists.
-                    lineIndex = Convert.ToInt32(GetElementValue(xmlLine, BSP_FIELD_LINE_NUM, string.Empty));
                     // The ISEXISTED attribute must be present on every line. Without it
                     // GetNamedItem returns null and the code throws.
                     if (Convert.ToBoolean(xmlLine.Attributes.GetNamedItem(CONST_XMLATTR_ISEXISTED).Value))
                     {
+                        lineIndex = Convert.ToInt32(GetElementValue(xmlLine, BSP_FIELD_LINE_NUM, string.Empty));
                         oDocument.Lines.SetCurrentLine(lineIndex);
                     }
                     else
@@ -203,10 +203,11 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                     }
                     else
                     {
-                        // VisualOrder is read without SetCurrentLine, so every pass reads the same
-                        // current line. The list is deleted from after the XML is applied.
+                        // VisualOrder is read from each line in turn. The list is deleted from
+                        // after the XML is applied.
                         for (int i = oDocument.Lines.Count - 1; i >= 0; i--)
                         {
+                            oDocument.Lines.SetCurrentLine(i);
                             lineIndexs.Add(oDocument.Lines.VisualOrder);
                         }
                     }
@@ -517,8 +518,8 @@ namespace Obdalia.Int.Platform.BSPSAPB1
 
         /// <summary>
         /// Adds one to count for every component line, recursing into sub-trees. tr is repositioned
-        /// by GetByKey, so after recursion the outer loop's SetCurrentLine(j) works against
-        /// whichever tree was loaded last.
+        /// by GetByKey, so it is reloaded with itemCode after each component, before the outer
+        /// loop's next SetCurrentLine(j).
         /// </summary>
         private void CountAllComponentLine(string itemCode, ProductTrees tr, ref int count, Boolean templateOnly)
         {
@@ -559,6 +560,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                         }
                     }
                 }
+                tr.GetByKey(itemCode);
             }
         }
 
