@@ -144,8 +144,8 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             XmlNode address = xmlHeader.SelectSingleNode("Address");
             XmlNode address2 = xmlHeader.SelectSingleNode("Address2");
 
-            bool needManuallyUpdateShipTo = address != null;
-            bool needManuallyUpdateBillTo = address2 != null;
+            bool needManuallyUpdateShipTo = address2 != null;
+            bool needManuallyUpdateBillTo = address != null;
 
             string[] addressFileds = { "StreetB", "BlockB", "CityB", "StateB", "ZipCodeB", "CountryB", "Address2B", "Address2S", "Address3B", "Address3S", "GlbLocNumB", "GlbLocNumS", "StreetS", "BlockS", "CityS", "StateS", "ZipCodeS", "CountryS" };
             foreach (var serField in addressFileds)
