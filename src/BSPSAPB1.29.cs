@@ -172,7 +172,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
 							        // a TaxCode.
 							        if (xEleInLine.Element ("TaxCode") == null || string.IsNullOrEmpty (xEleInLine.Element ("TaxCode").Value)) {
 								        string sTaxCode = xDocumentLines.Elements ().Where (xTempLineEle => xTempLineEle.Attribute ("fatherTop") != null && xTempLineEle.Attribute ("fatherTop").Value == sItemCode && xTempLineEle.Element ("TaxCode") != null && xTempLineEle.Attribute ("isComponent") != null && xTempLineEle.Attribute ("isComponent").Value == "true" && xTempLineEle.Element (BSP_FIELD_DOC_ENTRY).Value == sSON).Select (xTempLineEle => xTempLineEle.Element ("TaxCode").Value).FirstOrDefault ();
-								        xEleInLine.SetElementValue (("TaxTotal"), sTaxCode);
+								        xEleInLine.SetElementValue (("TaxCode"), sTaxCode);
 							        }
 						        }
 					        }
