@@ -505,9 +505,9 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                    BuildInClause(SQL_WHERE,
                     string.Format("[OITL].[{0}]", BSP_FIELD_DOC_ENTRY), lstTxnIds, batchJionParts));
 
-            // UNION removes duplicate rows across the serial part and the batch part. Both parts
+            // UNION ALL keeps every row of the serial part and the batch part. Both parts
             // must keep the same column count and order.
-            string sUnionQuery = string.Format("{0} UNION {1}", serialQry, batchQry);
+            string sUnionQuery = string.Format("{0} UNION ALL {1}", serialQry, batchQry);
 
             xItemLot = ExcuteGetXElement(sUnionQuery, LotTableName, sSource);
 
@@ -567,7 +567,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
 
 
                 string StrBatchFieldsUDF = "[OITL].[DocEntry], [OBTN].[ItemCode],[DistNumber] as [BatchNumber]";
-                foreach (var udnName in itemLotUserDefinedFields)
+                foreach (var udnName in QueryUDFColumnName(SAP_TABLE_ITEM_BATCH))
                 {
                     StrBatchFieldsUDF += $", [{SAP_TABLE_ITEM_BATCH}].[{udnName}] ";
                 }
