@@ -116,8 +116,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 if (string.IsNullOrEmpty(sItemCodes))
                 {
                     LogTrace("No BOM existed. No need to update price.");
-                    LogMethodEnded(_sCLASS_NAME, method);
-                    return;
+                    continue;
                 }
 
                 // The price list is matched by its name through OPLN, not by its number.
@@ -134,8 +133,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 if (xPriceResult == null)
                 {
                     LogTrace("No mentioned pricelist name exsited.");
-                    LogMethodEnded(_sCLASS_NAME, method);
-                    return;
+                    continue;
                 }
 
                 foreach (var price in xPriceResult.Elements())
@@ -182,7 +180,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             // Substring(1) drops the first character, the separator in front of the first UDF
             // column. DocEntry and ItemCode are added so each UDF row can be matched back to its
             // document line.
-            strSelect = strUserDefinedColumns.ToString().Substring(1) + ",[" + txnInfo.LinesTable + "].[DocEntry],[" + txnInfo.LinesTable + "].[ItemCode]";
+            strSelect = (strUserDefinedColumns.Length > 0 ? strUserDefinedColumns.ToString().Substring(1) + "," : string.Empty) + "[" + txnInfo.LinesTable + "].[DocEntry],[" + txnInfo.LinesTable + "].[ItemCode]";
             // Lines are joined to OITM on ItemCode, so line and item UDFs come back in one row per
             // document line. A line whose item has no OITM row is left out.
             string strSql = string.Format(SQL_SELECT_ITEM_STRING, strSelect, "[" + txnInfo.LinesTable + "] WITH (NOLOCK)  join [OITM] WITH (NOLOCK) on [OITM].[ItemCode] = [" + txnInfo.LinesTable + "].[ItemCode]", BuildInClause(SQL_WHERE, string.Format("[" + txnInfo.LinesTable + "].[DocEntry]", txnInfo.LinesTable), lstTxnIds, ""));
@@ -192,7 +190,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             strUserDefinedColumns = new StringBuilder();
             AddandConvertUDF(txnInfo.HeaderTable, strUserDefinedColumns);
             // DocEntry is the key used to attach header UDFs to their transaction.
-            strSelect = strUserDefinedColumns.ToString().Substring(1) + ",[DocEntry] ";
+            strSelect = (strUserDefinedColumns.Length > 0 ? strUserDefinedColumns.ToString().Substring(1) + "," : string.Empty) + "[DocEntry] ";
             strSql = string.Format(SQL_SELECT_STRING, strSelect, "[" + txnInfo.HeaderTable + "]", BuildInClause(SQL_WHERE, string.Format("[DocEntry]", txnInfo.LinesTable), lstTxnIds, ""));
             xHeaderUDF = this.ExcuteGetXElement(strSql, txnInfo.HeaderTable, method);
 
@@ -201,7 +199,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             AddandConvertUDF(txnInfo.PkgHeaderTable, strUserDefinedColumns);
             // Package rows are keyed by DocEntry and PackageNum, because one document can have
             // several packages.
-            strSelect = strUserDefinedColumns.ToString().Substring(1) + ",[DocEntry], [PackageNum]";
+            strSelect = (strUserDefinedColumns.Length > 0 ? strUserDefinedColumns.ToString().Substring(1) + "," : string.Empty) + "[DocEntry], [PackageNum]";
             strSql = string.Format(SQL_SELECT_STRING, strSelect, "[" + txnInfo.PkgHeaderTable + "]", BuildInClause(SQL_WHERE, string.Format("[DocEntry]", txnInfo.PkgHeaderTable), lstTxnIds, ""));
             xPackageUDF = this.ExcuteGetXElement(strSql, txnInfo.PkgHeaderTable, method);
 
