@@ -370,12 +370,12 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                             string cc = component.Element("Code").Value;
                             decimal dcomponentQty = decimal.Parse(component.Element("Quantity").Value) * decimal.Parse(fitem.Quantity);
                             
-                            // Pack details are consumed in list order regardless of component
-                            // code; every one still non-zero when visited records its package,
-                            // even after the needed quantity reaches zero.
+                            // Pack details of this component are consumed in list order; each one
+                            // still non-zero when visited records its package while quantity is
+                            // still needed.
                             foreach (ComponentPackDetial comppackDetail in lstCompPackDetail)
                             {
-                                if (comppackDetail.dcomponentQty != decimal.Zero)
+                                if (comppackDetail.dcomponentQty != decimal.Zero && dcomponentQty != decimal.Zero && comppackDetail.componentCode == cc)
                                 {
                                     if (comppackDetail.dcomponentQty >= dcomponentQty)
                                     {
@@ -456,9 +456,9 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             CheckKitItemStructure(asnOrder.lstItemDetails, bIncludeComponents);
             foreach (string Code in lstItemCodes)
             {
+                ItemDetail itemDetail = null;
                 foreach (ItemDetail asnDetail in asnOrder.lstItemDetails.Where(item => item.ItemCode == Code).ToList())
                 {
-                    ItemDetail itemDetail = null;
 
                     if (asnDetail.lstPackages.Any())
                     {
@@ -466,8 +466,8 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                         // items packed in it share untouched.
                         Package package = new Package(asnDetail.lstPackages[0]);
                         package.Quantity = asnDetail.Quantity;
-                        // itemDetail is reset to null on every iteration, so this branch always
-                        // runs and the merge branch below never does.
+                        // The first row with packages for this item code is kept; later rows are
+                        // merged into it by the branch below.
                         if (itemDetail == null)
                         {
                             itemDetail = asnDetail;
