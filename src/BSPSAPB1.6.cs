@@ -72,7 +72,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                         // wraps the query in ROW_NUMBER and keeps rows above the running offset.
                         // Both page in ItemCode, PriceList order so pages do not overlap.
                         enrichQuery = (IsHanaDB()) ? enrichQuery + string.Format(" LIMIT {0} OFFSET {1}", (pageSize), currentPricingPage) :
-                                                    string.Format("SELECT TOP {0} * FROM(SELECT ROW_NUMBER() OVER (ORDER BY[ItemCode], [PriceList]) AS ROWNUMBER, * FROM (", pageSize) + enrichQuery + string.Format(") TMP) TMP2 WHERE ROWNUMBER > {0}", currentPricingPage);
+                                                    string.Format("SELECT TOP {0} * FROM(SELECT ROW_NUMBER() OVER (ORDER BY[ItemCode], [PriceList]) AS ROWNUMBER, * FROM (", pageSize) + enrichQuery + string.Format(") TMP) TMP2 WHERE ROWNUMBER > {0} ORDER BY ROWNUMBER", currentPricingPage);
 
 
                         XElement itemPriceResult = ExecuteGetXElement(enrichQuery, "Recordset", "GetPriceList()", out itemPricingCount);
