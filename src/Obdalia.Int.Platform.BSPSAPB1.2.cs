@@ -640,7 +640,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 while (!rs.EoF)
                 {
                     //use temp xml node to store those data. it will be remove in the mapping rule. 
-                    XmlNode xmlParentNode = xmlLinesList.Where(l => l[BSP_FIELD_ITEM_CODE].InnerText.Equals(rs.Fields.Item(0).Value.ToString())).FirstOrDefault();
+                    XmlNode xmlParentNode = xmlLinesList.Where(l => l[BSP_FIELD_ITEM_CODE] != null && l[BSP_FIELD_ITEM_CODE].InnerText.Equals(rs.Fields.Item(0).Value.ToString())).FirstOrDefault();
                     if (xmlParentNode != null)
                     {
                         XmlNode xmlAbsID = xmlParentNode.OwnerDocument.CreateElement("AgreementNo");
