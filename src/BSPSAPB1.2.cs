@@ -565,7 +565,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 // example, page 2 with a page size of 20000 keeps row numbers 20001 to 40000.
                 sSQLItems = IsHanaDB()
                     ? sSQLItems + string.Format(" LIMIT {0} OFFSET {1}", _iPageSize, iOffsetFrom)
-                    : string.Format("SELECT TOP {0} * FROM(SELECT ROW_NUMBER() OVER (ORDER BY[ItemCode], [WhsCode]) AS ROWNUMBER, * FROM (", _iPageSize) + sSQLItems + string.Format(") TMP) TMP2 WHERE ROWNUMBER > {0}", iOffsetFrom);
+                    : string.Format("SELECT TOP {0} * FROM(SELECT ROW_NUMBER() OVER (ORDER BY[ItemCode], [WhsCode]) AS ROWNUMBER, * FROM (", _iPageSize) + sSQLItems + string.Format(") TMP) TMP2 WHERE ROWNUMBER > {0} ORDER BY ROWNUMBER", iOffsetFrom);
 
                 XElement xeResultForEachTime = this.ExecuteGetXElement(sSQLItems, "Recordset", "GetInventoryReport()", out iRecords);
                 if (iRecords != 0)
@@ -679,7 +679,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 sTableValues = sSQL;
                 sSQL = IsHanaDB()
                     ? sSQL + string.Format(" LIMIT {0} OFFSET {1}", _iPageSize, iOffsetFrom)
-                    : string.Format("SELECT TOP {0} * FROM(SELECT ROW_NUMBER() OVER (ORDER BY[ItemCode]) AS ROWNUMBER, * FROM (", _iPageSize) + sSQL + string.Format(") TMP) TMP2 WHERE ROWNUMBER > {0}", iOffsetFrom);
+                    : string.Format("SELECT TOP {0} * FROM(SELECT ROW_NUMBER() OVER (ORDER BY[ItemCode]) AS ROWNUMBER, * FROM (", _iPageSize) + sSQL + string.Format(") TMP) TMP2 WHERE ROWNUMBER > {0} ORDER BY ROWNUMBER", iOffsetFrom);
 
                 XElement xeResultForEachTime = this.ExecuteGetXElement(sSQL, IsHanaDB() ? "OITMdummy" : "Recordset", "SQL:QueryItemCatalog", out iRecords);
                 // Put correct value into the result xml

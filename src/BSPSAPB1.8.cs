@@ -590,7 +590,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                     // ROWNUMBER above iOffset. If sTargetTable is not one of the listed cases,
                     // sOderbyField stays empty and the ORDER BY has no column.
                     sSQL = string.Format("SELECT TOP {0} * FROM(SELECT ROW_NUMBER() OVER (ORDER BY {1}) AS ROWNUMBER, * FROM (", iLimit, sOderbyField) + sSQL;
-                    sSQL += string.Format(") TMP) TMP2 WHERE ROWNUMBER > {0}", iOffset);
+                    sSQL += string.Format(") TMP) TMP2 WHERE ROWNUMBER > {0} ORDER BY ROWNUMBER", iOffset);
                 }
 
                 // On HANA the element name is the table name. On SQL Server the result is read
