@@ -205,6 +205,33 @@ INSERT INTO PDN1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
             Assert.Equal("1|95", company.Query("SELECT count(*), (SELECT OnHandQty FROM OIBQ) FROM DLN1"));
         }
 
+        // A bill-to Address given as text replaces the customer's bill-to; the ship-to is kept.
+        [Fact]
+        public void ShippingAdviceWritesTheGivenBillToAddress()
+        {
+            using var company = new TestCompany(Company + "UPDATE OCRD SET ShipToDef = 'MAIN', BillToDef = 'HQ' WHERE CardCode = 'C1';"
+                + "INSERT INTO CRD1 (CardCode, Address, AdresType, Street) VALUES ('C1', 'MAIN', 'S', '1 Main St'), ('C1', 'HQ', 'B', '2 Head St');");
+            var response = company.Connect().ExportTransactions(TestCompany.Request(Shipment("SOI", Order(10, "C1", Item("A1", 5, 0)), "<Address>Cust One, 9 Bill Rd</Address>")));
+
+            Assert.Equal("Info|Delivery|1;Warning|Delivery|1", TestCompany.Statuses(response, "StatusSeverity", "TransactionType", "TransactionKey"));
+            Assert.Equal("Cust One, 9 Bill Rd|MAIN|", company.Query("SELECT Address, ShipToCode, PayToCode FROM ODLN"));
+        }
+
+        // A kit packed on a 945 packs all its components, down through a kit inside it: K2 (K1 x2, A2 x1)
+        // shipped twice packs K1 x4, K1's A1 x8 and A2 x2.
+        [Fact]
+        public void PackedKitInAKitPacksEveryComponent()
+        {
+            using var company = new TestCompany(Company + "INSERT INTO OITM (ItemCode, ItemName, ManBtchNum, ManSerNum, InvntItem) VALUES ('K2', 'Kit Pack', 'N', 'N', 'N');"
+                + "INSERT INTO OITT (Code, TreeType, Qauntity) VALUES ('K2', 'S', 1); INSERT INTO ITT1 (Father, ChildNum, Code, Quantity) VALUES ('K2', 0, 'K1', 2), ('K2', 1, 'A2', 1);"
+                + "INSERT INTO ORDR (DocEntry, DocNum, CardCode) VALUES (3, 12, 'C2'); INSERT INTO RDR1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, InvQty, PriceBefDi, Price, WhsCode, TreeType) VALUES "
+                + "(3, 0, 0, 'K2', 2, 2, 2, 40, 40, '01', 'S'), (3, 1, 1, 'K1', 4, 4, 4, 0, 0, '01', 'I'), (3, 2, 2, 'A2', 2, 2, 2, 0, 0, '01', 'I');");
+            company.Connect().ExportTransactions(TestCompany.Request(Shipment("SOPI", Order(12, "C2", "<Pack><U_TRC_UCC>U1</U_TRC_UCC>" + Item("K2", 2, 0) + "</Pack>"))));
+
+            Assert.Equal("K2|2;K1|4;A2|2", company.Query("SELECT ItemCode, Quantity FROM DLN1 ORDER BY LineNum"));
+            Assert.Equal("U1|K2|2;U1|K1|4;U1|A1|8;U1|A2|2", company.Query("SELECT U_TRC_UCC, ItemCode, Quantity FROM DLN7 JOIN DLN8 USING (DocEntry, PackageNum)"));
+        }
+
         // A bad request to each of the other jobs leaves its error and no document.
         [Theory]
         [InlineData("<Request><Transaction TransactionType=\"Advance Ship Notice SOI\"><Shipment><Order><DocNum>99</DocNum><CardCode>V1</CardCode></Order></Shipment></Transaction></Request>",

@@ -86,6 +86,21 @@ INSERT INTO PKL1 (AbsEntry, PickEntry, OrderEntry, OrderLine, BaseObject, RelQtt
             Assert.Equal("1-INV|301|A1|1-Draft-INV|1-Draft|A2", Values(response, "//Transaction/@TransactionKey|//Header/DocNum|//Line/ItemCode"));
         }
 
+        // Delivery 203 ships its one line of five A1 in two boxes, two in box 1 and three in box 2.
+        [Fact]
+        public void AnItemPackedInTwoBoxesIsOneItemWithTwoPacks()
+        {
+            using var company = new TestCompany(Company + @"
+INSERT INTO ODLN (DocEntry, DocNum, CardCode, CardName, U_TRC_PONm, U_TRC_ASNT) VALUES (3, 203, 'C1', 'Cust One', 'PO-3', 'SOIP');
+INSERT INTO DLN1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, Price) VALUES (3, 0, 0, 'A1', 5, 10);
+INSERT INTO DLN7 (DocEntry, PackageNum, PackageTyp) VALUES (3, 1, 'Box'), (3, 2, 'Box');
+INSERT INTO DLN8 (DocEntry, PackageNum, ItemCode, Quantity) VALUES (3, 1, 'A1', 2), (3, 2, 'A1', 3);");
+            company.Connect();
+            XmlNode response = Import(company, "Delivery|3-ASN");
+
+            Assert.Equal("A1|5|1|2|2|3", Values(response, "//Item/ItemCode|//Item/Quantity|//Item/Pack/PackageNum|//Item/Pack/Quantity"));
+        }
+
         // A posted delivery and a draft delivery with the same DocEntry: only the posted one has lots.
         [Fact]
         public void ADraftDeliveryTakesNoLotsOfThePostedDeliveryWithItsDocEntry()
@@ -100,6 +115,22 @@ INSERT INTO ITL1 (LogEntry, ItemCode, MdAbsEntry, SysNumber, Quantity) VALUES (1
             XmlNode response = Import(company, "Delivery|2-ASN", "Delivery|2-Draft-ASN");
 
             Assert.Equal("2-ASN|A2|BT-2|2-Draft-ASN|A2", Values(response, "//Transaction/@TransactionKey|//Item/ItemCode|//Item//BatchNumber"));
+        }
+
+        // Two lines of A1 from the same batch in the same quantity: each line has its own log row.
+        [Fact]
+        public void TwoLinesOfOneBatchInOneQuantityKeepBothLotRows()
+        {
+            using var company = new TestCompany(Company + @"
+INSERT INTO ODLN (DocEntry, DocNum, CardCode, CardName, U_TRC_PONm, U_TRC_ASNT) VALUES (3, 203, 'C1', 'Cust One', 'PO-3', 'SOI');
+INSERT INTO DLN1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, Price) VALUES (3, 0, 0, 'A1', 2, 10), (3, 1, 1, 'A1', 2, 10);
+INSERT INTO OBTN (AbsEntry, ItemCode, SysNumber, DistNumber) VALUES (1, 'A1', 1, 'BT-1');
+INSERT INTO OITL (LogEntry, ItemCode, DocEntry, DocLine, DocType, StockEff) VALUES (1, 'A1', 3, 0, 15, 1), (2, 'A1', 3, 1, 15, 1);
+INSERT INTO ITL1 (LogEntry, ItemCode, MdAbsEntry, SysNumber, Quantity) VALUES (1, 'A1', 1, 1, -2), (2, 'A1', 1, 1, -2);");
+            company.Connect();
+            XmlNode response = Import(company, "Delivery|3-ASN");
+
+            Assert.Equal("A1|BT-1|2|A1|BT-1|2", Values(response, "//Item/ItemCode|//Item/Lot[last()]/BatchNumber|//Item/Lot[last()]/LotQuantity"));
         }
 
         [Theory]
@@ -126,6 +157,22 @@ INSERT INTO ITL1 (LogEntry, ItemCode, MdAbsEntry, SysNumber, Quantity) VALUES (1
             XmlNode response = Import(company, "Delivery|1-ASN", "Delivery|2-ASN");
 
             Assert.Equal("1-ASN|201|202|1-ASN|2-ASN", Values(response, "ResponseData/Transaction/@TransactionKey|//Shipment/Order/DocNum|//ConsolidatedTransaction/TransactionKey"));
+        }
+
+        // Invoice 301 has no kit; invoice 303 bills the kit K1 at no price, which the partner's price list gives.
+        [Fact]
+        public void KitLinesOfEveryInvoiceTakeTheirPriceFromThePartnersPriceList()
+        {
+            using var company = new TestCompany(Company + @"
+INSERT INTO OPLN (ListNum, ListName) VALUES (1, 'Retail');
+INSERT INTO ITM1 (ItemCode, PriceList, Price) VALUES ('K1', 1, 30);
+INSERT INTO OINV (DocEntry, DocNum, CardCode, CardName, U_TRC_PONm) VALUES (3, 303, 'C1', 'Cust One', 'PO-3');
+INSERT INTO INV1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, Price, TreeType) VALUES (3, 0, 0, 'K1', 1, 0, 'S'), (3, 1, 1, 'A1', 2, 0, 'I');");
+            company.Connect();
+            Partner(company, "C1|Invoice", "PriceListName=Retail");
+            XmlNode response = Import(company, "Invoice|1-INV", "Invoice|3-INV");
+
+            Assert.Equal("A1|10|K1|30", Values(response, "//Line/ItemCode|//Line/Price"));
         }
 
         [Theory]

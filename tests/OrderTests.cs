@@ -76,6 +76,19 @@ INSERT INTO RDR1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
             Assert.Equal("0|A1|8|8|4;1|A2|2|2|7", company.Query("SELECT LineNum, ItemCode, Quantity, OpenQty, Price FROM POR1 ORDER BY VisOrder"));
         }
 
+        // A new line sent with an empty LineNum is added after the purchase order's lines.
+        [Fact]
+        public void AcknowledgementAddsANewLineThatHasNoLineNumber()
+        {
+            using var company = new TestCompany(Company);
+            company.Connect().ExportTransactions(TestCompany.Request(
+                "<Request><Transaction TransactionType=\"Purchase Order Acknowledgement\"><Header><DocNum>500</DocNum><CardCode>V1</CardCode></Header>"
+                + "<Lines><Line><LineNum>0</LineNum><ItemCode>A1</ItemCode><Quantity>5</Quantity></Line>"
+                + "<Line><LineNum></LineNum><ItemCode>A2</ItemCode><Quantity>2</Quantity><UnitPrice>7</UnitPrice></Line></Lines></Transaction></Request>"));
+
+            Assert.Equal("0|A1|5|4;1|A2|2|7", company.Query("SELECT LineNum, ItemCode, Quantity, Price FROM POR1 ORDER BY VisOrder"));
+        }
+
         [Fact]
         public void AcknowledgementOfAnUnknownPurchaseOrderGivesItsError()
         {
@@ -187,6 +200,34 @@ INSERT INTO RDR1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
             Assert.Equal("NEWSHOP00000001|New Shop|Shop|Shop|Salem", company.Query("SELECT CardCode, CardName, ShipToDef, CRD1.Address, CRD1.City FROM OCRD JOIN CRD1 USING (CardCode) WHERE CardName = 'New Shop'"));
             Assert.Equal("Ann|Lee|New Shop;||Blank", company.Query("SELECT FirstName, LastName, Name FROM OCPR WHERE CardCode = 'NEWSHOP00000001' ORDER BY CntctCode"));
             Assert.Equal("NEWSHOP00000001", company.Query("SELECT CardCode FROM ORDR WHERE U_TRC_PONm = 'PO-7'"));
+        }
+
+        // An existing customer sent with a new ship-to address keeps its addresses and gets the new one.
+        [Fact]
+        public void PurchaseOrderAddsANewShipToAddressToAnExistingCustomer()
+        {
+            using var company = new TestCompany(Company);
+            company.Plugin.Connect(company.ConnectRequest(("ENABLECUSTOMERCREATIONONEXPORT", "Y"), ("CUSTOMERVERIFICATIONONEXPORT", "Customer Name")));
+            company.Plugin.ExportTransactions(TestCompany.Request(PurchaseOrder(more:
+                "<Customer><CardName>Cust One</CardName><Contact><FirstName>Ann</FirstName><LastName>Lee</LastName></Contact>"
+                + "<ShipToAddress><AddressName>Store 2</AddressName><Street>2 Oak St</Street><City>Salem</City></ShipToAddress></Customer>")));
+
+            Assert.Equal("Store 1|S|Main St|Springfield;Store 2|S|2 Oak St|Salem", company.Query("SELECT Address, AdresType, Street, City FROM CRD1 WHERE CardCode = 'C1' ORDER BY Address"));
+            Assert.Equal("C1", company.Query("SELECT CardCode FROM ORDR WHERE U_TRC_PONm = 'PO-7'"));
+        }
+
+        // A line named by its bar code does not stop an order under a blanket agreement; the
+        // agreement's item lines are referenced.
+        [Fact]
+        public void PurchaseOrderUnderAnAgreementTakesLinesNamedByBarCode()
+        {
+            using var company = new TestCompany(Company + "INSERT INTO OOAT (AbsID, BpCode, U_TRC_AgreementNo) VALUES (1, 'C1', 'BA-1');"
+                + "INSERT INTO OAT1 (AgrNo, AgrLineNum, ItemCode, PlanQty, UnitPrice) VALUES (1, 0, 'K1', 10, 30);");
+            var response = company.Connect().ExportTransactions(TestCompany.Request(PurchaseOrder(header: "<TRC_AgreementNo>BA-1</TRC_AgreementNo>")
+                .Replace("<ItemCode>A1</ItemCode>", "<BarCode>0001</BarCode>")));
+
+            Assert.StartsWith("Info|", TestCompany.Statuses(response));
+            Assert.Equal("A1||;K1|1|0", company.Query("SELECT ItemCode, AgrNo, AgrLnNum FROM RDR1 WHERE DocEntry = 2 AND TreeType <> 'I' ORDER BY VisOrder"));
         }
 
         [Fact]
