@@ -157,7 +157,7 @@ namespace Obdalia.Int.Platform.BSPPlugin
         /// &lt;/Request&gt;
         /// </code>
         /// It is an attribute and not a Parameter because the plug-in hands the whole Parameters list
-        /// to its settings only when the first Parameter is of Type "Configuration" (10.cs ReadRequestParams).
+        /// to its settings only when the first Parameter is of Type "Configuration" (ReadRequestParams).
         /// A missing or unknown mode throws ArgumentException.
         /// </summary>
         protected ImportProcessingMode GetProcessingMode(XmlNode request)

@@ -22,7 +22,7 @@ namespace Obdalia.Int.Platform.BSPPlugin
     /// The store holds numbered sets: set 0 is the company level (everything added with an empty
     /// acctId, merged), sets 1.. are partner-level sets, one per acctId and transaction type, in the
     /// order they were first added. Count counts all sets, so the partner-level sets are 1..Count-1
-    /// (the plug-in walks them so, 20.cs SetNextDraftDocNum). The partner-level set added last is the
+    /// (the plug-in walks them so, SetNextDraftDocNum). The partner-level set added last is the
     /// current one: partner-level reads and writes go to it.
     /// A missing key is never an error: GetValue returns the given default (null when none is given).
     /// bDoNotThrowException only matters when a value is present but cannot be read as the asked type

@@ -323,7 +323,7 @@ namespace SAPbobsCOM
     public class StockTransfer : IStockTransfer
     {
         private const int TransferRequest = 1250000001;
-        // The plug-in's InvBaseDocTypeEnum ordinal for a line based on a transfer request (BSPSAPB1.28.cs).
+        // The plug-in's InvBaseDocTypeEnum ordinal for a line based on a transfer request (BSPSAPB1.FieldValues.cs).
         private const int BaseTransferRequest = 5;
         // Where a line keeps its loaded batches and serial numbers, to see whether Update changes them.
         private const string LoadedLots = "\u0001Lots";

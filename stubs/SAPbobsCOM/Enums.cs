@@ -121,7 +121,7 @@ namespace SAPbobsCOM
         basBlanketAgreement = 1
     }
 
-    // The plug-in names no member: it casts the ordinals 0 to 5 (BSPSAPB1.28.cs).
+    // The plug-in names no member: it casts the ordinals 0 to 5 (BSPSAPB1.FieldValues.cs).
     public enum InvBaseDocTypeEnum
     {
     }

@@ -1,7 +1,7 @@
 // Stand-in for SAP Business One's DI API (SAPbobsCOM): the I... interfaces the plug-in names. It sets
 // values by reflection on them (typeof(IDocuments).GetProperty(name).SetValue(object, value),
-// BSPSAPB1.28.cs) and casts to some of them, so each is a real interface that the business object
-// class of the same name implements. Each declares the members the plug-in uses on that object.
+// BSPSAPB1.FieldValues.cs) and casts to some of them, so each is a real interface that the business
+// object class of the same name implements. Each declares the members the plug-in uses on that object.
 using System;
 
 namespace SAPbobsCOM

@@ -159,7 +159,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
         }
 
         /// <summary>
-        /// The ending GetTransactionList gives the keys of this kind (34.cs WriteTransaction): a document's key
+        /// The ending GetTransactionList gives the keys of this kind (WriteTransaction): a document's key
         /// is its DocEntry (with -Draft for a draft) and this ending, a pick list's its AbsEntry and this ending.
         /// </summary>
         private string ImportKeySuffix(string sTransactionType, string sPickId)
