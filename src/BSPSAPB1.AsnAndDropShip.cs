@@ -57,7 +57,6 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 // nodes.
                 xmlItems = xmlOrder.SelectNodes(string.Format("//{0}", XML_ITEM_ASN)).Cast<XmlNode>().ToList();
 
-                //16555
                 CheckUnSupportKit(xmlOrder, true);
 
                 List<XmlNode> xmlPacks = xmlOrder.SelectNodes("descendant::Pack").Cast<XmlNode>().ToList();
@@ -65,7 +64,6 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 // Whether kit items exist decides both the document type and when lots are
                 // applied.
                 bool bExistKit = (GetKitItem(xmlOrder).Count > 0);
-                //19041
                 bool bHaveAutoItem = false;
                 if (bExistKit)
                 {
@@ -96,7 +94,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 // For this transaction type, identical line items are merged before processing.
                 // The merged dictionary stays empty on every other path.
                 if (sTransactionType.EndsWith(ASN_ADDON_SOPI))
-                {//16536. Merge same line item
+                {// Merge same line item
                     dicLineItemASN = MergeLineItems(xmlItems);
                     ProcessLines(xmlOrder, dicLineItemASN.Values.ToList(), oDocument, DOCUMENTTYPE_ADVANCE_SHIP_NOTICE, bPOPrtnSetting, sDocEntry, sAllowOverShip);
                 }
@@ -132,7 +130,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                         xmlLots = xmlOrder.SelectNodes("//Lot").Cast<XmlNode>().ToList();
 
                         if (bHaveAutoItem)
-                        {//19041.If auto item, then remove proportion.
+                        {// If auto item, then remove proportion.
                             if (sTransactionType.EndsWith(ASN_ADDON_SOPI))
                             {
                                 AdjustAutoComponent(oDocument, dicLineItemASN.Values.ToList(), bIncludeComponent, SAP_TABLE_DRAFT_DETAIL);
@@ -142,7 +140,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                                 AdjustAutoComponent(oDocument, xmlItems, bIncludeComponent, SAP_TABLE_DRAFT_DETAIL);
                             }
                         }
-                        //16555, Because excute HandleSerial and PA will cause GRPO draft create a new record again.
+                        // Because excute HandleSerial and PA will cause GRPO draft create a new record again.
                         ProcessLot(xmlRequest, xmlLots, oDocument, DOCUMENTTYPE_ADVANCE_SHIP_NOTICE, true, sDocEntry);
 
                         if (oDocument.Update() != 0)
@@ -182,7 +180,6 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             {
                 LogException(ex);
 
-                //19493
                 if (ex.Message.Contains("0x80010105") || (ex.InnerException != null && ex.InnerException.Message.Contains("0x80010105")))
                 {
                     _bEnableReprocessServerError = _oConfigSettings.GetBoolValue(FRAMEWORK_PARAM_ENABLE_SERVER_ERROR_RETRY, false, false);
@@ -351,10 +348,10 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                         XmlNode newItem = xmlOrders.AppendChild(xmlOrders.OwnerDocument.CreateElement(XML_ITEM_ASN));
 
                         newItem.AppendChild(xmlOrders.OwnerDocument.CreateElement(BSP_FIELD_ITEM_CODE)).InnerText = overI[BSP_FIELD_ITEM_CODE].InnerText;
-                        //Issue 17710, will use the quantity include over shipment and over receiving.
+                        // Will use the quantity include over shipment and over receiving.
                         newItem.AppendChild(xmlOrders.OwnerDocument.CreateElement("Quantity")).InnerText = overI["Quantity"].InnerText;
 
-                        newItem.Attributes.SetNamedItem(CreateAtt(newItem, "SkipPack", "true"));//12048
+                        newItem.Attributes.SetNamedItem(CreateAtt(newItem, "SkipPack", "true"));
 
                         AddBaseEntry(newItem, sDocEntry);
 
@@ -479,7 +476,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                     // The PO is reloaded so that DocNum is available for the success message.
                     oPODocument.GetByKey(iPoKey);
 
-                    // 24419, Update the information. 
+                    // Update the information.
                     UpdateBOMInfo(iPoKey, SAP_TABLE_PURCHASEORDER_DETAIL, "22", bPOPrtnSetting, (BoObjectTypes)OBJECT_TYPE_PURCHASEORDER);
 
                     _ResponseStatusList.Add(new ResponseStatus(StatusSeverity.Warning, string.Format(MESSAGE_DROPSHIP_SUCCESS, iSoID),
@@ -491,7 +488,6 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 {
                     LogException(ex);
 
-                    //19493
                     if (ex.Message.Contains("0x80010105") || (ex.InnerException != null && ex.InnerException.Message.Contains("0x80010105")))
                     {
                         _bEnableReprocessServerError = _oConfigSettings.GetBoolValue(FRAMEWORK_PARAM_ENABLE_SERVER_ERROR_RETRY, false, false);

@@ -191,7 +191,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             return flag;
         }
 
-        //Issues with TK02 when BlanketAgreement type Item Balance , need to add updated fields Bug TSW-3255
+        //Issues with TK02 when BlanketAgreement type Item Balance , need to add updated fields
         private void ProcessHeaderBlanketAgreement(XmlNode xmlHeader, BlanketAgreement oBlanketAgreement)
         {
             // The start, signing and end dates default to now only when their element is absent.

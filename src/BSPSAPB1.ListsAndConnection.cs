@@ -118,7 +118,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             ReadRequestParams(xmlRequest);
 
             XmlNode retXmlElem = null;
-            //15322 - ProcessingMode variable is used to know the condition of fetching the process orders.
+            //ProcessingMode variable is used to know the condition of fetching the process orders.
             ProcessingMode = base.GetProcessingMode(xmlRequest);
             
             try
