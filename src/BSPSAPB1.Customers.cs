@@ -317,8 +317,8 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 {
                     for (int i = 0; i < oBPAddresses.Count; i++)
                     {
-                        ((IBPAddresses)oBPAddresses).SetCurrentLine(i);
-                        if (((IBPAddresses)oBPAddresses).AddressType == BoAddressType.bo_BillTo && ((IBPAddresses)oBPAddresses).AddressName == billToAddressNode["AddressName"].InnerText)
+                        oBPAddresses.SetCurrentLine(i);
+                        if (oBPAddresses.AddressType == BoAddressType.bo_BillTo && oBPAddresses.AddressName == billToAddressNode["AddressName"].InnerText)
                         {
                             exist = true;
                             break;
@@ -331,8 +331,8 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 // match, a new line is added and selected first.
                 if (_bCustExist && !exist)
                 {
-                    ((IBPAddresses)oBPAddresses).Add();
-                    ((IBPAddresses)oBPAddresses).SetCurrentLine(oBPAddresses.Count - 1);
+                    oBPAddresses.Add();
+                    oBPAddresses.SetCurrentLine(oBPAddresses.Count - 1);
                 }
                 foreach (XmlNode n in billToAddressNode.ChildNodes)
                 {
@@ -346,9 +346,9 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 //If the cust is need to be create or update the cust.
                 if (!_bCustExist || (!exist && _bCustExist))
                 {
-                    ((IBPAddresses)oBPAddresses).AddressType = BoAddressType.bo_BillTo;
+                    oBPAddresses.AddressType = BoAddressType.bo_BillTo;
                     if (!_bCustExist)
-                        ((IBPAddresses)oBPAddresses).Add();
+                        oBPAddresses.Add();
                 }
             }
 
@@ -376,10 +376,10 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 {
                     for (int i = 0; i < oBPAddresses.Count; i++)
                     {
-                        ((IBPAddresses)oBPAddresses).SetCurrentLine(i);
+                        oBPAddresses.SetCurrentLine(i);
                         // This works like the bill-to lookup but matches only ship-to lines. A
                         // ship-to and a bill-to address may therefore share a name.
-                        if (((IBPAddresses)oBPAddresses).AddressType == BoAddressType.bo_ShipTo && ((IBPAddresses)oBPAddresses).AddressName == shipToAddressNode["AddressName"].InnerText)
+                        if (oBPAddresses.AddressType == BoAddressType.bo_ShipTo && oBPAddresses.AddressName == shipToAddressNode["AddressName"].InnerText)
                         {
                             exist = true;
                             break;
@@ -389,8 +389,8 @@ namespace Obdalia.Int.Platform.BSPSAPB1
 
                 if (_bCustExist && !exist)
                 {
-                    ((IBPAddresses)oBPAddresses).Add();
-                    ((IBPAddresses)oBPAddresses).SetCurrentLine(oBPAddresses.Count - 1);
+                    oBPAddresses.Add();
+                    oBPAddresses.SetCurrentLine(oBPAddresses.Count - 1);
                 }
                 foreach (XmlNode n in shipToAddressNode.ChildNodes)
                 {
@@ -405,9 +405,9 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 // existing customer, or when the customer is new.
                 if (!_bCustExist || (_bCustExist && !exist))
                 {
-                    ((IBPAddresses)oBPAddresses).AddressType = BoAddressType.bo_ShipTo;
+                    oBPAddresses.AddressType = BoAddressType.bo_ShipTo;
                     if (!_bCustExist)
-                        ((IBPAddresses)oBPAddresses).Add();
+                        oBPAddresses.Add();
                 }
             }
 
@@ -684,8 +684,8 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 index = 0;
                 for (; index < oContactEmployees.Count; index++)
                 {
-                    ((IContactEmployees)oContactEmployees).SetCurrentLine(index);
-                    if (((IContactEmployees)oContactEmployees).Name == contactNode.SelectSingleNode("Name").InnerText)
+                    oContactEmployees.SetCurrentLine(index);
+                    if (oContactEmployees.Name == contactNode.SelectSingleNode("Name").InnerText)
                     {
                         break;
                     }
@@ -716,8 +716,8 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             if (!_bCustExist && !_bAssignNextSAPCustomerNum && !_bSeriesAssigned)
             {
                 //Only for generating ContactCode which will generate a blank one in the list and the actual one.
-                ((IContactEmployees)oContactEmployees).SetCurrentLine(1);
-                ((IContactEmployees)oContactEmployees).Name = "Blank";
+                oContactEmployees.SetCurrentLine(1);
+                oContactEmployees.Name = "Blank";
             }
 
             LogMethodEnded(_sCLASS_NAME, sCLASS_METHOD);

@@ -457,7 +457,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             {
                 // MAX over no rows still returns one row, holding DBNull. Its ToString is empty,
                 // and int.TryParse yields 0 for that.
-                int.TryParse(((Field)oRecordSet.Fields.Item(0)).Value.ToString(), out latestDocNum);
+                int.TryParse(oRecordSet.Fields.Item(0).Value.ToString(), out latestDocNum);
             }
 
             oRecordSet = null;
