@@ -438,8 +438,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
 
             // The sales order's address extension is passed to each purchase order header.
             oDocument.GetByKey(iSoKey);
-            AddressExtension oBillToExtension = null;
-            oBillToExtension = oDocument.AddressExtension;
+            AddressExtension oBillToExtension = oDocument.AddressExtension;
 
             // One purchase order is created per vendor. A failure for one vendor is logged and
             // reported as a warning, and the remaining vendors are still processed. The exception
@@ -448,8 +447,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             {
                 try
                 {
-                    Documents oPODocument = null;
-                    oPODocument = (Documents)_oCompany.GetBusinessObject((BoObjectTypes)OBJECT_TYPE_PURCHASEORDER);
+                    Documents oPODocument = (Documents)_oCompany.GetBusinessObject((BoObjectTypes)OBJECT_TYPE_PURCHASEORDER);
 
                     //Header
                     xmlHeader[BSP_FIELD_CARD_CODE].InnerText = pair.Key;

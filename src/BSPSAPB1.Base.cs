@@ -341,8 +341,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             sSql = CaseSensitive(sSql);
             LogTrace(string.Format(REQUEST_STRING, sMethodName, sSql));
             bool executed = false;
-            Recordset recordSet2 = null;
-            recordSet2 = (Recordset)_oCompany.GetBusinessObject(BoObjectTypes.BoRecordset);
+            Recordset recordSet2 = (Recordset)_oCompany.GetBusinessObject(BoObjectTypes.BoRecordset);
 
             try
             {
@@ -423,8 +422,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
         {
             sSql = CaseSensitive(sSql);
             LogTrace(string.Format(EXCUTE_SQL_STRING, sMethodName, sSql));
-            Recordset recordSet = null;
-            recordSet = (Recordset)_oCompany.GetBusinessObject(BoObjectTypes.BoRecordset);
+            Recordset recordSet = (Recordset)_oCompany.GetBusinessObject(BoObjectTypes.BoRecordset);
 
             try
             {
@@ -450,8 +448,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
         {
             sSql = CaseSensitive(sSql);
             LogTrace(string.Format(EXCUTE_SQL_STRING, sMethodName, sSql));
-            Recordset recordSet = null;
-            recordSet = (Recordset)_oCompany.GetBusinessObject(BoObjectTypes.BoRecordset);
+            Recordset recordSet = (Recordset)_oCompany.GetBusinessObject(BoObjectTypes.BoRecordset);
 
             try
             {
@@ -476,8 +473,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             iRecordCount = 0;
             sSql = CaseSensitive(sSql);
             LogTrace(string.Format(EXCUTE_SQL_STRING, sMethodName, sSql));
-            Recordset recordSet = null;
-            recordSet = (Recordset)_oCompany.GetBusinessObject(BoObjectTypes.BoRecordset);
+            Recordset recordSet = (Recordset)_oCompany.GetBusinessObject(BoObjectTypes.BoRecordset);
 
             try
             {
@@ -748,8 +744,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             string sMETHOD_NAME = "QueryCommisstionSetting";
             string sSql = "select top 1 [CrdCommUse],[SlpCommUse],[ItmCommUse] from [OADM]";
 
-            Recordset recordSet = null;
-            recordSet = (Recordset)_oCompany.GetBusinessObject(BoObjectTypes.BoRecordset);
+            Recordset recordSet = (Recordset)_oCompany.GetBusinessObject(BoObjectTypes.BoRecordset);
 
             if (ExecuteRecordset(ref recordSet, sSql, sMETHOD_NAME))
             {
@@ -778,8 +773,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             #region Query Information
             string sMETHOD_NAME = "QueryCustomerCommPect";
 
-            Recordset recordSet = null;
-            recordSet = (Recordset)_oCompany.GetBusinessObject(BoObjectTypes.BoRecordset);
+            Recordset recordSet = (Recordset)_oCompany.GetBusinessObject(BoObjectTypes.BoRecordset);
 
             string sSql = @"select [OCRD].[Commission] as [CustomerCommissionPect]
                                     ,[OSLP].[Commission] as [D_EmployeeCommissionPect]
@@ -811,8 +805,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             #region Query Information
             string sMETHOD_NAME = "QueryCustomerCommPect";
 
-            Recordset recordSet = null;
-            recordSet = (Recordset)_oCompany.GetBusinessObject(BoObjectTypes.BoRecordset);
+            Recordset recordSet = (Recordset)_oCompany.GetBusinessObject(BoObjectTypes.BoRecordset);
 
             string sSql = @"select [Commission] from [OSLP] where [SlpName] = '{0}'";
 

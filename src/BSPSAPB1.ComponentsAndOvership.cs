@@ -70,8 +70,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1 {
         }
 
         private List<XElement> AdjustAutoSaleComponent(XElement allItems) {
-            SAPbobsCOM.ProductTrees pt = null;
-            pt = (SAPbobsCOM.ProductTrees)_oCompany.GetBusinessObject(BoObjectTypes.oProductTrees);
+            SAPbobsCOM.ProductTrees pt = (SAPbobsCOM.ProductTrees)_oCompany.GetBusinessObject(BoObjectTypes.oProductTrees);
 
             List<XElement> removeComponent = new List<XElement>();
             // The list is rebuilt on every pass because "i" is also advanced inside the loop to

@@ -252,8 +252,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             #region "Create User Defined Field"
 
             const SAPbobsCOM.BoObjectTypes _oBoObject = SAPbobsCOM.BoObjectTypes.oBusinessPartners;
-            SAPbobsCOM.BusinessPartners _oBusinessPartner = null;
-            _oBusinessPartner = (SAPbobsCOM.BusinessPartners)_oCompany.GetBusinessObject(_oBoObject);
+            SAPbobsCOM.BusinessPartners _oBusinessPartner = (SAPbobsCOM.BusinessPartners)_oCompany.GetBusinessObject(_oBoObject);
             //Update the Card Code when the series is found & assigned
             SetValue(BSP_FIELD_SERIES, sSeriesNumber, _oBusinessPartner, typeof(IBusinessPartners));
             // The card code holds only the padded running number. BeginStr and EndStr are not
@@ -627,8 +626,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             LogMethodStarted(_sCLASS_NAME, sCLASS_METHOD);
             string sCustId = String.Empty;
 
-            SAPbobsCOM.Recordset _oRecordset = null;
-            _oRecordset = (SAPbobsCOM.Recordset)_oCompany.GetBusinessObject(SAPbobsCOM.BoObjectTypes.BoRecordset);
+            SAPbobsCOM.Recordset _oRecordset = (SAPbobsCOM.Recordset)_oCompany.GetBusinessObject(SAPbobsCOM.BoObjectTypes.BoRecordset);
 
             // Find the maximum card code by its first 10 characters
             string sCommand = "select MAX([CardCode]) from [OCRD] where SUBSTRING([CardCode],1,10) = UPPER('{0}')";
@@ -876,8 +874,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                     }
                 }
 
-                SAPbobsCOM.Recordset _oRecordset = null;
-                _oRecordset = (SAPbobsCOM.Recordset)_oCompany.GetBusinessObject(SAPbobsCOM.BoObjectTypes.BoRecordset);
+                SAPbobsCOM.Recordset _oRecordset = (SAPbobsCOM.Recordset)_oCompany.GetBusinessObject(SAPbobsCOM.BoObjectTypes.BoRecordset);
 
                 sCommand += sCondition;
                 sCommand = string.Format(sCommand);

@@ -211,8 +211,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 oBlanketAgreement.EndDate = DateTime.Now;
             }
 
-            SAPbobsCOM.Fields oFields = null;
-            oFields = oBlanketAgreement.UserFields;
+            SAPbobsCOM.Fields oFields = oBlanketAgreement.UserFields;
             Dictionary<string, int> cacheFieldDic = CreateCaheFieldDic(oFields);
             foreach (XmlNode xmlHeaderField in xmlHeader.ChildNodes)
             {
@@ -236,8 +235,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 // A new item line is added for every XML line, so lines are appended and never
                 // matched to existing ones.
                 BlanketAgreements_ItemsLine oItemsLines = oBlanketAgreement.BlanketAgreements_ItemsLines.Add();
-                SAPbobsCOM.Fields oFields = null;
-                oFields = oItemsLines.UserFields;
+                SAPbobsCOM.Fields oFields = oItemsLines.UserFields;
                 // The user-field cache is rebuilt for each line because each line has its own
                 // UserFields.
                 Dictionary<string, int> cacheFieldDic = CreateCaheFieldDic(oFields);
@@ -305,8 +303,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
 
                 // Read PO
                 SAPbobsCOM.BoObjectTypes objectType = (SAPbobsCOM.BoObjectTypes)OBJECT_TYPE_PURCHASEORDER;
-                Documents oDocument = null;
-                oDocument = (Documents)_oCompany.GetBusinessObject(objectType);
+                Documents oDocument = (Documents)_oCompany.GetBusinessObject(objectType);
                 if (oDocument.GetByKey(int.Parse(sDocEntry ?? "0")))
                 {
                     // bost_Open bost_Close bost_Paid
@@ -417,9 +414,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 }
                 sql += " WHERE [DocEntry] = " + sKey + " AND [ObjectType] = " + sObjectCode;
                 LogTrace(string.Format(EXCUTE_SQL_STRING, sMETHOD, sql));
-                Recordset oRecordset;
-                oRecordset = null;
-                oRecordset = (Recordset)_oCompany.GetBusinessObject(BoObjectTypes.BoRecordset);
+                Recordset oRecordset = (Recordset)_oCompany.GetBusinessObject(BoObjectTypes.BoRecordset);
                 try
                 {
                     // The table name is filled in only now, through the {0} placeholder, after the
@@ -449,9 +444,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             // The query already names ODRF, and the string has no {0}, so the Format call below
             // does not change it.
             string sqlGetAllDraftDocNum = " select max(DocNum) as DocNum from ODRF where objtype =  '" + (docType ?? string.Empty).Replace("'", "''") + "'";
-            Recordset oRecordSet;
-            oRecordSet = null;
-            oRecordSet = (Recordset)_oCompany.GetBusinessObject(BoObjectTypes.BoRecordset);
+            Recordset oRecordSet = (Recordset)_oCompany.GetBusinessObject(BoObjectTypes.BoRecordset);
             oRecordSet.DoQuery(string.Format(sqlGetAllDraftDocNum, SAP_TABLE_DRAFT));
             if (!oRecordSet.EoF)
             {

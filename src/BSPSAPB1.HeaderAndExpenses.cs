@@ -166,8 +166,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             LogMethodStarted(_sCLASS_NAME, sMethodName);
 
             Type oType = typeof(SAPbobsCOM.IDocuments);
-            SAPbobsCOM.Fields oFields = null;
-            oFields = GetOFields(oDocument, oType);
+            SAPbobsCOM.Fields oFields = GetOFields(oDocument, oType);
             Dictionary<string, Int32> dCacheFields = CreateCaheFieldDic(oFields);
             if (sDocumentType == DOCUMENTTYPE_QUOTATION || sDocumentType == DOCUMENTTYPE_SALES_ORDER || sDocumentType == DOCUMENTTYPE_DRAFT_SALES_ORDER)
             {

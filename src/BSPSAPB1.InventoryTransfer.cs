@@ -129,8 +129,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                     XmlNode xReqHeader = xHeader.CloneNode(true);
                     CopyDocHeader(ITDocument, xReqHeader, sShipToCode);
                     LogMessage("Start Process Header");
-                    Fields dictObj = null;
-                    dictObj = this.GetOFields(cITDocument, typeof(IStockTransfer));
+                    Fields dictObj = this.GetOFields(cITDocument, typeof(IStockTransfer));
                     Dictionary<string, int> oCacheFieldDic = CreateCaheFieldDic(dictObj);
                     foreach (XmlNode child in xReqHeader.ChildNodes)
                     {
@@ -153,8 +152,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                     LogMessage("Start Process Line");
                     foreach (XmlNode xLine in lLines)
                     {
-                        Fields oLineFields = null;
-                        oLineFields = this.GetOFields(cITDocument.Lines, typeof(IStockTransfer_Lines));
+                        Fields oLineFields = this.GetOFields(cITDocument.Lines, typeof(IStockTransfer_Lines));
                         if (oCacheFieldDic == null)
                         {
                             oCacheFieldDic = CreateCaheFieldDic(dictObj);

@@ -27,8 +27,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
 
             bool bHasRows = false;
 
-            Recordset oRs = null;
-            oRs = _oCompany.GetBusinessObject(BoObjectTypes.BoRecordset) as Recordset;
+            Recordset oRs = _oCompany.GetBusinessObject(BoObjectTypes.BoRecordset) as Recordset;
 
             // Names and passwords pass through CheckNameforSQL before being put into the quoted
             // text. The password filter is added only when one is given.
@@ -148,8 +147,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                     bIsPoGrpoInv = CheckOrderNumber(ref sDocNum, ref sOrderDocEntry, SAP_TABLE_PURCHASEORDER, true, null);
                 }
 
-                Documents oDocument = null;
-                oDocument = _oCompany.GetBusinessObject(BoObjectTypes.oPurchaseInvoices) as Documents;
+                Documents oDocument = _oCompany.GetBusinessObject(BoObjectTypes.oPurchaseInvoices) as Documents;
 
                 bool bDocTypeService = false;
                 // Service invoices post to G/L accounts. Each AccountCode is rewritten from its
@@ -473,8 +471,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 }
 
 
-                Documents oDocument = null;
-                oDocument = _oCompany.GetBusinessObject(BoObjectTypes.oInvoices) as Documents;
+                Documents oDocument = _oCompany.GetBusinessObject(BoObjectTypes.oInvoices) as Documents;
 
                 bool bDocTypeService = false;
                 if (xmlHeader.SelectSingleNode("DocType") != null && xmlHeader["DocType"].InnerText.Equals("Service"))

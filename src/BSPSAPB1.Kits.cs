@@ -28,8 +28,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             // for the per-pack father lines.
             XmlNodeList fatherItems = xmlRequest.SelectNodes("//Item[U_S_Father and U_S_Father_LineNo]");
             int iMarkedLine = 0;
-            ProductTrees pt = null;
-            pt = ((ProductTrees)_oCompany.GetBusinessObject(BoObjectTypes.oProductTrees));
+            ProductTrees pt = ((ProductTrees)_oCompany.GetBusinessObject(BoObjectTypes.oProductTrees));
 
             foreach (XmlNode fatherItem in fatherItems)
             {
@@ -322,8 +321,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
         }
         private bool RemoveComponent(List<XmlNode> xmlItems, XmlNode xmlRequest)
         {
-            ProductTrees pt = null;
-            pt = ((ProductTrees)_oCompany.GetBusinessObject(BoObjectTypes.oProductTrees));
+            ProductTrees pt = ((ProductTrees)_oCompany.GetBusinessObject(BoObjectTypes.oProductTrees));
             Dictionary<string, double> RemoveLines = new Dictionary<string, double>();
             bool flag = false;
             // After each pass the list is re-read from the request, because RemoveCompentsFromXML
@@ -377,8 +375,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
         {
             string METHOD_NAME = "MarkKitItem()";
             LogMethodStarted(_sCLASS_NAME, METHOD_NAME);
-            ProductTrees pt = null;
-            pt = ((ProductTrees)_oCompany.GetBusinessObject(BoObjectTypes.oProductTrees));
+            ProductTrees pt = ((ProductTrees)_oCompany.GetBusinessObject(BoObjectTypes.oProductTrees));
             int itemIndex = 0;
             Dictionary<string,double> fatherItems = new Dictionary<string, double>();
 
@@ -672,8 +669,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             string METHOD_NAME = "MarkKitItemXElement()";
             LogMethodStarted(_sCLASS_NAME, METHOD_NAME);
 
-            ProductTrees pt = null;
-            pt = ((ProductTrees)_oCompany.GetBusinessObject(BoObjectTypes.oProductTrees));
+            ProductTrees pt = ((ProductTrees)_oCompany.GetBusinessObject(BoObjectTypes.oProductTrees));
             int itemIndex = 0;
 
             // itemIndex is shared by ref with MarkChildKitItemXElement, so rows consumed as

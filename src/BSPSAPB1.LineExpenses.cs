@@ -198,8 +198,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
         {
             string sFUNCTION_NAME = "QueryBranchID()";
             LogMethodStarted(_sCLASS_NAME, sFUNCTION_NAME);
-            SAPbobsCOM.Recordset oRecordSet = null;
-            oRecordSet = (SAPbobsCOM.Recordset)_oCompany.GetBusinessObject(SAPbobsCOM.BoObjectTypes.BoRecordset);
+            SAPbobsCOM.Recordset oRecordSet = (SAPbobsCOM.Recordset)_oCompany.GetBusinessObject(SAPbobsCOM.BoObjectTypes.BoRecordset);
 
             string sQuery = @"select [BPLId] from [OBPL] where [BPLName] = '{0}'";
 

@@ -62,8 +62,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 //Lines
                 foreach (XmlNode xmlLine in xmlLines)
                 {
-                    Fields lineFields = null;
-                    lineFields = GetOFields(oDocument.Lines, typeof(IDocument_Lines));
+                    Fields lineFields = GetOFields(oDocument.Lines, typeof(IDocument_Lines));
                     if (cacheFieldDic == null)
                     {
                         cacheFieldDic = CreateCaheFieldDic(lineFields);
@@ -108,8 +107,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                         oDocument.Lines.Add();
                     }
 
-                    Fields lineFields = null;
-                    lineFields = GetOFields(oDocument.Lines, typeof(IDocument_Lines));
+                    Fields lineFields = GetOFields(oDocument.Lines, typeof(IDocument_Lines));
                     if (cacheFieldDic == null)
                     {
                         cacheFieldDic = CreateCaheFieldDic(lineFields);
@@ -260,8 +258,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                         }
                     }
 
-                    Fields lineFields = null;
-                    lineFields = GetOFields(oDocument.Lines, typeof(IDocument_Lines));
+                    Fields lineFields = GetOFields(oDocument.Lines, typeof(IDocument_Lines));
                     if (cacheFieldDic == null)
                     {
                         cacheFieldDic = CreateCaheFieldDic(lineFields);
@@ -324,8 +321,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
 
                     // Normal or service items
                     bool hasQty = false;
-                    Fields lineFields = null;
-                    lineFields = GetOFields(oDocument.Lines, typeof(IDocument_Lines));
+                    Fields lineFields = GetOFields(oDocument.Lines, typeof(IDocument_Lines));
                     if (cacheFieldDic == null)
                     {
                         cacheFieldDic = CreateCaheFieldDic(lineFields);
@@ -390,8 +386,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
 					}
 
 					// Normal or service items
-					Fields lineFields = null;
-					lineFields = GetOFields(oDocument.Lines, typeof(IDocument_Lines));
+					Fields lineFields = GetOFields(oDocument.Lines, typeof(IDocument_Lines));
 					if (cacheFieldDic == null)
 					{
 						cacheFieldDic = CreateCaheFieldDic(lineFields);
@@ -450,8 +445,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 // Normal or service items
                 foreach (XmlNode xmlLine in xmlLines)
                 {
-                    Fields lineFields = null;
-                    lineFields = GetOFields(oDocument.Lines, typeof(IDocument_Lines));
+                    Fields lineFields = GetOFields(oDocument.Lines, typeof(IDocument_Lines));
                     if (cacheFieldDic == null)
                     {
                         cacheFieldDic = CreateCaheFieldDic(lineFields);

@@ -179,8 +179,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1 {
          ReadRequestParams(xmlRequest);
 
          //Initialize the variables for database operations
-         Recordset oRecordSet = null;
-         oRecordSet = (Recordset)_oCompany.GetBusinessObject(BoObjectTypes.BoRecordset);
+         Recordset oRecordSet = (Recordset)_oCompany.GetBusinessObject(BoObjectTypes.BoRecordset);
          // RIGHT OUTER JOIN to OITB means groups with no items produce rows with empty item
          // columns. The join is needed so the group name can be filtered.
          string sRequestSql = "SELECT [OITM].[ItemCode],[OITM].[ItemName],[OITM].[ItemType],[OITM].[CodeBars],[OITB].[ItmsGrpNam] FROM [OITM] RIGHT OUTER JOIN [OITB] ON [OITM].[ItmsGrpCod]=[OITB].[ItmsGrpCod]";
@@ -428,8 +427,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1 {
          }
 
          //Initialize the variables for database operations
-         Recordset oRecordSet = null;
-         oRecordSet = (Recordset)_oCompany.GetBusinessObject(BoObjectTypes.BoRecordset);
+         Recordset oRecordSet = (Recordset)_oCompany.GetBusinessObject(BoObjectTypes.BoRecordset);
 
          //Execute the SQL in DB & process the response
          if(ExecuteRecordset(ref oRecordSet, sRequestSql, sMETHOD)) {

@@ -323,8 +323,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
 
             LogMethodStarted(_sCLASS_NAME, sCallSource);
 
-            Documents oDoc = null;
-            oDoc = (Documents)_oCompany.GetBusinessObject(documentType);
+            Documents oDoc = (Documents)_oCompany.GetBusinessObject(documentType);
             oDoc.GetByKey(iSoKey);
 
             SAPbobsCOM.Document_Lines oDocLines = oDoc.Lines;

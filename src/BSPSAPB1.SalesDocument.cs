@@ -273,8 +273,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                         break;
                 }
                 // Create SAP sales document object
-                SAPbobsCOM.Documents oSalesDocument = null;
-                oSalesDocument = (SAPbobsCOM.Documents)_oCompany.GetBusinessObject(eSalesDocumentType);
+                SAPbobsCOM.Documents oSalesDocument = (SAPbobsCOM.Documents)_oCompany.GetBusinessObject(eSalesDocumentType);
 
                 //20170123 draft document use manual document number
                 LogTrace("documenttype:" + eSalesDocumentType.ToString());
@@ -582,8 +581,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                             break;
                     }
 
-                    SAPbobsCOM.Fields oFields = null;
-                    oFields = GetOFields(oDocument.SpecialLines, typeof(SAPbobsCOM.IDocument_SpecialLines));
+                    SAPbobsCOM.Fields oFields = GetOFields(oDocument.SpecialLines, typeof(SAPbobsCOM.IDocument_SpecialLines));
 
                     if (sFieldNamesSpecialLines == null)
                     {
@@ -632,8 +630,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                                 "left join [OOAT] on [OAT1].[AgrNo] = [OOAT].[AbsID]\r\n" +
                                 "where [OOAT].[U_TRC_AgreementNo] = '{0}'";
 
-            Recordset rs = null;
-            rs = (Recordset)_oCompany.GetBusinessObject(BoObjectTypes.BoRecordset);
+            Recordset rs = (Recordset)_oCompany.GetBusinessObject(BoObjectTypes.BoRecordset);
             if (ExecuteRecordset(ref rs, string.Format(selectAgreement, CheckNameforSQL(AgreementNo)), methodName))
             {
                 rs.MoveFirst();

@@ -849,8 +849,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
         private void QueryItemCommPect(CommissionFix cf, List<string> ItemList)
         {
             string MethodName = "QueryCustomerCommPect";
-            Recordset rs = null;
-            rs = (Recordset)_oCompany.GetBusinessObject(BoObjectTypes.BoRecordset);
+            Recordset rs = (Recordset)_oCompany.GetBusinessObject(BoObjectTypes.BoRecordset);
             string SQLStmtTemplate = "select [ItemCode],[CommisPcnt] from [OITM] where [ItemCode] in ('{0}')";
             // Each item code is passed through CheckNameforSQL before it is placed inside the
             // quoted IN list, and duplicates are removed. Two lines for the same item therefore
