@@ -202,9 +202,9 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             this._partnerId = sAcctId;
             // The partner settings are merged into _oConfigSettings, so later GetValue calls for
             // this account and document see them.
-            string ps835ConfigInfo = this.RequestTransactionConfiguration(sAcctId, sDocument);
-            LogTrace("GetPartnerLevelConfigSettings(); " + sAcctId + ";" + sDocument + ";" + ps835ConfigInfo);
-            _oConfigSettings.Add(ps835ConfigInfo, sAcctId, sDocument);
+            string sPartnerConfigInfo = this.RequestTransactionConfiguration(sAcctId, sDocument);
+            LogTrace("GetPartnerLevelConfigSettings(); " + sAcctId + ";" + sDocument + ";" + sPartnerConfigInfo);
+            _oConfigSettings.Add(sPartnerConfigInfo, sAcctId, sDocument);
 
             LogMethodEnded(_sCLASS_NAME, sMETHOD_NAME);
         }

@@ -274,10 +274,10 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             }
 
             // ITR Lots to ITR Lots<Lot No, Lot Qty>
-            foreach (LotSerialBatchNumber snail in dicITRLotSerials[baseLine])
+            foreach (LotSerialBatchNumber lotSerial in dicITRLotSerials[baseLine])
             {
-                string lotNo = isBatch ? snail.BatchNum : snail.InternalSerialNumber; // Key use
-                double qty = snail.Quantity;
+                string lotNo = isBatch ? lotSerial.BatchNum : lotSerial.InternalSerialNumber; // Key use
+                double qty = lotSerial.Quantity;
                 if (dicITRLots.Keys.Contains(lotNo))
                 {
                     dicITRLots[lotNo] += qty;

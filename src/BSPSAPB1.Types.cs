@@ -993,7 +993,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             }
         }
 
-        private string oj(XmlNode line)
+        private string GetItemCodeForSQL(XmlNode line)
         {
             return CheckNameforSQL(line.SelectSingleNode(BSP_FIELD_ITEM_CODE).InnerText, "");
         }
