@@ -270,7 +270,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                     // example, item A with PO base line 2, found on receipt line 5 of entry 88,
                     // ends up with BaseLine 5 and BaseEntry 88, and BaseType is set to 20.
                     xmlItem[BSP_FIELD_BASE_LINE].InnerText = xeFirstLine.Element(BSP_FIELD_LINE_NUM).Value;
-                    AddorModifyNode(xmlItem, "BaseType", "20");
+                    AddorModifyNode(xmlItem, "BaseType", OBJECT_TYPE_GOODRCPPO.ToString());
                     AddorModifyNode(xmlItem, BSP_FIELD_BASE_ENTRY, xeFirstLine.Element(BSP_FIELD_DOC_ENTRY).Value);
                 }
                 else
@@ -475,7 +475,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                     oPODocument.GetByKey(iPoKey);
 
                     // Update the information.
-                    UpdateBOMInfo(iPoKey, SAP_TABLE_PURCHASEORDER_DETAIL, "22", bPOPrtnSetting, (BoObjectTypes)OBJECT_TYPE_PURCHASEORDER);
+                    UpdateBOMInfo(iPoKey, SAP_TABLE_PURCHASEORDER_DETAIL, OBJECT_TYPE_PURCHASEORDER.ToString(), bPOPrtnSetting, (BoObjectTypes)OBJECT_TYPE_PURCHASEORDER);
 
                     _ResponseStatusList.Add(new ResponseStatus(StatusSeverity.Warning, string.Format(MESSAGE_DROPSHIP_SUCCESS, iSoID),
                                 TransactionMode.Export, "Purchase Order", iPoKey.ToString(), oPODocument.DocNum.ToString()));

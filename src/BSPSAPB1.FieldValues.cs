@@ -243,7 +243,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             if (needManuallyUpdateShipTo || needManuallyUpdateBillTo)
             {
                 int Entry = oDocument.DocEntry;
-                ManuallyUpadateFields(Entry.ToString(), "DLN12", "15");
+                ManuallyUpadateFields(Entry.ToString(), "DLN12", OBJECT_TYPE_DELIVERY.ToString());
                 string updateAddr1 = null, updateAddr2 = null, updateSqlFragment = "";
                 if (needManuallyUpdateBillTo)
                 {
