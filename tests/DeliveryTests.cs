@@ -9,7 +9,7 @@ using Xunit;
 namespace BSPSAPB1.Tests
 {
     /// <summary>
-    /// Jobs 5 to 8: Warehouse Shipping Advice, Advance Ship Notice, AR Invoice and A/P Invoice into SAP,
+    /// Warehouse Shipping Advice, Advance Ship Notice, AR Invoice and A/P Invoice into SAP,
     /// run through ExportTransactions and checked in the company's tables.
     /// </summary>
     public class DeliveryTests

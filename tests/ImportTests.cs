@@ -5,7 +5,7 @@ using Xunit;
 namespace BSPSAPB1.Tests
 {
     /// <summary>
-    /// Job 11: documents out of SAP by the TransactionKey values that GetTransactionList gives, through
+    /// Documents out of SAP by the TransactionKey values that GetTransactionList gives, through
     /// ImportTransactions in ImportBatch mode.
     /// </summary>
     public class ImportTests

@@ -6,7 +6,7 @@ using Xunit;
 namespace BSPSAPB1.Tests
 {
     /// <summary>
-    /// Jobs 13 and 14: the inventory report (its two writers, chosen by SQLTYPE, and the InventoryReport
+    /// The inventory report (its two writers, chosen by SQLTYPE, and the InventoryReport
     /// handshake of GetTransactionList) and the item catalog, through ImportTransactions in
     /// ImportBatchByDate mode.
     /// </summary>

@@ -8,7 +8,7 @@ using Plugin = Obdalia.Int.Platform.BSPSAPB1.BSPSAPB1;
 namespace BSPSAPB1.Tests
 {
     /// <summary>
-    /// Jobs 12, 15, 16 and 17: GetTransactionList, GetItemList, GetPartnerList and GetAddressList on a
+    /// GetTransactionList, GetItemList, GetPartnerList and GetAddressList on a
     /// small company, with the filters their requests carry.
     /// </summary>
     public class ListTests

@@ -10,7 +10,7 @@ using Xunit;
 namespace BSPSAPB1.Tests
 {
     /// <summary>
-    /// Jobs 2, 3 and 4: Purchase Order, Purchase Order Acknowledgement and Purchase Order Change into
+    /// Purchase Order, Purchase Order Acknowledgement and Purchase Order Change into
     /// SAP, run through ExportTransactions and checked in the company's tables.
     /// </summary>
     public class OrderTests

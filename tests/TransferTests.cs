@@ -9,7 +9,7 @@ using Xunit;
 namespace BSPSAPB1.Tests
 {
     /// <summary>
-    /// Jobs 9 and 10: Sales Blanket Agreement (and Purchase Order with CreateBlanketAgreement = Y) and
+    /// Sales Blanket Agreement (and Purchase Order with CreateBlanketAgreement = Y) and
     /// Warehouse Stock Transfer Receipt Advice into SAP, run through ExportTransactions and checked in
     /// the company's tables.
     /// </summary>
