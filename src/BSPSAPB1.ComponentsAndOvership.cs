@@ -218,8 +218,8 @@ namespace Obdalia.Int.Platform.BSPSAPB1 {
                     {
                         var quantity = TryParseXmlToInt(curItemNode, "Quantity");
 
-                        // Here rmQty is set to 0. A partial cut on this line ends the amount
-                        // still owed, and later matches skip only when it reaches 0.
+                        // A partial cut on this line ends the amount still owed: rmQty is set
+                        // to 0, so the later matches are left as they are.
                         if (quantity > rmQty)
                         {
                             var result = quantity - rmQty;
