@@ -88,13 +88,12 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                             else
                             {
                                 // The stored node is cloned before its quantity is changed, so the
-                                // first source row keeps its own value. Quantities are summed as
-                                // integers here.
+                                // first source row keeps its own value.
                                 XmlNode xTemp = XmlSumBatches[sKey].Clone();
                                 XmlNode xNew = xNode.Clone();
-                                int intTemp = TryParseXmlToInt(xTemp, "Quantity");
-                                int CurLineQty = TryParseXmlToInt(xNew, "Quantity");
-                                xTemp.SelectNodes("Quantity")[0].InnerXml = (intTemp + CurLineQty).ToString();
+                                double dTemp = double.Parse(xTemp["Quantity"].InnerText);
+                                double dCurLineQty = double.Parse(xNew["Quantity"].InnerText);
+                                xTemp.SelectNodes("Quantity")[0].InnerXml = (dTemp + dCurLineQty).ToString();
                                 XmlSumBatches[sKey] = xTemp;
                             }
                         }
@@ -261,9 +260,9 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                                 && itemSN.Element(BSP_FIELD_DOC_ENTRY).Value == oDocLines.BaseEntry.ToString()
                                 && itemSN.Element(BSP_FIELD_LINE_NUM).Value == oDocLines.BaseLine.ToString());
                             double dLineQuantity = oDocLines.Quantity;
-                            // At most as many allocation entries as the line quantity are used.
-                            // int.Parse throws if the quantity has a fractional part.
-                            foreach (XElement itemSN in itemSNs.Take(int.Parse(dLineQuantity.ToString())).ToList())
+                            // At most as many allocation entries as the line quantity, rounded up,
+                            // are used.
+                            foreach (XElement itemSN in itemSNs.Take((int)Math.Ceiling(dLineQuantity)).ToList())
                             {
                                 // Entries not managed by serial number are treated as batches.
                                 if (itemSN.Element("ManageBy").Value == BSP_FIELD_SN_NUMBER)
@@ -285,24 +284,20 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                                     double dItemQty = GetItemPerUoM(UoMQtyInfo, oDocLines, sDocumentType);
                                     sBatchNumber = itemSN.Element("DistNumber").Value;
                                     // AllocQty is in inventory units, so it is divided by the
-                                    // per-UoM factor to compare it with the line quantity. For
-                                    // example, with a line of 3, a factor of 12 and an allocation
-                                    // of 48, 36 is assigned and 12 remains.
-                                    if (oDocument.Lines.Quantity <= double.Parse(itemSN.Element("AllocQty").Value) / dItemQty)
+                                    // per-UoM factor to compare it with what the line still needs.
+                                    // For example, with a line of 3, a factor of 12 and an
+                                    // allocation of 48, 36 is assigned and 12 remains.
+                                    if (dLineQuantity <= double.Parse(itemSN.Element("AllocQty").Value) / dItemQty)
                                     {
-                                        sQuantity = (oDocument.Lines.Quantity * dItemQty).ToString();
-                                        dDocLineQuantity = 0;
-                                        
+                                        sQuantity = (dLineQuantity * dItemQty).ToString();
                                     }
                                     else
                                     {
                                         sQuantity = itemSN.Element("AllocQty").Value;
-                                        dDocLineQuantity = dDocLineQuantity - double.Parse(sQuantity) / dItemQty;
-                                        
                                     }
-                                    // The allocation is reduced by the full line quantity in
-                                    // inventory units, even when less than that was taken from it.
-                                    itemSN.Element("AllocQty").Value = (double.Parse(itemSN.Element("AllocQty").Value) - oDocLines.Quantity * dItemQty).ToString();
+                                    dLineQuantity = dLineQuantity - double.Parse(sQuantity) / dItemQty;
+                                    // The allocation is reduced by what was taken from it.
+                                    itemSN.Element("AllocQty").Value = (double.Parse(itemSN.Element("AllocQty").Value) - double.Parse(sQuantity)).ToString();
                                     this.SetBatchNumber(sBatchNumber, sQuantity, oDocument.Lines, 1);
 
                                     // Allocations at or below zero are removed so that later lines
@@ -310,6 +305,11 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                                     if (double.Parse(itemSN.Element("AllocQty").Value) <= 0)
                                     {
                                         itemSN.Remove();
+                                    }
+                                    // The line is covered, so no further allocation is taken.
+                                    if (dLineQuantity <= 0)
+                                    {
+                                        break;
                                     }
                                 }
                             }

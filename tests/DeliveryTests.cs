@@ -232,6 +232,29 @@ INSERT INTO PDN1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
             Assert.Equal("U1|K2|2;U1|K1|4;U1|A1|8;U1|A2|2", company.Query("SELECT U_TRC_UCC, ItemCode, Quantity FROM DLN7 JOIN DLN8 USING (DocEntry, PackageNum)"));
         }
 
+        // Without an override a line takes from the order's batch allocations only what it ships,
+        // a fractional quantity too: 2.5 of B1 allocated as BT-1 x2 and BT-2 x2 takes 2 and 0.5.
+        [Fact]
+        public void ShippingAdviceTakesFromTheBatchAllocationsOnlyWhatItShips()
+        {
+            using var company = new TestCompany(Company + "UPDATE ITL1 SET AllocQty = 2; INSERT INTO OBTN (AbsEntry, ItemCode, SysNumber, DistNumber) VALUES (2, 'B1', 2, 'BT-2');"
+                + "INSERT INTO ITL1 (LogEntry, ItemCode, MdAbsEntry, SysNumber, AllocQty) VALUES (1, 'B1', 2, 2, 2);");
+            company.Connect().ExportTransactions(TestCompany.Request(Shipment("SOI", Order(10, "C1", Item("B1", 2.5, 1)))));
+
+            Assert.Equal("1|-2;2|-0.5", company.Query("SELECT MdAbsEntry, Quantity FROM OITL JOIN ITL1 USING (LogEntry) WHERE DocType = 15 ORDER BY MdAbsEntry"));
+        }
+
+        // Two rows of one batch for one line are summed with their fractions.
+        [Fact]
+        public void ShippingAdviceSumsFractionalRowsOfOneBatch()
+        {
+            using var company = new TestCompany(Company);
+            company.Plugin.Connect(company.ConnectRequest(("OverrideLotsAllocatedOnSalesOrder", "Y")));
+            company.Plugin.ExportTransactions(TestCompany.Request(Shipment("SOI", Order(10, "C1", Item("B1", 3, 1, Lot("B1", "BatchNumber=BT-1", 1.5) + Lot("B1", "BatchNumber=BT-1", 1.5))))));
+
+            Assert.Equal("1|-3", company.Query("SELECT MdAbsEntry, Quantity FROM OITL JOIN ITL1 USING (LogEntry) WHERE DocType = 15"));
+        }
+
         // A bad request to each of the other jobs leaves its error and no document.
         [Theory]
         [InlineData("<Request><Transaction TransactionType=\"Advance Ship Notice SOI\"><Shipment><Order><DocNum>99</DocNum><CardCode>V1</CardCode></Order></Shipment></Transaction></Request>",
