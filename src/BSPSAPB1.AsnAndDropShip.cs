@@ -165,6 +165,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                         oDocument.Remove();
 
                         //Get real document
+                        oDocument = (Documents)_oCompany.GetBusinessObject((BoObjectTypes)OBJECT_TYPE_GOODRCPPO);
                         oDocument.GetByKey(iRealDocEntry);                        
                     }
                     catch (Exception)

@@ -93,6 +93,19 @@ INSERT INTO PDN1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
             Assert.Equal("2|BT-9|6", company.Query("SELECT AbsEntry, DistNumber, Quantity FROM OBTN JOIN ITL1 ON MdAbsEntry = AbsEntry WHERE DistNumber = 'BT-9'"));
         }
 
+        // A kit is received through a draft; the response names the goods receipt, not the draft.
+        [Fact]
+        public void KitAdvanceShipNoticeAnswersWithTheGoodsReceipt()
+        {
+            using var company = new TestCompany(Company + "INSERT INTO OPOR (DocEntry, DocNum, CardCode) VALUES (2, 21, 'V1');"
+                + "INSERT INTO POR1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, PriceBefDi, Price, WhsCode, TreeType) VALUES (2, 0, 0, 'K1', 1, 1, 30, 30, '01', 'S'), (2, 1, 1, 'A1', 2, 2, 0, 0, '01', 'I');");
+            var response = company.Connect().ExportTransactions(TestCompany.Request("<Request><Transaction TransactionType=\"Advance Ship Notice SOI\"><Shipment><Order><DocNum>21</DocNum>"
+                + "<CardCode>V1</CardCode>" + Item("K1", 1, 0) + "</Order></Shipment></Transaction></Request>"));
+
+            Assert.Equal("Info|Status OK|31|31", TestCompany.Statuses(response));
+            Assert.Equal("31|K1;31|A1|0", company.Query("SELECT DocNum, ItemCode FROM OPDN JOIN PDN1 USING (DocEntry) WHERE DocEntry = 2") + "|" + company.Query("SELECT count(*) FROM ODRF"));
+        }
+
         // The A/R invoice copies the order's freight and the batch allocated on it; based on a
         // delivery (BaseType 15) it closes the delivery line and moves no stock.
         [Theory]
