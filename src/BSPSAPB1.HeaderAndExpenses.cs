@@ -380,8 +380,8 @@ namespace Obdalia.Int.Platform.BSPSAPB1
 
 
         /// <summary>
-        /// Unlike the overload above, this neither falls back to drafts nor guards against a null
-        /// result, so no match throws.
+        /// Unlike the overload above, this does not fall back to drafts; no match gives an empty
+        /// entry.
         /// </summary>
         private string GetDocEntryByGUID(string GUID, string tableName)
         {
@@ -391,7 +391,7 @@ namespace Obdalia.Int.Platform.BSPSAPB1
 
             var x = ExcuteGetXElement(query, tableName, "GetDocEntryByGUID");
             var sReadyDocEntry = "";
-            if (x.Descendants(BSP_FIELD_DOC_ENTRY).FirstOrDefault() != null)
+            if (x?.Descendants(BSP_FIELD_DOC_ENTRY).FirstOrDefault() != null)
             {
                 sReadyDocEntry = x.Descendants(BSP_FIELD_DOC_ENTRY).First().Value;
             }
@@ -490,10 +490,10 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 {
                     oDocument.Expenses.SetCurrentLine(i);
                     string SODocEntry = oDocument.Expenses.BaseDocEntry.ToString();
-                    // With several orders on one invoice, only lines whose BaseDocEntry is empty
+                    // With several orders on one invoice, only lines whose BaseDocEntry is unset (0)
                     // or equals this order are relinked, so freight already tied to another order
                     // is left alone.
-                    if (!bMultiSO || string.IsNullOrEmpty(SODocEntry) || SODocEntry == sDocEntry)
+                    if (!bMultiSO || oDocument.Expenses.BaseDocEntry == 0 || SODocEntry == sDocEntry)
                     {
                         LogTrace("oDocument.Expenses.ExpenseCode:" + oDocument.Expenses.ExpenseCode.ToString() + ".");
                         var matchExpense = sExpensesInfo.Elements().Where(baseExpen => baseExpen.Element("ExpenseCode").Value.Equals(oDocument.Expenses.ExpenseCode.ToString())).FirstOrDefault();

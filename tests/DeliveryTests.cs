@@ -123,6 +123,20 @@ INSERT INTO PDN1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, Pric
             Assert.Equal(expected, company.Query(query));
         }
 
+        // An invoice of two orders links its unlinked freight to the first order that has it and
+        // adds only the second order's freight.
+        [Fact]
+        public void ArInvoiceOfTwoOrdersLinksItsFreightOnce()
+        {
+            using var company = new TestCompany(Company + "INSERT INTO ORDR (DocEntry, DocNum, CardCode) VALUES (3, 12, 'C1');"
+                + "INSERT INTO RDR1 (DocEntry, LineNum, VisOrder, ItemCode, Quantity, OpenQty, InvQty, PriceBefDi, Price, WhsCode, TreeType) VALUES (3, 0, 0, 'A1', 2, 2, 2, 10, 10, '01', 'N');"
+                + "INSERT INTO RDR3 (DocEntry, LineNum, ExpnsCode, Comments, DistrbMthd, LineTotal) VALUES (3, 0, 1, 'Freight', 'Q', 5);");
+            company.Connect().ExportTransactions(TestCompany.Request(Invoice("AR Invoice", "<CardCode>C1</CardCode><U_TRC_ASNT>SOI</U_TRC_ASNT><AdditionalExpenses><ExpenseCode>1</ExpenseCode><LineTotal>12.5</LineTotal></AdditionalExpenses>",
+                "<Line><ItemCode>A1</ItemCode><Quantity>5</Quantity><BaseEntry>1</BaseEntry><BaseLine>0</BaseLine></Line><Line><ItemCode>A1</ItemCode><Quantity>2</Quantity><BaseEntry>3</BaseEntry><BaseLine>0</BaseLine></Line>")));
+
+            Assert.Equal("1|12.5|1|0;1|5|3|0", company.Query("SELECT ExpnsCode, LineTotal, BaseAbsEnt, BaseLnNum FROM INV3 ORDER BY LineNum"));
+        }
+
         // The A/P invoice is based on the purchase order, or in the PO/GRPO/Inv flow on its goods receipt.
         [Theory]
         [InlineData("", "22|1|0|6|O")]
