@@ -311,15 +311,15 @@ INNER JOIN [OIBQ] ON [OIBQ].[ItemCode] = [PKL2].[ItemCode] AND [OIBQ].[BinAbs] =
                 var xCompanyXML = CreateComAddrXML();
 
                 // new 8.11.0.17: logic to include warehouse details in XML files returned from the plugin service
-                var sWarehouse = String.Empty;
+                var lstWarehouses = new List<string> { String.Empty };
                 LogTrace(xLines.ToString());
 
-                // After this loop, sWarehouse holds the WhsCode of the last line that has one.
-                // Only that single warehouse is looked up for all headers.
+                // The warehouses of all lines are looked up at once; each header then takes the
+                // warehouse of the last of its own lines that has one.
                 foreach (var xLine in xLines.Elements())
                 {
                     if (xLine.Element(BSP_FIELD_WHS_CODE) != null)
-                        sWarehouse = xLine.Element(BSP_FIELD_WHS_CODE).Value;
+                        lstWarehouses.Add(xLine.Element(BSP_FIELD_WHS_CODE).Value);
                 }
 
                 // query for OWHS
@@ -336,7 +336,7 @@ INNER JOIN [OIBQ] ON [OIBQ].[ItemCode] = [PKL2].[ItemCode] AND [OIBQ].[BinAbs] =
                     // [Address2] and [Address3] was introduced since 9.3 PL01
                     sCOLUMNS += ",[Address2],[Address3]";
                 }
-                sSQL = String.Format(SQL_SELECT_STRING, sCOLUMNS, String.Concat("[", sFROM, "]"), BuildInClause(SQL_WHERE, "[WhsCode]", new List<string> { sWarehouse }));
+                sSQL = String.Format(SQL_SELECT_STRING, sCOLUMNS, String.Concat("[", sFROM, "]"), BuildInClause(SQL_WHERE, "[WhsCode]", lstWarehouses.Distinct().ToList()));
 
                 // get warehouse item is ordered from
                 var xAddress3 = ExcuteGetXElement(sSQL, sFROM, methodName);
@@ -358,10 +358,10 @@ INNER JOIN [OIBQ] ON [OIBQ].[ItemCode] = [PKL2].[ItemCode] AND [OIBQ].[BinAbs] =
                     // UseWarehouse
                     if (_oConfigSettings.GetBoolValue("UseWarehouse", false) && xAddress3 != null)
                     {
-                        // SingleOrDefault throws if the warehouse query returns more than one row.
+                        var sWarehouse = xLines.Elements().LastOrDefault(xLine => xLine.Element(BSP_FIELD_DOC_ENTRY)?.Value == sDocEntry && xLine.Element(BSP_FIELD_WHS_CODE) != null)?.Element(BSP_FIELD_WHS_CODE).Value;
                         xHeaderElement.Add(new XElement(XML_SHIP_FROM_ADDRESS,
-                            (from address in xAddress3.Elements() select address
-                            ).SingleOrDefault().Elements())); // (SAP Warehouse/whsCode for item)
+                            (from address in xAddress3.Elements() where address.Element(BSP_FIELD_WHS_CODE).Value == sWarehouse select address
+                            ).SingleOrDefault()?.Elements())); // (SAP Warehouse/whsCode for item)
                     }
                     else
                     {

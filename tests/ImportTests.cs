@@ -86,6 +86,17 @@ INSERT INTO PKL1 (AbsEntry, PickEntry, OrderEntry, OrderLine, BaseObject, RelQtt
             Assert.Equal("1-INV|301|A1|1-Draft-INV|1-Draft|A2", Values(response, "//Transaction/@TransactionKey|//Header/DocNum|//Line/ItemCode"));
         }
 
+        // With UseWarehouse each document ships from the warehouse of its own lines.
+        [Fact]
+        public void EachDocumentShipsFromTheWarehouseOfItsLines()
+        {
+            using var company = new TestCompany(Company + "INSERT INTO OWHS (WhsCode, WhsName) VALUES ('01', 'Main'), ('02', 'North'); UPDATE INV1 SET WhsCode = CASE DocEntry WHEN 1 THEN '01' ELSE '02' END;");
+            company.Plugin.Connect(company.ConnectRequest(("UseWarehouse", "Y")));
+            XmlNode response = Import(company, "Invoice|1-INV", "Invoice|2-INV");
+
+            Assert.Equal("301|Main|302|North", Values(response, "//Header/DocNum|//Header/ShipFromAddress/WhsName"));
+        }
+
         // Delivery 203 ships its one line of five A1 in two boxes, two in box 1 and three in box 2.
         [Fact]
         public void AnItemPackedInTwoBoxesIsOneItemWithTwoPacks()
