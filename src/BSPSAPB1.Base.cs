@@ -324,11 +324,11 @@ namespace Obdalia.Int.Platform.BSPSAPB1
                 {
                     if (bWriteNodeIfNull)
                     {
-                        WriteXmlElement(xmlWriter, LineNodeNames == null ? name : LineNodeNames[index], value.ToString().Trim());
+                        WriteXmlElement(xmlWriter, LineNodeNames == null ? name : LineNodeNames[index], Convert.ToString(value).Trim());
                     }
                     else
                     {
-                        WriteXmlElementCheckEmpty(xmlWriter, LineNodeNames == null ? name : LineNodeNames[index], value.ToString().Trim());
+                        WriteXmlElementCheckEmpty(xmlWriter, LineNodeNames == null ? name : LineNodeNames[index], Convert.ToString(value).Trim());
                     }
 
                 }

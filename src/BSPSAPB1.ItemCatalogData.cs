@@ -274,9 +274,12 @@ namespace Obdalia.Int.Platform.BSPSAPB1
             }
             #endregion
 
-            // Every worker task appends to this list, so result order follows completion order,
-            // not input order.
-            lstItemCatalogResultXML.Add(xItem);
+            // Every worker task appends to this list, one at a time, so result order follows
+            // completion order, not input order.
+            lock (lstItemCatalogResultXML)
+            {
+                lstItemCatalogResultXML.Add(xItem);
+            }
         }
         #endregion
 
