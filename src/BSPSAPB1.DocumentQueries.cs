@@ -314,8 +314,9 @@ INNER JOIN [OIBQ] ON [OIBQ].[ItemCode] = [PKL2].[ItemCode] AND [OIBQ].[BinAbs] =
                 var lstWarehouses = new List<string> { String.Empty };
                 LogTrace(xLines.ToString());
 
-                // The warehouses of all lines are looked up at once; each header then takes the
-                // warehouse of the last of its own lines that has one.
+                // The warehouses of all lines are looked up at once (the empty code keeps the IN
+                // list from being empty); each header then takes the warehouse of the last of its
+                // own lines that has one.
                 foreach (var xLine in xLines.Elements())
                 {
                     if (xLine.Element(BSP_FIELD_WHS_CODE) != null)
